@@ -1,0 +1,15 @@
+using Microsoft.Xna.Framework;
+
+
+namespace PrineFen
+{
+    public enum StageState
+    {
+        /// <summary>
+        /// Default value is Inactive, the first member.
+        /// </summary>
+        Inactive,
+        Active,
+        Completed
+    }
+}

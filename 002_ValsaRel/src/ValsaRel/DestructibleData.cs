@@ -1,0 +1,8 @@
+namespace ValsaRel
+{
+    public class DestructibleData
+    {
+        public int id;
+        public int animationId;
+    }
+}

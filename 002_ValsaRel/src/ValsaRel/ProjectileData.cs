@@ -1,0 +1,10 @@
+namespace ValsaRel
+{
+    public class ProjectileData
+    {
+        public int id;
+        public float speed;
+        public bool isArrow;
+        public int animationId;
+    }
+}
