@@ -1,4 +1,3 @@
-using Jalvelio.Items;
 using BelveVik;
 namespace PrineFen {
     using System;

@@ -4,14 +4,8 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using InputNamespace;
-using AudioNamespace;
 using IsoMapEditor.Classes;
 using ValsaRel;
-using GameDataClasses;
-using ProjectData;
-using IsoMapClasses;
-using MobileEelements;
 namespace PrineFen
 {
     public partial class SceneBattle

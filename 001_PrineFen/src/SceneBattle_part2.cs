@@ -2,13 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework.Audio;
-using Tactics.Classes;
-using Tactics.Interface;
 using ValsaRel;
-using JalvelioEngine.Debug;
 using Microsoft.Xna.Framework;
 #if WINDOWS || XBOX
-using JalvelioEngine.JalvelioXml;
 #endif
 
 namespace PrineFen

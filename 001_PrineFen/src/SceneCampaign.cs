@@ -3,10 +3,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Hartacon.Resources.Pictures.Cards;
 using ValsaRel;
 using BelveVik;
-using Indirection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Steamworks;

@@ -7,18 +7,13 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 
 using IsoMapEditor;
 using IsoMapEditor.Classes;
-using ClassLibrary;
-using ClassLibrary.Pieces;
 
-using PrineFen.Networking;
-using PrineFen.Windows;
 using BelveVik;
 
 #endregion

@@ -1,4 +1,3 @@
-using Jalvelio;
 using ValsaRel;
 namespace PrineFen {
     using Microsoft.Xna.Framework;

@@ -1,4 +1,3 @@
-using Jalvelio;
 namespace PrineFen {
     using Microsoft.Xna.Framework;
     using Microsoft.Xna.Framework.Graphics;
