@@ -157,14 +157,14 @@ namespace PrineFen
 				// The flash image is built once per animation, and the whole sheet is drawn twice
 				// with additive blending to get a brightened copy. The render target is reset to
 				// null so later drawing goes back to the back buffer.
-				flashContents = new RenderTarget2D(Jalvelio.graphicsDeviceManager.GraphicsDevice, texture.Width, texture.Height);
-				Jalvelio.graphicsDeviceManager.GraphicsDevice.SetRenderTarget(flashContents);
-				Jalvelio.graphicsDeviceManager.GraphicsDevice.Clear(Color.Transparent);
+				flashContents = new RenderTarget2D(Hartacon.graphicsDeviceManager.GraphicsDevice, texture.Width, texture.Height);
+				Hartacon.graphicsDeviceManager.GraphicsDevice.SetRenderTarget(flashContents);
+				Hartacon.graphicsDeviceManager.GraphicsDevice.Clear(Color.Transparent);
 				spriteBatch.Begin(SpriteSortMode.FrontToBack, BlendState.Additive);
 				spriteBatch.Draw(texture, texture.Bounds, Color.White);
 				spriteBatch.Draw(texture, texture.Bounds, Color.White);
 				spriteBatch.End();
-				Jalvelio.graphicsDeviceManager.GraphicsDevice.SetRenderTarget(null);
+				Hartacon.graphicsDeviceManager.GraphicsDevice.SetRenderTarget(null);
 			}
 		}
 		

@@ -32,7 +32,7 @@ namespace PrineFen
             itemId = 0;
             preActionPath = new List<Point>();
             areaCenter = Point.Zero;
-            direction = Direction.East;
+            direction = ValsaRel.Direction.East;
             aiScore = 0;
         }
 

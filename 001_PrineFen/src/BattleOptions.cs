@@ -92,7 +92,7 @@ namespace PrineFen
                         
             if (random.NextDouble() * 100 < 25 + 5 * dungeonDepth)
             {
-                WeaponData weaponData = ((Jalvelio)Game).db.GetRandomWeapon(
+                WeaponData weaponData = ((Hartacon)Game).db.GetRandomWeapon(
                         GameValues.CharacterToEquipmentLevel((int)avgLevel), WeaponCategory.Sword,
                         regularEquipment, specialEquipment, new HTRandom(DateTime.Now.Millisecond));
                 if (weaponData != null)
@@ -106,7 +106,7 @@ namespace PrineFen
             
             if (random.NextDouble() * 100 < 25 + 5 * dungeonDepth)
             {
-                ProtectionData protectionData = ((Jalvelio)Game).db.GetRandomProtection(
+                ProtectionData protectionData = ((Hartacon)Game).db.GetRandomProtection(
                     GameValues.CharacterToEquipmentLevel((int)avgLevel), EquipmentType.ChestPiece,
                     regularEquipment, specialEquipment, new HTRandom(DateTime.Now.Millisecond));
                 if (protectionData != null)
@@ -141,7 +141,7 @@ namespace PrineFen
             msg.Write((int)battleType);
             msg.Write(mapId);
             if (mapId >= 500)
-                ((Jalvelio)Game).db.MapData(mapId).Serialize(msg);
+                ((Hartacon)Game).db.MapData(mapId).Serialize(msg);
             msg.Write(options[0].value);
             msg.Write(options[1].value);
             msg.Write(options[2].value);

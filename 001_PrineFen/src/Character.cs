@@ -238,7 +238,7 @@ namespace PrineFen
                 // State factors are percentages applied one after another with truncation, 100
                 // meaning unchanged. 500 HP with a 150 state becomes 750.
                 foreach (State s in battleStatus.GetActiveStates())
-                    result = (int)(result * ((Jalvelio)Game).db.StateData(s.id).maxHpF / 100f);
+                    result = (int)(result * ((Hartacon)Game).db.StateData(s.id).maxHpF / 100f);
 
                 // Max HP is kept within 0..9999. The other stats cap at 999.
                 return Math.Max(0, Math.Min(result, 9999));
@@ -256,7 +256,7 @@ namespace PrineFen
                         result += es.equippedObject.MaxMpPlus();
 
                 foreach (State s in battleStatus.GetActiveStates())
-                    result = (int)(result * ((Jalvelio)Game).db.StateData(s.id).maxMpF / 100f);
+                    result = (int)(result * ((Hartacon)Game).db.StateData(s.id).maxMpF / 100f);
 
                 return Math.Max(0, Math.Min(result, 999));
             }
@@ -272,7 +272,7 @@ namespace PrineFen
                         result += es.equippedObject.StrenghtPlus();
 
                 foreach (State s in battleStatus.GetActiveStates())
-                    result = (int)(result * ((Jalvelio)Game).db.StateData(s.id).strengthF / 100f);
+                    result = (int)(result * ((Hartacon)Game).db.StateData(s.id).strengthF / 100f);
 
                 return Math.Max(0, Math.Min(result, 999));
             }
@@ -288,7 +288,7 @@ namespace PrineFen
                         result += es.equippedObject.IntelligencePlus();
 
                 foreach (State s in battleStatus.GetActiveStates())
-                    result = (int)(result * ((Jalvelio)Game).db.StateData(s.id).intelligenceF / 100f);
+                    result = (int)(result * ((Hartacon)Game).db.StateData(s.id).intelligenceF / 100f);
 
                 return Math.Max(0, Math.Min(result, 999));
             }
@@ -304,7 +304,7 @@ namespace PrineFen
                         result += es.equippedObject.AccuracyPlus();
 
                 foreach (State s in battleStatus.GetActiveStates())
-                    result = (int)(result * ((Jalvelio)Game).db.StateData(s.id).accuracyF / 100f);
+                    result = (int)(result * ((Hartacon)Game).db.StateData(s.id).accuracyF / 100f);
 
                 return Math.Max(0, Math.Min(result, 999));
             }
@@ -320,7 +320,7 @@ namespace PrineFen
                         result += es.equippedObject.DexterityPlus();
 
                 foreach (State s in battleStatus.GetActiveStates())
-                    result = (int)(result * ((Jalvelio)Game).db.StateData(s.id).dexterityF / 100f);
+                    result = (int)(result * ((Hartacon)Game).db.StateData(s.id).dexterityF / 100f);
 
                 return Math.Max(0, Math.Min(result, 999));
             }
@@ -336,7 +336,7 @@ namespace PrineFen
                         result += es.equippedObject.VitalityPlus();
 
                 foreach (State s in battleStatus.GetActiveStates())
-                    result = (int)(result * ((Jalvelio)Game).db.StateData(s.id).vitalityF / 100f);
+                    result = (int)(result * ((Hartacon)Game).db.StateData(s.id).vitalityF / 100f);
 
                 return Math.Max(0, Math.Min(result, 999));
             }
@@ -352,7 +352,7 @@ namespace PrineFen
                         result += es.equippedObject.ResistPlus();
 
                 foreach (State s in battleStatus.GetActiveStates())
-                    result = (int)(result * ((Jalvelio)Game).db.StateData(s.id).resistF / 100f);
+                    result = (int)(result * ((Hartacon)Game).db.StateData(s.id).resistF / 100f);
 
                 return Math.Max(0, Math.Min(result, 999));
             }
@@ -368,7 +368,7 @@ namespace PrineFen
                         result += es.equippedObject.SpeedPlus();
 
                 foreach (State s in battleStatus.GetActiveStates())
-                    result = (int)(result * ((Jalvelio)Game).db.StateData(s.id).speedF / 100f);
+                    result = (int)(result * ((Hartacon)Game).db.StateData(s.id).speedF / 100f);
 
                 // Speed is floored at 1 because it is used as a divisor for action delays and the
                 // first turn time.
@@ -409,7 +409,7 @@ namespace PrineFen
                 if (equipmentSlots[0].equippedObject != null)
                     return (Weapon)equipmentSlots[0].equippedObject;
                 else
-                    return new Weapon(((Jalvelio)Game).db.WeaponData(0), Game);
+                    return new Weapon(((Hartacon)Game).db.WeaponData(0), Game);
             }
         }
 
@@ -511,9 +511,9 @@ namespace PrineFen
             {
                 float result = 1;
                 foreach (Protection p in Protections)
-                    result += ((Jalvelio)Game).db.ProtectionData(p.id).expBonus - 1f;
+                    result += ((Hartacon)Game).db.ProtectionData(p.id).expBonus - 1f;
 
-                result += ((Jalvelio)Game).db.WeaponData(Weapon.id).expBonus - 1f;
+                result += ((Hartacon)Game).db.WeaponData(Weapon.id).expBonus - 1f;
                 return result;
             }
         }
@@ -524,9 +524,9 @@ namespace PrineFen
             {
                 float result = 1;
                 foreach (Protection p in Protections)
-                    result += ((Jalvelio)Game).db.ProtectionData(p.id).upBonus - 1f;
+                    result += ((Hartacon)Game).db.ProtectionData(p.id).upBonus - 1f;
 
-                result += ((Jalvelio)Game).db.WeaponData(Weapon.id).upBonus - 1f;
+                result += ((Hartacon)Game).db.WeaponData(Weapon.id).upBonus - 1f;
                 return result;
             }
         }
@@ -538,7 +538,7 @@ namespace PrineFen
                 float result = 0;
                 // Only the strongest skill counts; multipliers from several skills are not summed.
                 foreach (int skillId in skillIds)
-                    result = Math.Max(result, ((Jalvelio)Game).db.SkillData(skillId).counterattackMultiplier);
+                    result = Math.Max(result, ((Hartacon)Game).db.SkillData(skillId).counterattackMultiplier);
                 return result;
             }
         }
@@ -549,7 +549,7 @@ namespace PrineFen
             {
                 float result = 0;
                 foreach (int skillId in skillIds)
-                    result = Math.Max(result, ((Jalvelio)Game).db.SkillData(skillId).supportMultiplier);
+                    result = Math.Max(result, ((Hartacon)Game).db.SkillData(skillId).supportMultiplier);
                 return result;
             }
         }
@@ -560,7 +560,7 @@ namespace PrineFen
             {
                 float result = 0;
                 foreach (int skillId in skillIds)
-                    result = Math.Max(result, ((Jalvelio)Game).db.SkillData(skillId).mpRecoveryMultiplier);
+                    result = Math.Max(result, ((Hartacon)Game).db.SkillData(skillId).mpRecoveryMultiplier);
                 return result;
             }
         }
@@ -572,7 +572,7 @@ namespace PrineFen
                 int result = Weapon.HitRate;
 
                 foreach (State s in battleStatus.GetActiveStates())
-                    result = (int)(result * ((Jalvelio)Game).db.StateData(s.id).hitRateF / 100f);
+                    result = (int)(result * ((Hartacon)Game).db.StateData(s.id).hitRateF / 100f);
 
                 return result;
             }
@@ -612,7 +612,7 @@ namespace PrineFen
                     result += p.WalkRangePlus();
 
                 foreach (State s in battleStatus.GetActiveStates())
-                    result = (int)(result * ((Jalvelio)Game).db.StateData(s.id).walkRangeF / 100f);
+                    result = (int)(result * ((Hartacon)Game).db.StateData(s.id).walkRangeF / 100f);
 
                 return Math.Max(0, result); 
             }
@@ -628,7 +628,7 @@ namespace PrineFen
                     result += p.JumpPlus();
 
                 foreach (State s in battleStatus.GetActiveStates())
-                    result = (int)(result * ((Jalvelio)Game).db.StateData(s.id).jumpRangeF / 100f);
+                    result = (int)(result * ((Hartacon)Game).db.StateData(s.id).jumpRangeF / 100f);
 
                 return Math.Max(0, result);
             }
@@ -708,7 +708,7 @@ namespace PrineFen
             {
                 // Each movement speed step makes a tile walk 50 ms faster. 0 gives 350 ms and 5
                 // gives 100 ms.
-                return 350 - 50 * ((Jalvelio)Game).gameOptions.MovementSpeed;
+                return 350 - 50 * ((Hartacon)Game).gameOptions.MovementSpeed;
             }
         }
 
@@ -730,9 +730,9 @@ namespace PrineFen
             elementalAffinities = new List<ElementalAffinity>();
 
             if (data.gender == Gender.Male)
-                name = ((Jalvelio)Game).db.maleNames[rng.Next(((Jalvelio)Game).db.maleNames.Count)];
+                name = ((Hartacon)Game).db.maleNames[rng.Next(((Hartacon)Game).db.maleNames.Count)];
             else
-                name = ((Jalvelio)Game).db.femaleNames[rng.Next(((Jalvelio)Game).db.femaleNames.Count)];
+                name = ((Hartacon)Game).db.femaleNames[rng.Next(((Hartacon)Game).db.femaleNames.Count)];
 
             // Set rank bonus
             maxHpRankBonus = rng.Next(1 + rank) * 0.1f * characterClass.maxHp;
@@ -800,7 +800,7 @@ namespace PrineFen
             // Restore character
 
             id = data.id;
-            characterClass = new CharacterClass(game, ((Jalvelio)Game).db.CharacterClassData(data.classId));
+            characterClass = new CharacterClass(game, ((Hartacon)Game).db.CharacterClassData(data.classId));
             rank = data.rank;
             skillIds = new List<int>(data.skills);
             elementalAffinities = new List<ElementalAffinity>(data.elementalAffinities);
@@ -836,7 +836,7 @@ namespace PrineFen
             // type receive the saved items of that type in their saved order.
             List<EquipmentItemSavedata> equipmentListCopy = new List<EquipmentItemSavedata>(data.equipmentItemSavedataList);
                         
-            foreach (EquipmentSlotData esd in ((Jalvelio)Game).db.CharacterClassData(characterClass.id).defaultEquipment)
+            foreach (EquipmentSlotData esd in ((Hartacon)Game).db.CharacterClassData(characterClass.id).defaultEquipment)
             {
                 EquipmentSlot temp = new EquipmentSlot(esd.equipmentType, null, esd.slotName);
 
@@ -847,9 +847,9 @@ namespace PrineFen
                     if (equipmentObjectSavedata.equipmentType == esd.equipmentType)
                     {
                         if (esd.equipmentType == EquipmentType.Weapon)
-                            temp.equippedObject = new Weapon(((Jalvelio)Game).db.WeaponData(equipmentObjectSavedata.id), Game);
+                            temp.equippedObject = new Weapon(((Hartacon)Game).db.WeaponData(equipmentObjectSavedata.id), Game);
                         else
-                            temp.equippedObject = new Protection(((Jalvelio)Game).db.ProtectionData(equipmentObjectSavedata.id), Game);
+                            temp.equippedObject = new Protection(((Hartacon)Game).db.ProtectionData(equipmentObjectSavedata.id), Game);
 
                         equipmentListCopy.RemoveAt(i);
                         break;
@@ -1395,7 +1395,7 @@ namespace PrineFen
 
             foreach (int id in attacker.SkillIds(SkillCategory.Support))
             {
-                SkillData rating = ((Jalvelio)Game).db.SkillData(id);
+                SkillData rating = ((Hartacon)Game).db.SkillData(id);
                 foreach (ClassMultiplier cm in rating.classMultipliers)
                 {
                     // The highest matching multiplier among the attacker's support skills wins.
@@ -1469,7 +1469,7 @@ namespace PrineFen
 
         public void ConsumeSkillMP(int skillId)
         {
-            battleStatus.currentMpDamage += ((Jalvelio)Game).db.SkillData(skillId).mpCost;
+            battleStatus.currentMpDamage += ((Hartacon)Game).db.SkillData(skillId).mpCost;
         }
 
         public int GetStat(int index)
@@ -1654,7 +1654,7 @@ namespace PrineFen
             up = Math.Min(999, up + UpIncrement(level));
 
             // Learn new skills
-            foreach (Learning learning in ((Jalvelio)Game).db.CharacterClassData(characterClass.id).defaultSkills)
+            foreach (Learning learning in ((Hartacon)Game).db.CharacterClassData(characterClass.id).defaultSkills)
                 if (learning.level == level && !skillIds.Contains(learning.skillId))
                     skillIds.Add(learning.skillId);
 
@@ -1679,8 +1679,8 @@ namespace PrineFen
                 up = Math.Min(999, up + UpIncrement(i));
 
                 // Learn new skills
-                foreach (Learning learning in ((Jalvelio)Game).db.CharacterClassData(characterClass.id).defaultSkills)
-                    if (learning.level == i && !HasSkill(((Jalvelio)Game).db.SkillData(learning.skillId)))
+                foreach (Learning learning in ((Hartacon)Game).db.CharacterClassData(characterClass.id).defaultSkills)
+                    if (learning.level == i && !HasSkill(((Hartacon)Game).db.SkillData(learning.skillId)))
                         skillIds.Add(learning.skillId);
             }
 
@@ -1690,7 +1690,7 @@ namespace PrineFen
         private void LearnExtraSkills(HTRandom rng)
         {
             List<SkillData> copySkills = new List<SkillData>();
-            copySkills.AddRange(((Jalvelio)Game).db.skills);
+            copySkills.AddRange(((Hartacon)Game).db.skills);
             // Skills are tried from the most UP-expensive down, so costly skills get the first
             // claim on the available UP.
             copySkills.Sort(SkillData.SortByUpCostDescending);
@@ -1732,7 +1732,7 @@ namespace PrineFen
             result = new List<StateChange>();
 
             foreach (State state in battleStatus.GetActiveStates())
-                if (((Jalvelio)Game).db.StateData(state.id).shockRelease && !AutoStatesIds().Contains(state.id))
+                if (((Hartacon)Game).db.StateData(state.id).shockRelease && !AutoStatesIds().Contains(state.id))
                     result.Add(new StateChange() { id = state.id });
 
             return result;
@@ -1815,7 +1815,7 @@ namespace PrineFen
             result = new List<StateChange>();
 
             foreach (State sc in user.battleStatus.GetActiveStates())
-                if (!battleStatus.IsStateActive(sc.id) && ((Jalvelio)Game).db.StateData(sc.id).infective && StateResistance(sc.id) <= 2)
+                if (!battleStatus.IsStateActive(sc.id) && ((Hartacon)Game).db.StateData(sc.id).infective && StateResistance(sc.id) <= 2)
                     result.Add(new StateChange() { id = sc.id, fill = 2 - StateResistance(sc.id) });
 
             return result;
@@ -1833,7 +1833,7 @@ namespace PrineFen
                     activeState.turns++;
                     // A state with duration 3 survives three calls and is removed on the fourth.
                     // Auto states never expire.
-                    if (activeState.turns > ((Jalvelio)Game).db.StateData(activeState.id).duration)
+                    if (activeState.turns > ((Hartacon)Game).db.StateData(activeState.id).duration)
                         toRemove.Add(activeState);
                 }
 
@@ -1854,9 +1854,9 @@ namespace PrineFen
             timeOffset = 1000;
 
             foreach (State s in battleStatus.GetActiveStates())
-                if (((Jalvelio)Game).db.StateData(s.id).hpDamageRate != 0)
+                if (((Hartacon)Game).db.StateData(s.id).hpDamageRate != 0)
                 {
-                    int slipDamage = (int)(MaxHP * ((Jalvelio)Game).db.StateData(s.id).hpDamageRate / 100f);
+                    int slipDamage = (int)(MaxHP * ((Hartacon)Game).db.StateData(s.id).hpDamageRate / 100f);
                     PopupAnimation animation = new PopupAnimation(Game, PopupAnimationType.HPDamage, slipDamage, "", null, null, timeOffset);
                     animation.Initialize();
                     popupAnimations.Add(animation);
@@ -1869,7 +1869,7 @@ namespace PrineFen
         public void DoomDamage()
         {
             foreach (State s in battleStatus.GetActiveStates())
-                if (((Jalvelio)Game).db.StateData(s.id).doom && s.turns == ((Jalvelio)Game).db.StateData(s.id).duration - 1)
+                if (((Hartacon)Game).db.StateData(s.id).doom && s.turns == ((Hartacon)Game).db.StateData(s.id).duration - 1)
                 {
                     Kill();
                     break;
@@ -1883,7 +1883,7 @@ namespace PrineFen
                 State state = battleStatus.GetState(autoStateId);
                 if (state == null)
                 {
-                    state = new State(Game, ((Jalvelio)Game).db.StateData(autoStateId));
+                    state = new State(Game, ((Hartacon)Game).db.StateData(autoStateId));
                     state.Initialize();
                     battleStatus.AddState(state);
                 }
@@ -1916,7 +1916,7 @@ namespace PrineFen
         public bool HasBerserk()
         {
             foreach (State state in battleStatus.GetActiveStates())
-                if (((Jalvelio)Game).db.StateData(state.id).berserk)
+                if (((Hartacon)Game).db.StateData(state.id).berserk)
                     return true;
 
             return false;
@@ -1925,7 +1925,7 @@ namespace PrineFen
         public bool HasChaos()
         {
             foreach (State state in battleStatus.GetActiveStates())
-                if (((Jalvelio)Game).db.StateData(state.id).chaos)
+                if (((Hartacon)Game).db.StateData(state.id).chaos)
                     return true;
 
             return false;
@@ -1934,7 +1934,7 @@ namespace PrineFen
         private bool HasCurse()
         {
             foreach (State state in battleStatus.GetActiveStates())
-                if (((Jalvelio)Game).db.StateData(state.id).curse)
+                if (((Hartacon)Game).db.StateData(state.id).curse)
                     return true;
 
             return false;
@@ -2578,7 +2578,7 @@ namespace PrineFen
                 return false;
 
             foreach (State s in battleStatus.GetActiveStates())
-                if (((Jalvelio)Game).db.StateData(s.id).cannotUseSkills && (skill.intF > 0 || skill.resistF > 0))
+                if (((Hartacon)Game).db.StateData(s.id).cannotUseSkills && (skill.intF > 0 || skill.resistF > 0))
                     return false;
 
             if (skill.requiredWeaponType.Count>0 && !skill.requiredWeaponType.Contains(Weapon.Category))
@@ -2587,7 +2587,7 @@ namespace PrineFen
             // A unit that cannot walk may not use skills whose sequence moves the user.
             if (WalkRange == 0) // The corresponding tooltip should tells this
             {
-                Sequence s = new Sequence(this, ((Jalvelio)Game).db.SequenceData(skill.sequenceId));
+                Sequence s = new Sequence(this, ((Hartacon)Game).db.SequenceData(skill.sequenceId));
                 foreach (SequenceEvent evt in s.events)
                     if (evt.data.type == EventType.Move && evt.data.target == EventTarget.Target && evt.data.movement.length > 0)
                         return false;
@@ -2730,7 +2730,7 @@ namespace PrineFen
             List<int> result = new List<int>();
 
             for (int i = 0; i < skillIds.Count; i++)
-                if (category == SkillCategory.None || ((Jalvelio)Game).db.SkillData(skillIds[i]).category == category)
+                if (category == SkillCategory.None || ((Hartacon)Game).db.SkillData(skillIds[i]).category == category)
                     result.Add(skillIds[i]);
 
             return result;
@@ -2781,9 +2781,9 @@ namespace PrineFen
         public bool CanEquip(EquipmentItem equipmentItem)
         {
             if (equipmentItem.EquipmentType() == EquipmentType.Weapon)
-                return CanEquip(((Jalvelio)Game).db.WeaponData(equipmentItem.id));
+                return CanEquip(((Hartacon)Game).db.WeaponData(equipmentItem.id));
             else
-                return CanEquip(((Jalvelio)Game).db.ProtectionData(equipmentItem.id));
+                return CanEquip(((Hartacon)Game).db.ProtectionData(equipmentItem.id));
         }
 
         public bool CanEquip(EquipmentItemData equipmentData)
@@ -2905,12 +2905,12 @@ namespace PrineFen
 
                 if (ies.equipmentType == EquipmentType.Weapon)
                     if (ies.equipmentId >= 0)
-                        eo = new Weapon(((Jalvelio)Game).db.WeaponData(ies.equipmentId), Game);
+                        eo = new Weapon(((Hartacon)Game).db.WeaponData(ies.equipmentId), Game);
                     else
                         eo = null;
                 else
                     if (ies.equipmentId >= 0)
-                        eo = new Protection(((Jalvelio)Game).db.ProtectionData(ies.equipmentId), Game);
+                        eo = new Protection(((Hartacon)Game).db.ProtectionData(ies.equipmentId), Game);
                     else
                         eo = null;
                 
@@ -2920,7 +2920,7 @@ namespace PrineFen
 
         private void GetExtraEquipment(HTRandom rng)
         {
-            WeaponData newWeapon = ((Jalvelio)Game).db.GetRandomWeapon(GameValues.CharacterToEquipmentLevel(level), characterClass.usableWeapons[0], true, false, rng);
+            WeaponData newWeapon = ((Hartacon)Game).db.GetRandomWeapon(GameValues.CharacterToEquipmentLevel(level), characterClass.usableWeapons[0], true, false, rng);
             if (newWeapon!=null)
                 equipmentSlots[0].equippedObject = new Weapon(newWeapon, Game);
 
@@ -2930,7 +2930,7 @@ namespace PrineFen
             {
                 if (rng.Next(100) > 50)
                 {
-                    ProtectionData newProtection = ((Jalvelio)Game).db.GetRandomProtection(
+                    ProtectionData newProtection = ((Hartacon)Game).db.GetRandomProtection(
                         GameValues.CharacterToEquipmentLevel(level), equipmentSlots[i].equipType, true, false, rng);
                     if (newProtection != null)
                         equipmentSlots[i].equippedObject = new Protection(newProtection, Game);

@@ -204,7 +204,7 @@ namespace PrineFen
 
             cameraMode = CameraMode.Free;
 
-            options = new MapOptions(((Jalvelio)Game).gameOptions);
+            options = new MapOptions(((Hartacon)Game).gameOptions);
 
             sb = new StringBuilder();
 
@@ -776,15 +776,15 @@ namespace PrineFen
             // bounds to zoom and centre the preview.
             Update(gameTime);
 
-            Jalvelio.graphicsDeviceManager.GraphicsDevice.SetRenderTarget(renderTarget);
-            Jalvelio.graphicsDeviceManager.GraphicsDevice.Clear(Color.Transparent);
+            Hartacon.graphicsDeviceManager.GraphicsDevice.SetRenderTarget(renderTarget);
+            Hartacon.graphicsDeviceManager.GraphicsDevice.Clear(Color.Transparent);
             spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.AlphaBlend);
 
             Draw(gameTime);
 
             spriteBatch.End();
 
-            Jalvelio.graphicsDeviceManager.GraphicsDevice.SetRenderTarget(null);
+            Hartacon.graphicsDeviceManager.GraphicsDevice.SetRenderTarget(null);
 
             // The scale takes the larger ratio so both dimensions fit, padded by 20 pixels each
             // side and enlarged a further 20 percent.
@@ -798,15 +798,15 @@ namespace PrineFen
 
             Update(gameTime);
 
-            Jalvelio.graphicsDeviceManager.GraphicsDevice.SetRenderTarget(renderTarget);
-            Jalvelio.graphicsDeviceManager.GraphicsDevice.Clear(Color.Transparent);
+            Hartacon.graphicsDeviceManager.GraphicsDevice.SetRenderTarget(renderTarget);
+            Hartacon.graphicsDeviceManager.GraphicsDevice.Clear(Color.Transparent);
             spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.AlphaBlend);
 
             Draw(gameTime);
 
             spriteBatch.End();
 
-            Jalvelio.graphicsDeviceManager.GraphicsDevice.SetRenderTarget(null);
+            Hartacon.graphicsDeviceManager.GraphicsDevice.SetRenderTarget(null);
         }
 
         /// <summary>
@@ -1676,7 +1676,7 @@ namespace PrineFen
             Alliance alliance = new Alliance();
             Party party = new Party(new HTRandom(0), GameMode.Multiplayer, Game);
             alliance.AddParty(party);
-            Character dummy = ((Jalvelio)Game).db.GenerateCharacter(new HTRandom(0), -1, 0, 0, false);
+            Character dummy = ((Hartacon)Game).db.GenerateCharacter(new HTRandom(0), -1, 0, 0, false);
             party.AddCharacter(dummy);
 
             List<Point[]> regions = GetRegions(dummy, new Point(-1, -1), new List<Point>());
@@ -1828,8 +1828,8 @@ namespace PrineFen
         {
             double distance = Iso.Distance(start, target);
 
-            if (distance >= ((Jalvelio)Game).db.WeaponData(character.Weapon.id).minRange &&
-                distance <= ((Jalvelio)Game).db.WeaponData(character.Weapon.id).maxRange)
+            if (distance >= ((Hartacon)Game).db.WeaponData(character.Weapon.id).minRange &&
+                distance <= ((Hartacon)Game).db.WeaponData(character.Weapon.id).maxRange)
             {
                 // Even within range, only straight lines along X or Y count, so diagonal targets
                 // fail here.

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
-using System.Windows.Forms;
 using System.Diagnostics;
 using System.Threading;
 using System.Xml.Serialization;
@@ -226,8 +225,7 @@ namespace PrineFen
 
             // Places the window at a fixed screen position; CheckFullscreen uses the same position
             // when leaving fullscreen.
-            Form form = (Form)Control.FromHandle(this.Window.Handle);
-            form.Location = new System.Drawing.Point(72, 12);
+            Window.Position = new Point(72, 12);
         }
 
         protected override void LoadContent()
@@ -821,14 +819,13 @@ namespace PrineFen
                 graphicsDeviceManager.IsFullScreen = gameOptions.FullScreen == 1;
                 graphicsDeviceManager.ApplyChanges();
 
-                Form form = (Form)Control.FromHandle(this.Window.Handle);
                 if (gameOptions.FullScreen == 1)
                 {
-                    form.Location = new System.Drawing.Point(0, 0);
+                    Window.Position = new Point(0, 0);
                 }
                 else
                 {
-                    form.Location = new System.Drawing.Point(72, 12);
+                    Window.Position = new Point(72, 12);
                 }
 
                 RenderTarget2D renderTarget = new RenderTarget2D(graphicsDeviceManager.GraphicsDevice, 2048, 1536);

@@ -6,8 +6,7 @@ using Microsoft.Xna.Framework.Content;
 
 namespace PrineFen
 {
-    public enum LocationState { Inactive, Current, Completed };
-    public enum StageState { Inactive, Normal, Boss, Completed };
+    public enum LocationState { Inactive, Current, Completed, Active = Current, Hidden };
 
     public class Stage
     {
@@ -84,7 +83,7 @@ namespace PrineFen
             this.stages[0].state = savedata.stages[0].state;
             for (int i = 1; i < savedata.stages.Count; i++)
             {
-                this.stages.Add(new Stage(((Jalvelio)game).db.StageData(savedata.stages[i].stageId)));
+                this.stages.Add(new Stage(((Hartacon)game).db.StageData(savedata.stages[i].stageId)));
                 this.stages[i].state = savedata.stages[i].state;
             }
 
@@ -120,11 +119,11 @@ namespace PrineFen
             {
                 // With difficulty 1 and 5 dungeon stages: 1 + 1 + Next(4), which gives 2 to 5
                 // stages, taken in order from the start of the table.
-                int stageCount = 1 + difficulty + rng.Next(((Jalvelio)game).db.dungeonStages.Count - difficulty);
+                int stageCount = 1 + difficulty + rng.Next(((Hartacon)game).db.dungeonStages.Count - difficulty);
 
                 for (int i = 0; i < stageCount; i++)
                 {
-                    this.stages.Add(new Stage(((Jalvelio)game).db.dungeonStages[i]));
+                    this.stages.Add(new Stage(((Hartacon)game).db.dungeonStages[i]));
                 }
                 Console.WriteLine(stageCount);
             }

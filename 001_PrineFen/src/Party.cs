@@ -67,12 +67,12 @@ namespace PrineFen
                 EquipmentItemSavedata equipment = data.equipmentItemSavedataList[i];
                 if (equipment.equipmentType == EquipmentType.Weapon)
                 {
-                    // Game must be an Jalvelio instance or this cast throws.
-                    inventory.Add(new Weapon(((Jalvelio)Game).db.WeaponData(equipment.id), Game));
+                    // Game must be an Hartacon instance or this cast throws.
+                    inventory.Add(new Weapon(((Hartacon)Game).db.WeaponData(equipment.id), Game));
                 }
                 else
                 {
-                    inventory.Add(new Protection(((Jalvelio)Game).db.ProtectionData(equipment.id), Game));
+                    inventory.Add(new Protection(((Hartacon)Game).db.ProtectionData(equipment.id), Game));
                 }
             }
         }
@@ -86,7 +86,7 @@ namespace PrineFen
         {
             this.type = type;
             inventory = new Inventory();
-            name = name = ((Jalvelio)Game).db.partyNames[rng.Next(((Jalvelio)Game).db.partyNames.Count)];
+            name = name = ((Hartacon)Game).db.partyNames[rng.Next(((Hartacon)Game).db.partyNames.Count)];
             iconName = "Party Default Icon";
             gold = GameValues.PARTY_MONEY[(int)type];
         }

@@ -97,7 +97,7 @@ namespace PrineFen
         /// </summary>
         public void ReceiveMessages(GameTime gameTime)
         {
-            NetMessage msg = ((Jalvelio)Game).session.GetMessage();
+            NetMessage msg = ((Hartacon)Game).session.GetMessage();
 
             if (msg != null && msg.Length > 0)
             {
@@ -250,7 +250,7 @@ namespace PrineFen
 
                 player.Id = inc.ReadUInt64();
                 player.Username = inc.ReadString();
-                Steam.SetSteamAvatar(player, ((Jalvelio)Game).GraphicsDevice, base.Game);
+                Steam.SetSteamAvatar(player, ((Hartacon)Game).GraphicsDevice, base.Game);
                 player.Ready = inc.ReadBoolean();
 
                 room.Players.Add(player);
@@ -277,7 +277,7 @@ namespace PrineFen
                     // flags are applied.
                     if (playerId == player.Id)
                     {   // Local
-                        entry.party = ((Jalvelio)Game).GetParty(partyId);
+                        entry.party = ((Hartacon)Game).GetParty(partyId);
                         entry.player = player;
                         entry.party.player = entry.player;
 
@@ -398,7 +398,7 @@ namespace PrineFen
 
         public void SendSubmitPartyRequest(Party party)
         {
-            NetMessage msg = ((Jalvelio)Game).session.NewMessage();
+            NetMessage msg = ((Hartacon)Game).session.NewMessage();
 
             msg.Write((int)MessageType.SubmitPartyRequest);
             msg.Write(room.Id);
@@ -415,28 +415,28 @@ namespace PrineFen
                 msg.Write(character.selectedForBattle);
             }
 
-            ((Jalvelio)Game).session.SendMessage(msg);
+            ((Hartacon)Game).session.SendMessage(msg);
 
             state = ProtocolState.WaitingSubmitPartyReply;
         }
 
         public void SendRetirePartyIndication(int index)
         {
-            NetMessage msg = ((Jalvelio)Game).session.NewMessage();
+            NetMessage msg = ((Hartacon)Game).session.NewMessage();
 
             msg.Write((int)MessageType.RetirePartyIndication);
             msg.Write(room.Id);
             msg.Write(player.Id);
             msg.Write(index);
 
-            ((Jalvelio)Game).session.SendMessage(msg);
+            ((Hartacon)Game).session.SendMessage(msg);
 
             state = ProtocolState.WaitingRetirePartyAck;
         }
 
         public void SendBattleSelectionChange(int slotIndex, int characterIndex)
         {
-            NetMessage msg = ((Jalvelio)Game).session.NewMessage();
+            NetMessage msg = ((Hartacon)Game).session.NewMessage();
 
             msg.Write((int)MessageType.BattleSelectionChange);
             msg.Write(room.Id);
@@ -444,47 +444,47 @@ namespace PrineFen
             msg.Write(slotIndex);
             msg.Write(characterIndex);
 
-            ((Jalvelio)Game).session.SendMessage(msg);
+            ((Hartacon)Game).session.SendMessage(msg);
 
             state = ProtocolState.WaitingBattleSelectionChangeAck;
         }
 
         private void SendReadyStatusChange(bool ready)
         {
-            NetMessage msg = ((Jalvelio)Game).session.NewMessage();
+            NetMessage msg = ((Hartacon)Game).session.NewMessage();
 
             msg.Write((int)MessageType.ReadyStatusChange);
             msg.Write(room.Id);
             msg.Write(player.Id);
             msg.Write(ready);
 
-            ((Jalvelio)Game).session.SendMessage(msg);
+            ((Hartacon)Game).session.SendMessage(msg);
 
             state = ProtocolState.WaitingReadyStatusChangeAck;
         }
 
         public void SendBattleCommand(BattleAction action)
         {
-            NetMessage msg = ((Jalvelio)Game).session.NewMessage();
+            NetMessage msg = ((Hartacon)Game).session.NewMessage();
 
             msg.Write((int)MessageType.BattleCommand);
             msg.Write(room.Id);
             msg.Write(player.Id);
             action.Serialize(msg);
 
-            ((Jalvelio)Game).session.SendMessage(msg);
+            ((Hartacon)Game).session.SendMessage(msg);
         }
 
         private void SendStatsRequest(List<ulong> playerIds)
         {
-            NetMessage msg = Protocol.WriteStatsRequest(playerIds, ((Jalvelio)Game).session.NewMessage());
-            ((Jalvelio)Game).session.SendMessage(msg);
+            NetMessage msg = Protocol.WriteStatsRequest(playerIds, ((Hartacon)Game).session.NewMessage());
+            ((Hartacon)Game).session.SendMessage(msg);
         }
 
         public void SendLeaveRoom()
         {
-            NetMessage write = Protocol.WriteLeaveRoom(room.Id, player.Id, ((Jalvelio)Game).session.NewMessage());
-            ((Jalvelio)Game).session.SendMessage(write);
+            NetMessage write = Protocol.WriteLeaveRoom(room.Id, player.Id, ((Hartacon)Game).session.NewMessage());
+            ((Hartacon)Game).session.SendMessage(write);
         }
 
         #endregion Client Messages

@@ -35,7 +35,7 @@ namespace PrineFen
 
         private void ReceiveMessages()
         {
-            NetMessage message = ((Jalvelio)this.Game).session.GetMessage();
+            NetMessage message = ((Hartacon)this.Game).session.GetMessage();
             if ((message != null) && (message.Length > 0))
             {
                 MessageType type = (MessageType)message.ReadInt32();
@@ -129,7 +129,7 @@ namespace PrineFen
                 Player newPlayer = new Player();
                 newPlayer.Id = playerId;
                 newPlayer.Username = username;
-                Steam.SetSteamAvatar(newPlayer, ((Jalvelio)Game).GraphicsDevice, Game);
+                Steam.SetSteamAvatar(newPlayer, ((Hartacon)Game).GraphicsDevice, Game);
                 this.room.Players.Add(newPlayer);
                 this.setupScene.RefreshPlayersWindow();
             }
@@ -269,74 +269,74 @@ namespace PrineFen
 
         private void SendJoinRoomReply(ulong playerId, int roomId, bool accepted)
         {
-            NetMessage message = Protocol.WriteJoinRoomReply(roomId, playerId, accepted, ((Jalvelio)this.Game).session.NewMessage());
-            ((Jalvelio)this.Game).session.SendMessage(message);
+            NetMessage message = Protocol.WriteJoinRoomReply(roomId, playerId, accepted, ((Hartacon)this.Game).session.NewMessage());
+            ((Hartacon)this.Game).session.SendMessage(message);
         }
 
         private void SendLeaveRoom()
         {
-            NetMessage message = Protocol.WriteLeaveRoom(this.room.Id, this.room.Host.Id, ((Jalvelio)this.Game).session.NewMessage());
-            ((Jalvelio)this.Game).session.SendMessage(message);
+            NetMessage message = Protocol.WriteLeaveRoom(this.room.Id, this.room.Host.Id, ((Hartacon)this.Game).session.NewMessage());
+            ((Hartacon)this.Game).session.SendMessage(message);
         }
 
         public void SendBattleResults(int type, List<List<ulong>> alliances, List<int> results)
         {
-            NetMessage message = Protocol.WriteBattleResults(type, alliances, results, ((Jalvelio)this.Game).session.NewMessage());
-            ((Jalvelio)this.Game).session.SendMessage(message);
+            NetMessage message = Protocol.WriteBattleResults(type, alliances, results, ((Hartacon)this.Game).session.NewMessage());
+            ((Hartacon)this.Game).session.SendMessage(message);
         }
 
         private void SendStatsRequest(ulong joiningPlayerId)
         {
             List<ulong> playerIds = new List<ulong>();
             playerIds.Add(joiningPlayerId);
-            NetMessage message = Protocol.WriteStatsRequest(playerIds, ((Jalvelio)this.Game).session.NewMessage());
-            ((Jalvelio)this.Game).session.SendMessage(message);
+            NetMessage message = Protocol.WriteStatsRequest(playerIds, ((Hartacon)this.Game).session.NewMessage());
+            ((Hartacon)this.Game).session.SendMessage(message);
         }
 
         private void SendSubmitPartyReply(ulong playerId, bool accepted)
         {
-            NetMessage message = ((Jalvelio)this.Game).session.NewMessage();
+            NetMessage message = ((Hartacon)this.Game).session.NewMessage();
             message.Write((int)MessageType.SubmitPartyReply);
             message.Write(playerId);
             message.Write(accepted);
-            ((Jalvelio)this.Game).session.SendMessage(message);
+            ((Hartacon)this.Game).session.SendMessage(message);
         }
 
         private void SendRetirePartyAck(ulong playerId)
         {
-            NetMessage message = ((Jalvelio)this.Game).session.NewMessage();
+            NetMessage message = ((Hartacon)this.Game).session.NewMessage();
             message.Write((int)MessageType.RetirePartyAck);
             message.Write(playerId);
-            ((Jalvelio)this.Game).session.SendMessage(message);
+            ((Hartacon)this.Game).session.SendMessage(message);
         }
 
         private void SendBattleSelectionChangeAck(ulong playerId)
         {
-            NetMessage message = ((Jalvelio)this.Game).session.NewMessage();
+            NetMessage message = ((Hartacon)this.Game).session.NewMessage();
             message.Write((int)MessageType.BattleSelectionChangeAck);
             message.Write(playerId);
-            ((Jalvelio)this.Game).session.SendMessage(message);
+            ((Hartacon)this.Game).session.SendMessage(message);
         }
 
         private void SendBattleCommandAck(ulong playerId)
         {
-            NetMessage message = ((Jalvelio)this.Game).session.NewMessage();
+            NetMessage message = ((Hartacon)this.Game).session.NewMessage();
             message.Write((int)MessageType.BattleCommandAck);
             message.Write(playerId);
-            ((Jalvelio)this.Game).session.SendMessage(message);
+            ((Hartacon)this.Game).session.SendMessage(message);
         }
 
         private void SendReadyStatusChangeAck(ulong playerId)
         {
-            NetMessage message = ((Jalvelio)this.Game).session.NewMessage();
+            NetMessage message = ((Hartacon)this.Game).session.NewMessage();
             message.Write((int)MessageType.ReadyStatusChangeAck);
             message.Write(playerId);
-            ((Jalvelio)this.Game).session.SendMessage(message);
+            ((Hartacon)this.Game).session.SendMessage(message);
         }
 
         public void SendRoomUpdate()
         {
-            NetMessage message = ((Jalvelio)this.Game).session.NewMessage();
+            NetMessage message = ((Hartacon)this.Game).session.NewMessage();
             message.Write((int)MessageType.RoomUpdate);
             this.setupScene.BattleOptions.Serialize(message);
             message.Write(this.room.Host.Ready);
@@ -369,41 +369,41 @@ namespace PrineFen
                 }
             }
 
-            ((Jalvelio)this.Game).session.SendMessage(message);
+            ((Hartacon)this.Game).session.SendMessage(message);
         }
 
         private void SendStartBattleIndication(int seed)
         {
-            NetMessage message = ((Jalvelio)this.Game).session.NewMessage();
+            NetMessage message = ((Hartacon)this.Game).session.NewMessage();
             message.Write((int)MessageType.StartBattleIndication);
             this.setupScene.BattleOptions.Serialize(message);
             message.Write(seed);
-            ((Jalvelio)this.Game).session.SendMessage(message);
+            ((Hartacon)this.Game).session.SendMessage(message);
         }
 
         public void SendBattleCommand(BattleAction action)
         {
-            NetMessage message = ((Jalvelio)this.Game).session.NewMessage();
+            NetMessage message = ((Hartacon)this.Game).session.NewMessage();
             message.Write((int)MessageType.BattleCommand);
             message.Write(this.room.Id);
             message.Write(this.player.Id);
             action.Serialize(message);
-            ((Jalvelio)this.Game).session.SendMessage(message);
+            ((Hartacon)this.Game).session.SendMessage(message);
         }
 
         private void ForwardBattleCommand(ulong playerId, BattleAction action)
         {
-            NetMessage message = ((Jalvelio)this.Game).session.NewMessage();
+            NetMessage message = ((Hartacon)this.Game).session.NewMessage();
             message.Write((int)MessageType.BattleCommand);
             message.Write(this.room.Id);
             message.Write(playerId);
             action.Serialize(message);
-            ((Jalvelio)this.Game).session.SendMessage(message);
+            ((Hartacon)this.Game).session.SendMessage(message);
         }
 
         public void SendPlayersLeftIndication()
         {
-            NetMessage message = ((Jalvelio)this.Game).session.NewMessage();
+            NetMessage message = ((Hartacon)this.Game).session.NewMessage();
             message.Write((int)MessageType.PlayersLeftIndication);
             message.Write(this.ghostPlayers.Count);
             foreach (Player p in this.ghostPlayers)
@@ -411,16 +411,16 @@ namespace PrineFen
                 message.Write(p.Id);
             }
 
-            ((Jalvelio)this.Game).session.SendMessage(message);
+            ((Hartacon)this.Game).session.SendMessage(message);
 
             this.ghostPlayers.Clear();
         }
 
         private void SendHostInSetupIndication()
         {
-            NetMessage message = ((Jalvelio)this.Game).session.NewMessage();
+            NetMessage message = ((Hartacon)this.Game).session.NewMessage();
             message.Write((int)MessageType.HostInSetupIndication);
-            ((Jalvelio)this.Game).session.SendMessage(message);
+            ((Hartacon)this.Game).session.SendMessage(message);
         }
 
         public Player GetPlayerById(ulong playerId)

@@ -340,12 +340,12 @@ namespace PrineFen
             if (subPhase == SubPhase.MapName)
             {
                 //マップ名のテクスチャ
-                mapNameTexture = new RenderTarget2D(Jalvelio.graphicsDeviceManager.GraphicsDevice, 400, 48);
-                mapNameSpriteBatch = new SpriteBatch(Jalvelio.graphicsDeviceManager.GraphicsDevice);
+                mapNameTexture = new RenderTarget2D(Hartacon.graphicsDeviceManager.GraphicsDevice, 400, 48);
+                mapNameSpriteBatch = new SpriteBatch(Hartacon.graphicsDeviceManager.GraphicsDevice);
                 //レンダーターゲットの割り当て先となるようにGraphicsDeviceを設定
-                Jalvelio.graphicsDeviceManager.GraphicsDevice.SetRenderTarget(mapNameTexture);
+                Hartacon.graphicsDeviceManager.GraphicsDevice.SetRenderTarget(mapNameTexture);
                 //GraphicsDeviceをクリア
-                Jalvelio.graphicsDeviceManager.GraphicsDevice.Clear(Color.Transparent);
+                Hartacon.graphicsDeviceManager.GraphicsDevice.Clear(Color.Transparent);
                 //テクスチャに描画
                 mapNameSpriteBatch.Begin(SpriteSortMode.FrontToBack, BlendState.AlphaBlend);
                 Utils.DrawTextBordered(mapNameSpriteBatch,
@@ -353,7 +353,7 @@ namespace PrineFen
                 mapNameSpriteBatch.Draw(pixel, new Rectangle(0, 45, 400, 3), new Rectangle(0, 0, 1, 1), Color.Black, 0, Vector2.Zero, SpriteEffects.None, 0.15f);
                 mapNameSpriteBatch.Draw(pixel, new Rectangle(1, 46, 398, 1), new Rectangle(0, 0, 1, 1), Color.White, 0, Vector2.Zero, SpriteEffects.None, 0.155f);
                 mapNameSpriteBatch.End();
-                Jalvelio.graphicsDeviceManager.GraphicsDevice.SetRenderTarget(null);
+                Hartacon.graphicsDeviceManager.GraphicsDevice.SetRenderTarget(null);
 
 
                 foreach (Alliance a in alliances)

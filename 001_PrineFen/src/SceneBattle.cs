@@ -62,27 +62,6 @@ namespace PrineFen
 
         public int turn;
 
-        public enum Phase
-        {
-            Phase0_BattleStart = 0,
-            Phase1_TurnBegin = 1,
-            Phase2_CharacterActiveSelection = 2,
-            Phase3_Command = 3,
-            Phase4_CommandActionsPerforming = 4,
-            Phase5_BattleEnd = 5,
-            Settings = 10,
-        };
-
-
-        public enum SubPhase
-        {
-            Idle,
-            AttackAreaSelection,
-            SkillAreaSelection,
-            Viewing,
-            CommandWaiting,
-            MoveTargetSelection,
-        };
         Phase phase, previousPhase;
         SubPhase subPhase, previousSubPhase;
         public bool tacticalView;
@@ -233,31 +212,31 @@ namespace PrineFen
                 // With mapId -1 a random default map is picked from index 1 to DefaultMapsCount()
                 // - 2. For example, with 10 default maps, rng.Next(8) gives 0..7, so the index is
                 // 1..8 and the first and last entries are never chosen.
-                mapId = options.mapId == -1 ? ((Jalvelio)Game).db.project.maps[1 + rng.Next(((Jalvelio)Game).db.DefaultMapsCount() - 2)].id : options.mapId;
+                mapId = options.mapId == -1 ? ((Hartacon)Game).db.project.maps[1 + rng.Next(((Hartacon)Game).db.DefaultMapsCount() - 2)].id : options.mapId;
             }
             else if (protocol is RoomClientProtocol)
             {
                 rng = new HTRandom(seed);
-                mapId = options.mapId == -1 ? ((Jalvelio)Game).db.project.maps[1 + rng.Next(((Jalvelio)Game).db.DefaultMapsCount() - 2)].id : options.mapId;
+                mapId = options.mapId == -1 ? ((Hartacon)Game).db.project.maps[1 + rng.Next(((Hartacon)Game).db.DefaultMapsCount() - 2)].id : options.mapId;
             }
             else
             {
                 seed = DateTime.Now.Millisecond;
                 rng = new HTRandom(seed);
-                mapId = options.mapId == -1 ? ((Jalvelio)Game).db.project.maps[1 + rng.Next(((Jalvelio)Game).db.DefaultMapsCount() - 2)].id : options.mapId;
+                mapId = options.mapId == -1 ? ((Hartacon)Game).db.project.maps[1 + rng.Next(((Hartacon)Game).db.DefaultMapsCount() - 2)].id : options.mapId;
             }
 
             // Map ids below 500 are looked up in the game database; any other id takes its map
             // data from battleOptions.mapData.
             if (mapId < 500)
             {
-                backgroundName = ((Jalvelio)Game).db.TilesetData(((Jalvelio)Game).db.MapData(mapId).tilesetId).name;
-                environmentSoundName = ((Jalvelio)Game).db.TilesetData(((Jalvelio)Game).db.MapData(mapId).tilesetId).name;
+                backgroundName = ((Hartacon)Game).db.TilesetData(((Hartacon)Game).db.MapData(mapId).tilesetId).name;
+                environmentSoundName = ((Hartacon)Game).db.TilesetData(((Hartacon)Game).db.MapData(mapId).tilesetId).name;
             }
             else
             {
-                backgroundName = ((Jalvelio)Game).db.TilesetData(battleOptions.mapData.tilesetId).name;
-                environmentSoundName = ((Jalvelio)Game).db.TilesetData(battleOptions.mapData.tilesetId).name;
+                backgroundName = ((Hartacon)Game).db.TilesetData(battleOptions.mapData.tilesetId).name;
+                environmentSoundName = ((Hartacon)Game).db.TilesetData(battleOptions.mapData.tilesetId).name;
             }
 
             // The tileset name must match a MusicType member exactly, or Enum.Parse throws and the
@@ -295,11 +274,11 @@ namespace PrineFen
             IsoMapEditor.Classes.MapData currentMap;
 
             if (mapId < 500)
-                currentMap = ((Jalvelio)Game).db.MapData(mapId);
+                currentMap = ((Hartacon)Game).db.MapData(mapId);
             else
                 currentMap = battleOptions.mapData;
             
-            map = new GameMap(Game, currentMap, ((Jalvelio)Game).db.TilesetData(currentMap.tilesetId), spriteBatch);
+            map = new GameMap(Game, currentMap, ((Hartacon)Game).db.TilesetData(currentMap.tilesetId), spriteBatch);
             map.camera.speed = CameraSpeed.Slow;
             map.camera.PointedLocation = new Point(map.GetTargetForCamera().X, (int)(-1.5 * map.GetTargetForCamera().Y));
             map.camera.TargetLocation = map.GetTargetForCamera();

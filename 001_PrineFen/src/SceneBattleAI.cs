@@ -33,7 +33,7 @@ namespace PrineFen
             {
                 //スキル行動なら
                 //メイン対象のスキルデータを取得
-                mainTargetSkillData = ((Jalvelio)Game).db.SkillData(aiAction.SkillId);
+                mainTargetSkillData = ((Hartacon)Game).db.SkillData(aiAction.SkillId);
 
                 //消費MPのマイナス加点
                 actionScore -= MpConsumptionFactor(battler, mainTargetSkillData.mpCost);

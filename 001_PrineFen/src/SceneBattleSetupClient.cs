@@ -126,7 +126,7 @@ namespace PrineFen
             Windows.Add(frameWindow);
             partySelectWindow = new WindowPartySelect(Game, 108, 300, WindowPartySelect.Mode.Selection);
             partySelectWindow.Initialize();
-            partySelectWindow.Parties = ((Jalvelio)Game).GetParties(this.battleOptions.battleType);
+            partySelectWindow.Parties = ((Hartacon)Game).GetParties(this.battleOptions.battleType);
             partySelectWindow.Visible = false;
             partySelectWindow.Z = OverOverlayZ;
             Windows.Add(partySelectWindow);
@@ -139,7 +139,7 @@ namespace PrineFen
             optionsWindow.Initialize();
             optionsWindow.split = 0.65;
             Windows.Add(optionsWindow);
-            mapWindow = new WindowMap(Game, 252, 120, 252, 144, ((Jalvelio)Game).db.MapPreview(battleOptions.mapId));
+            mapWindow = new WindowMap(Game, 252, 120, 252, 144, ((Hartacon)Game).db.MapPreview(battleOptions.mapId));
             mapWindow.Initialize();
             Windows.Add(mapWindow);
             messageWindow = new WindowMessage(Game, 0, 0, 300, 30, new List<string>() { "Waiting for host..." });
@@ -282,7 +282,7 @@ namespace PrineFen
             // is handed over as the parent so that BattleEnd comes back here.
             SceneBattle scene = new SceneBattle(Game, this,
                 allianceList, battleOptions, roomProtocol, -1, ref seed);
-            ((Jalvelio)Game).OpenScene(this, scene);
+            ((Hartacon)Game).OpenScene(this, scene);
             phase = Phase.Battle;
             // The menu music is stopped when the battle opens, and BattleEnd switches the music
             // type back to Menu.
@@ -410,7 +410,7 @@ namespace PrineFen
             // The cursor is moved past parties that have no characters or are already submitted.
             // It stops at the last index even when that party is unusable, which is why the A
             // handler checks the same conditions again.
-            while (partySelectWindow.Index < ((Jalvelio)Game).GetParties(this.battleOptions.battleType).Count - 1 &&
+            while (partySelectWindow.Index < ((Hartacon)Game).GetParties(this.battleOptions.battleType).Count - 1 &&
                 (partySelectWindow.Party.characters.Count == 0 || this.SelectedParties.Contains(partySelectWindow.Party)))
             {
                 partySelectWindow.Index++;
@@ -418,9 +418,9 @@ namespace PrineFen
             partySelectWindow.Active = true;
             // Parties already in a slot are disabled and all others re-enabled, because the
             // selection changes between openings.
-            for (int i = 0; i < ((Jalvelio)Game).GetParties(this.battleOptions.battleType).Count; i++)
+            for (int i = 0; i < ((Hartacon)Game).GetParties(this.battleOptions.battleType).Count; i++)
             {
-                if (this.SelectedParties.Contains(((Jalvelio)Game).GetParties(this.battleOptions.battleType)[i]))
+                if (this.SelectedParties.Contains(((Hartacon)Game).GetParties(this.battleOptions.battleType)[i]))
                 {
                     partySelectWindow.DisableItem(i);
                 }
@@ -577,15 +577,15 @@ namespace PrineFen
             // received mapData into a new 2048x1536 render target on every call.
             if (battleOptions.mapId < 500)
             {
-                mapWindow.Map = ((Jalvelio)Game).db.MapPreview(battleOptions.mapId);
+                mapWindow.Map = ((Hartacon)Game).db.MapPreview(battleOptions.mapId);
             }
             else
             {
                 SpriteBatch spriteBatch = (SpriteBatch)Game.Services.GetService(typeof(SpriteBatch));
-                GameMap m = new GameMap(Game, battleOptions.mapData, ((Jalvelio)Game).db.TilesetData(battleOptions.mapData.tilesetId), spriteBatch);
+                GameMap m = new GameMap(Game, battleOptions.mapData, ((Hartacon)Game).db.TilesetData(battleOptions.mapData.tilesetId), spriteBatch);
                 m.Initialize();
                 m.scene = this;
-                RenderTarget2D target = new RenderTarget2D(Jalvelio.graphicsDeviceManager.GraphicsDevice, 2048, 1536);
+                RenderTarget2D target = new RenderTarget2D(Hartacon.graphicsDeviceManager.GraphicsDevice, 2048, 1536);
                 m.GetMapPreview(gameTime, target);
                 mapWindow.Map = target;
             }

@@ -132,7 +132,7 @@ namespace PrineFen
             }
             Windows.Add(playersWindow);
 
-            if (((Jalvelio)Game).session != null)
+            if (((Hartacon)Game).session != null)
             {
                 roomProtocol = new RoomHostProtocol(Game, this, room, room.Host);
             }
@@ -170,8 +170,8 @@ namespace PrineFen
             random.name = "<random>";
             random.validated = true;
             maps.Add(random);
-            maps.AddRange(((Jalvelio)Game).db.project.maps);
-            maps.AddRange(((Jalvelio)Game).db.customMaps);
+            maps.AddRange(((Hartacon)Game).db.project.maps);
+            maps.AddRange(((Hartacon)Game).db.customMaps);
 
             mapSelectWindow.Maps = maps;
 
@@ -180,7 +180,7 @@ namespace PrineFen
 
             partySelectWindow = new WindowPartySelect(Game, 108, 300, WindowPartySelect.Mode.Selection);
             partySelectWindow.Initialize();
-            partySelectWindow.Parties = ((Jalvelio)Game).GetParties(battleOptions.battleType);
+            partySelectWindow.Parties = ((Hartacon)Game).GetParties(battleOptions.battleType);
             partySelectWindow.Center();
             partySelectWindow.LoadMidButton(Command.B, b);
             partySelectWindow.Visible = false;
@@ -198,7 +198,7 @@ namespace PrineFen
             Windows.Add(optionsWindow);
             
             mapWindow = new WindowMap(Game, 252, 120, 252, 144, 
-                ((Jalvelio)Game).db.MapPreview(battleOptions.mapId));
+                ((Hartacon)Game).db.MapPreview(battleOptions.mapId));
             mapWindow.Initialize();
             Windows.Add(mapWindow);            
 
@@ -210,13 +210,13 @@ namespace PrineFen
 
             StartPhaseCommand();
 
-            if (((Jalvelio)Game).gameOptions.displaySetupHelp)
+            if (((Hartacon)Game).gameOptions.displaySetupHelp)
             {
-                ((Jalvelio)Game).gameOptions.displaySetupHelp = false;
+                ((Hartacon)Game).gameOptions.displaySetupHelp = false;
 
                 OpenHelp();
 
-                ((Jalvelio)Game).RequestSave();
+                ((Hartacon)Game).RequestSave();
             }
         }
 
@@ -501,15 +501,15 @@ namespace PrineFen
 
             // Moves the cursor past empty or already chosen parties, stopping at the last entry
             // even if that one is unusable.
-            while (partySelectWindow.Index < ((Jalvelio)Game).GetParties(battleOptions.battleType).Count - 1 &&
+            while (partySelectWindow.Index < ((Hartacon)Game).GetParties(battleOptions.battleType).Count - 1 &&
                 (partySelectWindow.Party.characters.Count == 0 || SelectedParties.Contains(partySelectWindow.Party)))
             {
                 partySelectWindow.Index++;
             }
 
-            for (int i = 0; i < ((Jalvelio)Game).GetParties(battleOptions.battleType).Count; i++)
+            for (int i = 0; i < ((Hartacon)Game).GetParties(battleOptions.battleType).Count; i++)
             {
-                if (SelectedParties.Contains(((Jalvelio)Game).GetParties(battleOptions.battleType)[i]))
+                if (SelectedParties.Contains(((Hartacon)Game).GetParties(battleOptions.battleType)[i]))
                     partySelectWindow.DisableItem(i);
                 else
                     partySelectWindow.EnableItem(i);
@@ -588,10 +588,10 @@ namespace PrineFen
                 // lower ids and the random entry (-1) keep only the id.
                 if (battleOptions.mapId >= 500)
                 {
-                    battleOptions.mapData = ((Jalvelio)Game).db.MapData(mapSelectWindow.SelectedMap.id);
+                    battleOptions.mapData = ((Hartacon)Game).db.MapData(mapSelectWindow.SelectedMap.id);
                 }
                                 
-                mapWindow.Map = ((Jalvelio)Game).db.MapPreview(mapSelectWindow.SelectedMap.id);
+                mapWindow.Map = ((Hartacon)Game).db.MapPreview(mapSelectWindow.SelectedMap.id);
 
                 StartPhaseCommand();
 
@@ -829,7 +829,7 @@ namespace PrineFen
             if (Utils.IsOnline(battleOptions.battleType))
             {
                 SceneBattle scene = new SceneBattle(Game, this, teams, battleOptions, roomProtocol, -1, ref randomSeed);
-                ((Jalvelio)Game).OpenScene(this, scene);
+                ((Hartacon)Game).OpenScene(this, scene);
                 // The scene is opened before the protocol announces the battle, so clients receive
                 // a scene that already exists.
                 roomProtocol.StartBattle(scene, randomSeed);
@@ -838,7 +838,7 @@ namespace PrineFen
             {
                 SceneBattle scene = new SceneBattle(Game, this, teams, battleOptions, null, -1, ref randomSeed);
 
-                ((Jalvelio)Game).OpenScene(this, scene); 
+                ((Hartacon)Game).OpenScene(this, scene); 
             }
 
             phase = Phase.Battle;

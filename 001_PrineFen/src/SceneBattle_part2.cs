@@ -35,12 +35,12 @@ namespace PrineFen
                 {
                     Character target = targets[i];
                     Damage damage;
-                    if (activeBattler.action.Type == ActionType.Attack)
+                    if (activeBattler.action.Type == BattleActionType.Attack)
                         damage = target.AttackEffect(
                             activeBattler, activeBattler.MapPositionPoint, false, true);
                     else
                         damage = target.SkillEffect(
-                            activeBattler, ((Jalvelio)Game).db.SkillData(activeBattler.action.SkillId), targets.Count,
+                            activeBattler, ((Hartacon)Game).db.SkillData(activeBattler.action.SkillId), targets.Count,
                             activeBattler.MapPositionPoint, true);
                     damageWindows[i].RefreshData(target, damage);
                     damageWindows[i].Show();

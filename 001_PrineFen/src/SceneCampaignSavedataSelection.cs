@@ -45,7 +45,7 @@ namespace PrineFen
 		{
 			base.Initialize();
 
-			this.campaignSelectionWindow = new WindowCampaignSavedataSelect(this.Game, 320, 120, ((Jalvelio)this.Game).campaignsSavedataList);
+			this.campaignSelectionWindow = new WindowCampaignSavedataSelect(this.Game, 320, 120, ((Hartacon)this.Game).campaignsSavedataList);
 			this.campaignSelectionWindow.Initialize();
 			this.campaignSelectionWindow.HideCursor();
 			this.campaignSelectionWindow.HideIndicatorWhenNotActive();
@@ -86,7 +86,7 @@ namespace PrineFen
 					// In save modes the cursor starts on the slot that already holds this
 					// campaign; when there is none it stops at index Count, one past the last
 					// saved entry.
-					while (this.campaignSelectionWindow.Index < ((Jalvelio)this.Game).campaignsSavedataList.Count && this.campaignSelectionWindow.CampaignSavedata.campaignId != this.campaign.campaignId)
+					while (this.campaignSelectionWindow.Index < ((Hartacon)this.Game).campaignsSavedataList.Count && this.campaignSelectionWindow.CampaignSavedata.campaignId != this.campaign.campaignId)
 					{
 						this.campaignSelectionWindow.Index++;
 					}
@@ -119,14 +119,14 @@ namespace PrineFen
 					case Mode.Save:
 						// The save overwrites whatever entry the selected slot holds.
 						this.campaignSelectionWindow.CampaignSavedata = new CampaignSavedata(campaign);
-						((Jalvelio)this.Game).RequestSave();
+						((Hartacon)this.Game).RequestSave();
 						this.Exit();
 						break;
 
 					case Mode.SaveAndExit:
 						this.campaignSelectionWindow.CampaignSavedata = new CampaignSavedata(campaign);
-						((Jalvelio)this.Game).RequestSave();
-						((Jalvelio)this.Game).CloseParentScene();
+						((Hartacon)this.Game).RequestSave();
+						((Hartacon)this.Game).CloseParentScene();
 						this.Exit();
 						break;
 
@@ -138,12 +138,12 @@ namespace PrineFen
 							this.campaign = new Campaign(this.Game, this.campaignSelectionWindow.CampaignSavedata);
 							this.campaign.LoadContent(this.Game, this.Game.Content);
 							SceneCampaign sceneCampaign = new SceneCampaign(this.Game, campaign);
-							((Jalvelio)this.Game).SwitchScene(this, sceneCampaign);
+							((Hartacon)this.Game).SwitchScene(this, sceneCampaign);
 						}
 						else
 						{
 							SceneCampaignSetup sceneCampaignSetup = new SceneCampaignSetup(this.Game);
-							((Jalvelio)this.Game).OpenScene(this, sceneCampaignSetup);
+							((Hartacon)this.Game).OpenScene(this, sceneCampaignSetup);
 						}
 						break;
 				}
@@ -177,11 +177,11 @@ namespace PrineFen
 				// Index 0 is "Yes"; any other choice returns without deleting.
 				if (this.deleteCampaignConfirmWindow.Index == 0)
 				{
-					((Jalvelio)this.Game).campaignsSavedataList.Remove(this.campaignSelectionWindow.CampaignSavedata);
-					((Jalvelio)this.Game).RequestSave();
+					((Hartacon)this.Game).campaignsSavedataList.Remove(this.campaignSelectionWindow.CampaignSavedata);
+					((Hartacon)this.Game).RequestSave();
 					// The same list is given to the window again after the removal so that it
 					// updates what it shows.
-					this.campaignSelectionWindow.CampaignsSavedataList = ((Jalvelio)this.Game).campaignsSavedataList;
+					this.campaignSelectionWindow.CampaignsSavedataList = ((Hartacon)this.Game).campaignsSavedataList;
 				}
 				this.deleteCampaignConfirmWindow.Visible = false;
 				this.deleteCampaignConfirmWindow.Active = false;

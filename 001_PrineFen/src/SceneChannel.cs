@@ -103,9 +103,9 @@ namespace PrineFen
 			messageWindow.Z = OverOverlayZ;
 			Windows.Add(messageWindow);
 
-			((Jalvelio)Game).RefreshCampaigns();
+			((Hartacon)Game).RefreshCampaigns();
 
-			if (((Jalvelio)Game).session.state == SessionState.Joined)
+			if (((Hartacon)Game).session.state == SessionState.Joined)
 			{
 				StartPhaseLobby();
 			}
@@ -121,7 +121,7 @@ namespace PrineFen
 		/// </summary>
 		void CheckServerMessage()
 		{
-			NetMessage nm = ((Jalvelio)Game).session.GetMessage();
+			NetMessage nm = ((Hartacon)Game).session.GetMessage();
 			if (nm != null && nm.Length > 0)
 			{
 				MessageType messageType = (MessageType)nm.ReadInt32();
@@ -153,8 +153,8 @@ namespace PrineFen
 						{
 							playerIds.Add(lobbyRoom.Host.Id);
 						}
-						NetMessage sm = Protocol.WriteStatsRequest(playerIds, ((Jalvelio)Game).session.NewMessage());
-						((Jalvelio)Game).session.SendMessage(sm);
+						NetMessage sm = Protocol.WriteStatsRequest(playerIds, ((Hartacon)Game).session.NewMessage());
+						((Hartacon)Game).session.SendMessage(sm);
 						break;
 
 					case MessageType.STATS_UPDATE:
@@ -164,9 +164,9 @@ namespace PrineFen
 						// once, so every list is checked rather than stopping at the first match.
 						foreach (Ranking ranking in statsRankings)
 						{
-							if (((Jalvelio)Game).player.Id == ranking.player.Id)
+							if (((Hartacon)Game).player.Id == ranking.player.Id)
 							{
-								((Jalvelio)Game).player.Ranking = ranking;
+								((Hartacon)Game).player.Ranking = ranking;
 							}
 							foreach (Player player in players)
 							{
@@ -243,13 +243,13 @@ namespace PrineFen
 							// player.
 							if (room.Id == requestRoomId)
 							{
-								NetMessage replyYes = Protocol.WriteJoinRoomReply(room.Id, requestPlayerId, true, ((Jalvelio)Game).session.NewMessage());
-								((Jalvelio)Game).session.SendMessage(replyYes);
+								NetMessage replyYes = Protocol.WriteJoinRoomReply(room.Id, requestPlayerId, true, ((Hartacon)Game).session.NewMessage());
+								((Hartacon)Game).session.SendMessage(replyYes);
 							}
 							else
 							{
-								NetMessage replyNo = Protocol.WriteJoinRoomReply(room.Id, requestPlayerId, false, ((Jalvelio)Game).session.NewMessage());
-								((Jalvelio)Game).session.SendMessage(replyNo);
+								NetMessage replyNo = Protocol.WriteJoinRoomReply(room.Id, requestPlayerId, false, ((Hartacon)Game).session.NewMessage());
+								((Hartacon)Game).session.SendMessage(replyNo);
 							}
 						}
 						break;
@@ -393,7 +393,7 @@ namespace PrineFen
 			if (waitCount == 0)
 			{
 				SceneSteamLogin sceneSteamLogin = new SceneSteamLogin(Game, this);
-				((Jalvelio)Game).OpenScene(this, sceneSteamLogin);
+				((Hartacon)Game).OpenScene(this, sceneSteamLogin);
 			}
 		}
 
@@ -417,8 +417,8 @@ namespace PrineFen
 		void StartPhaseLobby()
 		{
 			phase = Phase.Lobby;
-			NetMessage em = Protocol.WriteEnterLobby(((Jalvelio)Game).session.NewMessage());
-			((Jalvelio)Game).session.SendMessage(em);
+			NetMessage em = Protocol.WriteEnterLobby(((Hartacon)Game).session.NewMessage());
+			((Hartacon)Game).session.SendMessage(em);
 			lobbyCommandWindow.Show();
 			lobbyCommandWindow.Active = true;
 			roomsWindow.Show();
@@ -487,8 +487,8 @@ namespace PrineFen
 
 		void LeaveLobby()
 		{
-			NetMessage em = Protocol.WriteLeaveLobby(((Jalvelio)Game).session.NewMessage());
-			((Jalvelio)Game).session.SendMessage(em);
+			NetMessage em = Protocol.WriteLeaveLobby(((Hartacon)Game).session.NewMessage());
+			((Hartacon)Game).session.SendMessage(em);
 		}
 
 		void StartPhaseTypeSelection()
@@ -554,8 +554,8 @@ namespace PrineFen
 		void StartPhaseJoiningRoom()
 		{
 			roomsWindow.Active = false;
-			NetMessage em = Protocol.WriteJoinRoomRequest(room.Id, ((Jalvelio)Game).player.Id, ((Jalvelio)Game).player.Username, ((Jalvelio)Game).session.NewMessage());
-			((Jalvelio)Game).session.SendMessage(em);
+			NetMessage em = Protocol.WriteJoinRoomRequest(room.Id, ((Hartacon)Game).player.Id, ((Hartacon)Game).player.Username, ((Hartacon)Game).session.NewMessage());
+			((Hartacon)Game).session.SendMessage(em);
 			phase = Phase.JoiningRoom;
 			ClearCommandHelp();
 			CommandHelpListAdd(new CommandHelp(b, "Quit", Command.B));
@@ -566,8 +566,8 @@ namespace PrineFen
 		{
 			if (Input.Trigger(Command.B) || this.Click(Command.B))
 			{
-				NetMessage em = Protocol.WriteLeaveRoom(room.Id, ((Jalvelio)Game).player.Id, ((Jalvelio)Game).session.NewMessage());
-				((Jalvelio)Game).session.SendMessage(em);
+				NetMessage em = Protocol.WriteLeaveRoom(room.Id, ((Hartacon)Game).player.Id, ((Hartacon)Game).session.NewMessage());
+				((Hartacon)Game).session.SendMessage(em);
 				HideMessageWindow();
 				StartPhaseLobby();
 			}
@@ -575,8 +575,8 @@ namespace PrineFen
 
 		void StartPhaseCreatingRoom()
 		{
-			NetMessage em = Protocol.WriteCreateRoomRequest(room.Type, ((Jalvelio)Game).session.NewMessage());
-			((Jalvelio)Game).session.SendMessage(em);
+			NetMessage em = Protocol.WriteCreateRoomRequest(room.Type, ((Hartacon)Game).session.NewMessage());
+			((Hartacon)Game).session.SendMessage(em);
 			phase = Phase.CreatingRoom;
 			ClearCommandHelp();
 			CommandHelpListAdd(new CommandHelp(b, "Quit", Command.B));
@@ -587,8 +587,8 @@ namespace PrineFen
 			if (Input.Trigger(Command.B) || this.Click(Command.B))
 			{
 				// -1 is sent because no room id has been assigned before the server replies.
-				NetMessage em = Protocol.WriteLeaveRoom(-1, ((Jalvelio)Game).player.Id, ((Jalvelio)Game).session.NewMessage());
-				((Jalvelio)Game).session.SendMessage(em);
+				NetMessage em = Protocol.WriteLeaveRoom(-1, ((Hartacon)Game).player.Id, ((Hartacon)Game).session.NewMessage());
+				((Hartacon)Game).session.SendMessage(em);
 				StartPhaseLobby();
 			}
 		}
@@ -598,18 +598,18 @@ namespace PrineFen
 			phase = Phase.Hosting;
 			// The local player becomes host and the player list is emptied before the setup scene
 			// fills it.
-			room.Host = ((Jalvelio)Game).player;
+			room.Host = ((Hartacon)Game).player;
 			room.Players.Clear();
 			SceneBattleSetupHost sceneSetup = new SceneBattleSetupHost(Game, this, (GameMode)room.Type, room);
-			((Jalvelio)Game).OpenScene(this, sceneSetup);
+			((Hartacon)Game).OpenScene(this, sceneSetup);
 		}
 
 		void StartPhaseInRoom()
 		{
 			phase = Phase.InRoom;
 			room.Players.Clear();
-			SceneBattleSetupClient sceneSetup = new SceneBattleSetupClient(Game, this, (GameMode)room.Type, room, ((Jalvelio)Game).player);
-			((Jalvelio)Game).OpenScene(this, sceneSetup);
+			SceneBattleSetupClient sceneSetup = new SceneBattleSetupClient(Game, this, (GameMode)room.Type, room, ((Hartacon)Game).player);
+			((Hartacon)Game).OpenScene(this, sceneSetup);
 		}
 
 		void StartPhaseRankings()
@@ -636,8 +636,8 @@ namespace PrineFen
 			subPhase = SubPhase.Waiting;
 			// The server is asked for rankings starting at rankingsOffset, which counts entries,
 			// not pages.
-			NetMessage em = Protocol.WriteRankingsRequest(rankingsOffset, ((Jalvelio)Game).session.NewMessage());
-			((Jalvelio)Game).session.SendMessage(em);
+			NetMessage em = Protocol.WriteRankingsRequest(rankingsOffset, ((Hartacon)Game).session.NewMessage());
+			((Hartacon)Game).session.SendMessage(em);
 			ClearCommandHelp();
 			CommandHelpListAdd(new CommandHelp(b, "Quit", Command.B));
 			ShowMessageWindow(new List<string>() { "Waiting for server..." });
@@ -708,8 +708,8 @@ namespace PrineFen
 		void StartSubPhaseMyStatsWaiting()
 		{
 			subPhase = SubPhase.Waiting;
-			NetMessage em = Protocol.WriteStatsRequest(new List<ulong>() { ((Jalvelio)Game).player.Id }, ((Jalvelio)Game).session.NewMessage());
-			((Jalvelio)Game).session.SendMessage(em);
+			NetMessage em = Protocol.WriteStatsRequest(new List<ulong>() { ((Hartacon)Game).player.Id }, ((Hartacon)Game).session.NewMessage());
+			((Hartacon)Game).session.SendMessage(em);
 			ClearCommandHelp();
 			CommandHelpListAdd(new CommandHelp(b, "Quit", Command.B));
 			// Nothing in this screen moves to StartSubPhaseMyStatsReady, so this wait only ends on
@@ -742,8 +742,8 @@ namespace PrineFen
 		void StartPhaseExit()
 		{
 			ShowMessageWindow(new List<string>() { "Exiting..." });
-			((Jalvelio)Game).SaveCampaigns();
-			((Jalvelio)Game).RequestSave();
+			((Hartacon)Game).SaveCampaigns();
+			((Hartacon)Game).RequestSave();
 			phase = Phase.Exit;
 			// One second lets "Exiting..." show before the scene closes.
 			waitCount = 1000;
@@ -763,7 +763,7 @@ namespace PrineFen
 		/// </summary>
 		public void BackFromRoom()
 		{
-			if (((Jalvelio)Game).session.state == SessionState.Joined)
+			if (((Hartacon)Game).session.state == SessionState.Joined)
 			{
 				StartPhaseLobby();
 			}

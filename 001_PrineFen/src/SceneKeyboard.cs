@@ -34,7 +34,7 @@ namespace PrineFen
 			base.Initialize();
 
 			List<string> commands = new List<string>();
-			foreach (Option option in ((Jalvelio)Game).gameOptions.options)
+			foreach (Option option in ((Hartacon)Game).gameOptions.options)
 			{
 				commands.Add(option.name);
 			}
@@ -63,7 +63,7 @@ namespace PrineFen
 				Input.commandKeys[(int)Command.Up],		Input.commandKeys[(int)Command.Select],
 				Input.commandKeys[(int)Command.Right],	Input.commandKeys[(int)Command.Summary],
 				Input.commandKeys[(int)Command.Down],	Input.commandKeys[(int)Command.Tent],
-				Input.commandKeys[(int)Command.Left],	Input.commandKeys[(int)Command.Start],
+				Input.commandKeys[(int)Command.Left],	Input.commandKeys[(int)Command.Y],
 				Input.commandKeys[(int)Command.Cancel],	Input.commandKeys[(int)Command.Camera],
 				Input.commandKeys[(int)Command.Zoom],	Input.commandKeys[(int)Command.Rotate],
 				Input.commandKeys[(int)Command.Audit],	Input.commandKeys[(int)Command.Shop],
@@ -108,7 +108,7 @@ namespace PrineFen
 			if (Input.Trigger(Command.B) || Click(Command.B))
 			{
 				Exit();
-				((Jalvelio)Game).RequestSave();
+				((Hartacon)Game).RequestSave();
 				return;
 			}
 
@@ -144,7 +144,7 @@ namespace PrineFen
 				Input.commandKeys[(int)Command.Select] = keysWindow.keys[1];
 				Input.commandKeys[(int)Command.Summary] = keysWindow.keys[3];
 				Input.commandKeys[(int)Command.Tent] = keysWindow.keys[5];
-				Input.commandKeys[(int)Command.Start] = keysWindow.keys[7];
+				Input.commandKeys[(int)Command.Y] = keysWindow.keys[7];
 				Input.commandKeys[(int)Command.Cancel] = keysWindow.keys[8];
 				Input.commandKeys[(int)Command.Zoom] = keysWindow.keys[10];
 				Input.commandKeys[(int)Command.Audit] = keysWindow.keys[12];
@@ -156,9 +156,9 @@ namespace PrineFen
 				Input.commandKeys[(int)Command.Fullscreen] = keysWindow.keys[16];
 				Exit();
 
-				((Jalvelio)Game).gameOptions.keys = new List<Keys>(Input.commandKeys);
+				((Hartacon)Game).gameOptions.keys = new List<Keys>(Input.commandKeys);
 
-				((Jalvelio)Game).RequestSave();
+				((Hartacon)Game).RequestSave();
 				return;
 			}
 

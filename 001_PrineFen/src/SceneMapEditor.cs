@@ -204,7 +204,7 @@ namespace PrineFen
 
             List<string> tilesetStrings = new List<string>();
             foreach (TilesetData tilesetData in
-                ((Jalvelio)Game).db.tilesets)
+                ((Hartacon)Game).db.tilesets)
             {
                 tilesetStrings.Add(tilesetData.name);
             }
@@ -300,7 +300,7 @@ namespace PrineFen
         private void CheckServerMessage(GameTime gameTime)
         {
             //check for incoming network messages
-            NetMessage message = ((Jalvelio) Game).session.GetMessage();
+            NetMessage message = ((Hartacon) Game).session.GetMessage();
             if (message != null && message.Length > 0)
             {
                 MessageType id = (MessageType) message.ReadInt32();
@@ -328,30 +328,30 @@ namespace PrineFen
                             // Each map is rebuilt and validated only to render its preview. The
                             // GameMap is not added to Components.
                             GameMap gampTest = new GameMap(Game, mapData,
-                                ((Jalvelio)Game).db.TilesetData(mapData.tilesetId), spriteBatch);
+                                ((Hartacon)Game).db.TilesetData(mapData.tilesetId), spriteBatch);
                             gampTest.Initialize();
                             gampTest.Validate();
                             // The full-size preview is rendered into a 2048x1536 target and then
                             // scaled to a quarter of the map's bounding box. For example, an
                             // 800x600 bounding box gives a 200x150 preview.
-                            RenderTarget2D renderTarget = new RenderTarget2D(Jalvelio.graphicsDeviceManager.GraphicsDevice,
+                            RenderTarget2D renderTarget = new RenderTarget2D(Hartacon.graphicsDeviceManager.GraphicsDevice,
                                 2048, 1536);
                             gampTest.GetMapPreview(gameTime, renderTarget);
 
-                            RenderTarget2D renderFinal = new RenderTarget2D(Jalvelio.
+                            RenderTarget2D renderFinal = new RenderTarget2D(Hartacon.
                                 graphicsDeviceManager.GraphicsDevice, GameMap.BoundingBox(mapData).Width / 4,
                                 GameMap.BoundingBox(mapData).Height / 4);
                             // Drawing into renderFinal needs its own Begin/End pair. Resetting the
                             // target to null afterwards sends later drawing back to the back
                             // buffer.
-                            Jalvelio.graphicsDeviceManager.GraphicsDevice.SetRenderTarget(renderFinal);
-                            Jalvelio.graphicsDeviceManager.GraphicsDevice.Clear(Color.Transparent);
+                            Hartacon.graphicsDeviceManager.GraphicsDevice.SetRenderTarget(renderFinal);
+                            Hartacon.graphicsDeviceManager.GraphicsDevice.Clear(Color.Transparent);
                             spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.AlphaBlend);
                             spriteBatch.Draw(renderTarget, renderFinal.Bounds, renderTarget.Bounds,
                                 Color.White);
                             spriteBatch.End();
-                            Jalvelio.graphicsDeviceManager.GraphicsDevice.SetRenderTarget(null);
-                            ((Jalvelio)Game).db.AddMapPreview(mapData.id, renderFinal);
+                            Hartacon.graphicsDeviceManager.GraphicsDevice.SetRenderTarget(null);
+                            ((Hartacon)Game).db.AddMapPreview(mapData.id, renderFinal);
                         }
 
                         StartPhaseOnlineMapSelection();
@@ -558,7 +558,7 @@ namespace PrineFen
         /// </summary>
         private void RefreshCommands()
         {
-            if (((Jalvelio)Game).db.customMaps.Count > 0)
+            if (((Hartacon)Game).db.customMaps.Count > 0)
             {
                 commandWindow.EnableItem(2);
             }
@@ -578,7 +578,7 @@ namespace PrineFen
             mapSelectWindow.MapType = MapType.Local;
             // Local maps are shown straight from db.customMaps, so adds and removes there appear
             // after the next refresh.
-            mapSelectWindow.Maps = ((Jalvelio)Game).db.customMaps;
+            mapSelectWindow.Maps = ((Hartacon)Game).db.customMaps;
             mapSelectWindow.Show();
             mapSelectWindow.Active = true;
             commandWindow.Show();
@@ -673,7 +673,7 @@ namespace PrineFen
                             LoadMap(mapData);
 
                             mapSelectWindow.MapType = MapType.Local;
-                            mapSelectWindow.Maps = ((Jalvelio)Game).db.customMaps;
+                            mapSelectWindow.Maps = ((Hartacon)Game).db.customMaps;
                             mapSelectWindow.Last();
                             StartPhaseTileSelection();
                             break;
@@ -779,7 +779,7 @@ namespace PrineFen
                     keyboardWindow.Active = false;
                     keyboardWindow.Hide();
 
-                    ((Jalvelio)Game).RequestSave();
+                    ((Hartacon)Game).RequestSave();
                     HideOverlay();
                     mapSelectWindow.Refresh();
                     StartPhaseLocalMapSelection();
@@ -805,7 +805,7 @@ namespace PrineFen
 
             // Without a connection, this phase is remembered and LoginResult calls this method
             // again after a successful login.
-            if (((Jalvelio)Game).session.state !=
+            if (((Hartacon)Game).session.state !=
                 BelveVik.SessionState.Connected)
             {
                 previousPhase = phase;
@@ -830,8 +830,8 @@ namespace PrineFen
 
             NetMessage message = Protocol.WriteUploadMapRequest(
                 mapSelectWindow.SelectedMap, minGridSize,
-                ((Jalvelio)Game).session.NewMessage());
-            ((Jalvelio)Game).session.SendMessage(message);
+                ((Hartacon)Game).session.NewMessage());
+            ((Hartacon)Game).session.SendMessage(message);
 
             ClearCommandHelp();
             messageWindow.Text = new List<string>(new string[] {
@@ -864,7 +864,7 @@ namespace PrineFen
             commandWindow.Show();
             mapSelectWindow.MapType = MapType.Campaign;
             // Campaign maps come from the project data and only allow View and Clone.
-            mapSelectWindow.Maps = ((Jalvelio)Game).db.project.maps;
+            mapSelectWindow.Maps = ((Hartacon)Game).db.project.maps;
             mapSelectWindow.Show();
             mapSelectWindow.Active = true;
             ResetCommandHelp();
@@ -939,7 +939,7 @@ namespace PrineFen
                             LoadMap(mapData);
 
                             mapSelectWindow.MapType = MapType.Local;
-                            mapSelectWindow.Maps = ((Jalvelio)Game).db.customMaps;
+                            mapSelectWindow.Maps = ((Hartacon)Game).db.customMaps;
                             mapSelectWindow.Last();
                             StartPhaseTileSelection();
                             break;
@@ -981,7 +981,7 @@ namespace PrineFen
             {
                 SceneSteamLogin sceneSteamLogin =
                     new SceneSteamLogin(Game, this);
-                ((Jalvelio)Game).OpenScene(this,
+                ((Hartacon)Game).OpenScene(this,
                     sceneSteamLogin);
             }
         }
@@ -1046,7 +1046,7 @@ namespace PrineFen
         {
             phase = Phase.OnlineMapRequest;
 
-            if (((Jalvelio)Game).session.state !=
+            if (((Hartacon)Game).session.state !=
                 BelveVik.SessionState.Connected)
             {
                 previousPhase = phase;
@@ -1062,15 +1062,15 @@ namespace PrineFen
                     // All filters are off, with sort index 1 ("Most Popular" in the search
                     // options).
                     NetMessage message = Protocol.WriteMapsDataUpdateRequest(0,
-                        "", 0, "", 0, 1, onlineMapsPage, ((Jalvelio)Game).session.NewMessage());
-                    ((Jalvelio)Game).session.SendMessage(message);
+                        "", 0, "", 0, 1, onlineMapsPage, ((Hartacon)Game).session.NewMessage());
+                    ((Hartacon)Game).session.SendMessage(message);
                     break;
                 case "My Channel":
                     // Filters on the player's own user name with sort index 0 ("Newest").
                     NetMessage message2 = Protocol.WriteMapsDataUpdateRequest(0,
-                        "", 1, ((Jalvelio)Game).player.Username, 0, 0,
-                        onlineMapsPage, ((Jalvelio)Game).session.NewMessage());
-                    ((Jalvelio)Game).session.SendMessage(message2);
+                        "", 1, ((Hartacon)Game).player.Username, 0, 0,
+                        onlineMapsPage, ((Hartacon)Game).session.NewMessage());
+                    ((Hartacon)Game).session.SendMessage(message2);
                     break;
                 case "Search":
                     NetMessage message3 = Protocol.WriteMapsDataUpdateRequest(
@@ -1080,8 +1080,8 @@ namespace PrineFen
                         searchOptions[3].stringValue,
                         searchOptions[4].value,
                         searchOptions[5].value,
-                        onlineMapsPage, ((Jalvelio)Game).session.NewMessage());
-                    ((Jalvelio)Game).session.SendMessage(message3);
+                        onlineMapsPage, ((Hartacon)Game).session.NewMessage());
+                    ((Hartacon)Game).session.SendMessage(message3);
                     break;
             }
 
@@ -1186,7 +1186,7 @@ namespace PrineFen
             {
                 // Delete (3) is enabled only for maps whose authorId matches the logged-in player.
                 if (mapSelectWindow.SelectedMap.authorId ==
-                    ((Jalvelio)Game).player.Id)
+                    ((Hartacon)Game).player.Id)
                 {
                     mapCommandWindow.EnableItem(3);
                 }
@@ -1285,7 +1285,7 @@ namespace PrineFen
                 Steamworks.SteamUserStats.StoreStats();
 
                 mapSelectWindow.MapType = MapType.Local;
-                mapSelectWindow.Maps = ((Jalvelio)Game).db.customMaps;
+                mapSelectWindow.Maps = ((Hartacon)Game).db.customMaps;
                 // NewMap appends to customMaps, so Last() selects the new map.
                 // StartPhaseTileSelection opens the editor on it.
                 mapSelectWindow.Last();
@@ -1742,11 +1742,11 @@ namespace PrineFen
                     switch (previousPhase)
                     {
                         case Phase.LocalMapCommand:
-                            ((Jalvelio)Game).db.RemoveCustomMap(
+                            ((Hartacon)Game).db.RemoveCustomMap(
                                 mapSelectWindow.SelectedMap.id);
 
                             mapSelectWindow.MapType = MapType.Local;
-                            mapSelectWindow.Maps = ((Jalvelio)Game).db.customMaps;
+                            mapSelectWindow.Maps = ((Hartacon)Game).db.customMaps;
 
                             RefreshCommands();
 
@@ -1756,7 +1756,7 @@ namespace PrineFen
 
                             // With no custom maps left, the empty local list is skipped and the
                             // main menu opens.
-                            if (((Jalvelio)Game).db.customMaps.Count > 0)
+                            if (((Hartacon)Game).db.customMaps.Count > 0)
                             {
                                 StartPhaseLocalMapSelection();
                             }
@@ -1805,7 +1805,7 @@ namespace PrineFen
         {
             phase = Phase.OnlineMapDelete;
 
-            if (((Jalvelio)Game).session.state !=
+            if (((Hartacon)Game).session.state !=
                 BelveVik.SessionState.Connected)
             {
                 previousPhase = phase;
@@ -1817,8 +1817,8 @@ namespace PrineFen
                 BelveVik.Protocol.
                 WriteDeleteMapNotification(
                     mapSelectWindow.SelectedMap.id,
-                    ((Jalvelio)Game).session.NewMessage());
-            ((Jalvelio)Game).session.SendMessage(message);
+                    ((Hartacon)Game).session.NewMessage());
+            ((Hartacon)Game).session.SendMessage(message);
 
             ShowPopupMessage(new List<string>(new string[]{
                 "Map deleted."}));
@@ -1834,7 +1834,7 @@ namespace PrineFen
         {
             phase = Phase.OnlineMapDownload;
 
-            if (((Jalvelio)Game).session.state !=
+            if (((Hartacon)Game).session.state !=
                 BelveVik.SessionState.Connected)
             {
                 previousPhase = phase;
@@ -1844,10 +1844,10 @@ namespace PrineFen
 
             NetMessage message = Protocol.WriteDownloadMapNotification(
                 mapSelectWindow.SelectedMap.id,
-                ((Jalvelio)Game).session.NewMessage());
-            ((Jalvelio)Game).session.SendMessage(message);
+                ((Hartacon)Game).session.NewMessage());
+            ((Hartacon)Game).session.SendMessage(message);
 
-            ((Jalvelio)Game).db.customMaps.Add(mapSelectWindow.SelectedMap);
+            ((Hartacon)Game).db.customMaps.Add(mapSelectWindow.SelectedMap);
 
             ShowPopupMessage(new List<string>(new string[]{
                 "Map added."}));
@@ -2015,7 +2015,7 @@ namespace PrineFen
         {
             // pick best available id for new map
             int mapId = 500;
-            foreach (MapData mapData in ((Jalvelio)Game).db.customMaps)
+            foreach (MapData mapData in ((Hartacon)Game).db.customMaps)
             {
                 if (!mapData.network)
                 {
@@ -2028,9 +2028,9 @@ namespace PrineFen
             MapData newMapData = CreateNewMapData(mapId, "Custom map",
                 mapOptions[(int)MapOptionsEnum.Width].value,
                 mapOptions[(int)MapOptionsEnum.Height].value,
-                ((Jalvelio)Game).db.tilesets[
+                ((Hartacon)Game).db.tilesets[
                 mapOptions[(int)MapOptionsEnum.Tileset].value].id);
-            ((Jalvelio)Game).db.customMaps.Add(newMapData);
+            ((Hartacon)Game).db.customMaps.Add(newMapData);
 
             return newMapData;
         }
@@ -2043,7 +2043,7 @@ namespace PrineFen
         {
             // pick best available id for new map
             int mapId = 500;
-            foreach (MapData mapData in ((Jalvelio)Game).db.customMaps)
+            foreach (MapData mapData in ((Hartacon)Game).db.customMaps)
             {
                 mapId = Math.Max(mapId, mapData.id + 1);
             }
@@ -2086,7 +2086,7 @@ namespace PrineFen
             // are identical.
             destinationMap.validated = sourceMap.validated;
 
-            ((Jalvelio)Game).db.customMaps.Add(destinationMap);
+            ((Hartacon)Game).db.customMaps.Add(destinationMap);
 
             return destinationMap;
         }
@@ -2100,7 +2100,7 @@ namespace PrineFen
             // editing, and starts the cursor at the centre. For example, a 12x12 map starts at (6,
             // 6).
             currentMapId = mapData.id;
-            currentTileset = ((Jalvelio)Game).db.TilesetData(mapData.tilesetId);
+            currentTileset = ((Hartacon)Game).db.TilesetData(mapData.tilesetId);
             currentMap = new GameMap(Game, mapData,
                 currentTileset, spriteBatch);
             currentMap.Initialize();
@@ -2119,31 +2119,31 @@ namespace PrineFen
             // The edited map is written back into the database before the editing markers are
             // cleared.
             MapData newData = currentMap.UpdateMapData();
-            ((Jalvelio)Game).db.UpdateCustomMap(newData);
+            ((Hartacon)Game).db.UpdateCustomMap(newData);
 
             currentMap.ClearSpawnPositionIndicators();
             currentMap.ClearUnpassablePositionIndicators();
             currentMap.scene = null;
 
             // Store map preview
-            RenderTarget2D renderTarget = new RenderTarget2D(Jalvelio.
+            RenderTarget2D renderTarget = new RenderTarget2D(Hartacon.
                 graphicsDeviceManager.GraphicsDevice, 2048, 1536);
             currentMap.GetMapPreview(gameTime, renderTarget);
 
-            RenderTarget2D renderFinal = new RenderTarget2D(Jalvelio.
+            RenderTarget2D renderFinal = new RenderTarget2D(Hartacon.
                 graphicsDeviceManager.GraphicsDevice,
                 GameMap.BoundingBox(newData).Width / 4,
                 GameMap.BoundingBox(newData).Height / 4);
-            Jalvelio.graphicsDeviceManager.GraphicsDevice.SetRenderTarget(
+            Hartacon.graphicsDeviceManager.GraphicsDevice.SetRenderTarget(
                 renderFinal);
-            Jalvelio.graphicsDeviceManager.GraphicsDevice.Clear(
+            Hartacon.graphicsDeviceManager.GraphicsDevice.Clear(
                 Color.Transparent);
             spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.AlphaBlend);
             spriteBatch.Draw(renderTarget, renderFinal.Bounds, renderTarget.Bounds,
                 Color.White);
             spriteBatch.End();
-            Jalvelio.graphicsDeviceManager.GraphicsDevice.SetRenderTarget(null);
-            ((Jalvelio)Game).db.AddMapPreview(currentMapId,
+            Hartacon.graphicsDeviceManager.GraphicsDevice.SetRenderTarget(null);
+            ((Hartacon)Game).db.AddMapPreview(currentMapId,
                 renderFinal);
 
             // The map is removed from Components only after its preview is taken.
@@ -2156,9 +2156,9 @@ namespace PrineFen
             MapData mapData = new MapData();
             mapData.id = mapId;
             mapData.name = mapName;
-            mapData.author = ((Jalvelio)Game).player.Username;
-            mapData.authorId = ((Jalvelio)Game).player.Id;
-            mapData.player = ((Jalvelio)Game).player;
+            mapData.author = ((Hartacon)Game).player.Username;
+            mapData.authorId = ((Hartacon)Game).player.Id;
+            mapData.player = ((Hartacon)Game).player;
             mapData.width = width;
             mapData.height = height;
             mapData.tilesetId = tilesetId;
@@ -2428,7 +2428,7 @@ namespace PrineFen
         {
             // Leaving the editor requests a save so that renames, clones and downloads persist.
             base.Exit();
-            ((Jalvelio)Game).RequestSave();
+            ((Hartacon)Game).RequestSave();
         }
 
         #endregion

@@ -202,7 +202,7 @@ namespace PrineFen
             if (Input.Trigger(Command.B) || Click(Command.B))
             {
                 Exit();
-                ((Jalvelio)Game).RequestSave();
+                ((Hartacon)Game).RequestSave();
             }
             else if (Input.Trigger(Command.A) || partyCommandWindow.SelectionClick || Click(Command.A))
             {
@@ -223,27 +223,27 @@ namespace PrineFen
                             break;
                         case "Equip":
                             SceneEquip sceneEquip = new SceneEquip(Game, party, characterSelectWindow.Index, this);
-                            ((Jalvelio)Game).OpenScene(this, sceneEquip);
+                            ((Hartacon)Game).OpenScene(this, sceneEquip);
                             break;
                         case "Equip Shop":
                             SceneShop sceneShop = new SceneShop(Game, party, characterSelectWindow.Index, 99, this);
-                            ((Jalvelio)Game).OpenScene(this, sceneShop);
+                            ((Hartacon)Game).OpenScene(this, sceneShop);
                             break;
                         case "Skills":
                             SceneSkills sceneSkills = new SceneSkills(Game, null, party, characterSelectWindow.Index, this);
-                            ((Jalvelio)Game).OpenScene(this, sceneSkills);
+                            ((Hartacon)Game).OpenScene(this, sceneSkills);
                             break;
                         case "Skills Shop":
                             SceneSkillsShop sceneSkillsShop = new SceneSkillsShop(Game, null, party, characterSelectWindow.Index, this);
-                            ((Jalvelio)Game).OpenScene(this, sceneSkillsShop);
+                            ((Hartacon)Game).OpenScene(this, sceneSkillsShop);
                             break;
                         case "Recruit":
                             SceneRecruitment sceneRecruitment = new SceneRecruitment(Game, this, party);
-                            ((Jalvelio)Game).OpenScene(this, sceneRecruitment);
+                            ((Hartacon)Game).OpenScene(this, sceneRecruitment);
                             break;
                         case "Training":
                             SceneDevelopment scene = new SceneDevelopment(Game, null, party, characterSelectWindow.Index, this);
-                            ((Jalvelio)Game).OpenScene(this, scene);
+                            ((Hartacon)Game).OpenScene(this, scene);
                             break;
                         case "Dismiss":
                             partyCommandWindow.Active = false;
@@ -420,7 +420,7 @@ namespace PrineFen
                     keyboardWindow.Active = false;
                     keyboardWindow.Hide();
 
-                    ((Jalvelio)Game).RequestSave();
+                    ((Hartacon)Game).RequestSave();
 
                     HideOverlay();
 
@@ -487,7 +487,7 @@ namespace PrineFen
                     keyboardWindow.Active = false;
                     keyboardWindow.Hide();
 
-                    ((Jalvelio)Game).RequestSave();
+                    ((Hartacon)Game).RequestSave();
 
                     HideOverlay();
 

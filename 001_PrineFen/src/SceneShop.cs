@@ -727,7 +727,7 @@ namespace PrineFen
                     if (index < 5)
                     {
                         this.equipmentWindow.Index = index;
-                        this.equipmentWindow.equipAvailability = (CurrentCharacter != null && CurrentCharacter.CanEquip(shopEquipmentWindow.EquipmentData)) ? EquipAvailability.CanEquip : EquipAvailability.CanNotEquip;
+                        this.equipmentWindow.equipAvailability = (CurrentCharacter != null && CurrentCharacter.CanEquip(shopEquipmentWindow.EquipmentData)) ? EquipAvailability.CanEquip : EquipAvailability.CannotEquip;
                         if (CurrentCharacter != null)
                         {
                             this.characterStatusWindow.RefreshData(this.CurrentCharacter, this.shopEquipmentWindow.EquipmentData, -1, CurrentCharacter.equipmentSlots[index]);

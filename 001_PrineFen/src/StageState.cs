@@ -10,6 +10,7 @@ namespace PrineFen
         /// </summary>
         Inactive,
         Active,
-        Completed
+        Completed,
+        Undiscovered
     }
 }

@@ -1,6 +1,5 @@
 namespace PrineFen
 {
-    using System.Windows.Forms;
     using Microsoft.Xna.Framework;
     using Microsoft.Xna.Framework.Audio;
     using Microsoft.Xna.Framework.Content;
@@ -28,9 +27,9 @@ namespace PrineFen
         protected override void LoadContent()
         {
             base.LoadContent();
-            this.animation = new Animation(this.Game, ((Jalvelio)this.Game).db.StateAnimationData(((Jalvelio)this.Game).db.StateData(this.id).animationId));
+            this.animation = new Animation(this.Game, ((Hartacon)this.Game).db.StateAnimationData(((Hartacon)this.Game).db.StateData(this.id).animationId));
             this.animation.Initialize();
-            this.icon = this.Game.Content.Load<Texture2D>("Resources/Icons/States - Battle/" + ((Jalvelio)this.Game).db.StateData(this.id).iconName);
+            this.icon = this.Game.Content.Load<Texture2D>("Resources/Icons/States - Battle/" + ((Hartacon)this.Game).db.StateData(this.id).iconName);
             this.font = this.Game.Content.Load<SpriteFont>("Resources/Fonts/YikesImageFont");
             this.font.DefaultCharacter = ' ';
         }
@@ -43,14 +42,14 @@ namespace PrineFen
             this.animation.oy = 8 + (int)(25f / zoom);
             this.animation.Z = Z;
             this.animation.Zoom = 1.0f;
-            this.animation.Opacity.Set(turns >= ((Jalvelio)this.Game).db.StateData(this.id).duration ? 128 : 255);
+            this.animation.Opacity.Set(turns >= ((Hartacon)this.Game).db.StateData(this.id).duration ? 128 : 255);
         }
 
         public void Draw(SpriteBatch spriteBatch)
         {
             this.animation.Draw(spriteBatch);
 
-            if (((Jalvelio)this.Game).db.StateData(this.id).doom)
+            if (((Hartacon)this.Game).db.StateData(this.id).doom)
             {
                 float layerZ = this.animation.z + 0.000001f;
 
@@ -63,7 +62,7 @@ namespace PrineFen
                 Utils.DrawTextBordered(
                     spriteBatch,
                     rectangle,
-                    (((Jalvelio)this.Game).db.StateData(this.id).duration - turns).ToString(),
+                    (((Hartacon)this.Game).db.StateData(this.id).duration - turns).ToString(),
                     this.font,
                     Color.White,
                     Color.Black,

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Text;
-using System.Windows.Forms;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using ValsaRel;
@@ -15,7 +14,9 @@ namespace PrineFen
 	internal class Utils
 	{
 		// Public fields
-		public static int numSkillCategories = GetNames(typeof(SkillCategory)).Length;
+		// SkillCategory gives some values a second name (the two parts' names), so its categories
+		// are counted by distinct value.
+		public static int numSkillCategories = new HashSet<int>(GetEnumInts<SkillCategory>(typeof(SkillCategory))).Count;
 		/// <summary>
 		/// Each count comes from the public static fields of the enum, so it equals the number of
 		/// declared members even where values are not contiguous.

@@ -125,7 +125,7 @@ namespace PrineFen
 
 		public override void Refresh()
 		{
-			allAchievements = ((Jalvelio)Game).db.achievements;
+			allAchievements = ((Hartacon)Game).db.achievements;
 			
 			// Ceiling division of the achievement count by columns (8), e.g. 17 achievements give
 			// 1 + 16/8 = 3 pages; with 0 achievements it gives 1 + (-1)/8 = 1, so numPages is
@@ -159,7 +159,7 @@ namespace PrineFen
 			// notice still needs a surface the size of the window.
 			if (rows == 0)
 			{
-				contents = new RenderTarget2D(Jalvelio.graphicsDeviceManager.GraphicsDevice, innerWidth, innerHeight);
+				contents = new RenderTarget2D(Hartacon.graphicsDeviceManager.GraphicsDevice, innerWidth, innerHeight);
 				SetContentsTopRowNow(0);
 			}
 			else

@@ -103,13 +103,13 @@ namespace PrineFen
 			if (itemIndex < campaignsSavedataList.Count)
 			{
 				CampaignSavedata savedata = campaignsSavedataList[itemIndex];
-				LocationData ld = ((Jalvelio)Game).db.LocationData(savedata.homeLocationId);
+				LocationData ld = ((Hartacon)Game).db.LocationData(savedata.homeLocationId);
 				// The preview uses the first stage of the home location, so that location must
 				// have at least one stage.
 				StageData sd = ld.stages[0];
 
 				// Preview del mapa donde comienza la campaña:
-				Texture2D mapPreview = ((Jalvelio)Game).db.MapPreview(sd.mapId);
+				Texture2D mapPreview = ((Hartacon)Game).db.MapPreview(sd.mapId);
 				spriteBatch.Draw(mapPreview, mapPreviewRect, mapPreview.Bounds,Color.White, 0.0f, Vector2.Zero, SpriteEffects.None, ICON_LAYER);
 
 				Color titleColor = (itemIndex == Index) ? selectedTextColor : textColor;

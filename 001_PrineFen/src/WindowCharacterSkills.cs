@@ -86,7 +86,7 @@ namespace PrineFen
 				List<int> ids = character.SkillIds(0);
 				for (int i = 0; i < ids.Count; ++i)
 				{
-					skills.Add(((Jalvelio)Game).db.SkillData(ids[i]));
+					skills.Add(((Hartacon)Game).db.SkillData(ids[i]));
 				}
 			}
 			// The render target is rebuilt so its size follows the new row count.

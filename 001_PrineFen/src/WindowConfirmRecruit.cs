@@ -3,8 +3,6 @@ namespace PrineFen {
     using Microsoft.Xna.Framework;
     using Microsoft.Xna.Framework.Graphics;
     using Microsoft.Xna.Framework.Content;
-    using Jalvelio;
-    using Jalvelio.States;
 
     /// <summary>
     /// Two-item Confirm/Cancel window whose header shows current funds against the recruit's cost.

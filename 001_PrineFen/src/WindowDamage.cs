@@ -192,7 +192,7 @@ namespace PrineFen
                     Console.WriteLine("\n* Window Damage *" +
                         "\n - state fill = " + character.battleStatus.GetStateFill(stateChange.id) +
                         "\n - stateChange fill =" + stateChange.fill);
-                    spriteBatch.Draw(((Jalvelio)Game).db.StateData(stateChange.id).icon, stateChangeSrcRect, ((Jalvelio)Game).db.StateData(stateChange.id).icon.Bounds, Color.White, 0, Vector2.Zero, SpriteEffects.None, 0.1f);
+                    spriteBatch.Draw(((Hartacon)Game).db.StateData(stateChange.id).icon, stateChangeSrcRect, ((Hartacon)Game).db.StateData(stateChange.id).icon.Bounds, Color.White, 0, Vector2.Zero, SpriteEffects.None, 0.1f);
                     // The row is the character's current fill of that state; the column is the new
                     // fill minus one, clamped to the last icon of that row. A fill of zero would
                     // give -1 and fail here.

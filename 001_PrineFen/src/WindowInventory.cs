@@ -79,8 +79,8 @@ namespace PrineFen
             this.weaponCategory = weaponCategory;
             this.party = party;
             currentCharacter = null;
-            noProtection = new Protection(((Jalvelio)Game).db.ProtectionData(0), Game);
-            bareHands = new Weapon(((Jalvelio)Game).db.WeaponData(0), Game);
+            noProtection = new Protection(((Hartacon)Game).db.ProtectionData(0), Game);
+            bareHands = new Weapon(((Hartacon)Game).db.WeaponData(0), Game);
             title = "INVENTORY";
         }
 

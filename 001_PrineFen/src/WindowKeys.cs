@@ -21,9 +21,9 @@ namespace PrineFen
         private static List<string> names = new List<string>()
         {
             "Up", "A",
-            "Left", "B",
+            "Right", "B",
             "Down", "X",
-            "Right", "Y",
+            "Left", "Y",
             "LT", "R-Up",
             "RT", "R-Left",
             "LB", "R-Down",

@@ -2,8 +2,6 @@ namespace PrineFen {
     using Microsoft.Xna.Framework;
     using Microsoft.Xna.Framework.Graphics;
     using Microsoft.Xna.Framework.Content;
-    using Jalvelio;
-    using Jalvelio.States;
     /// <summary>
     /// Shows a single controls image stretched to the inner area of the window.
     /// </summary>

@@ -212,7 +212,7 @@ namespace PrineFen
             // Index is -1 when nothing is selected, and maps[-1] would throw.
             if (Index > -1)
             {
-                Texture2D mapPreview = ((Jalvelio)Game).db.MapPreview(maps[Index].id);
+                Texture2D mapPreview = ((Hartacon)Game).db.MapPreview(maps[Index].id);
                 spriteBatch.Draw(mapPreview, positionS, color);
             }
 

@@ -15,7 +15,7 @@ namespace PrineFen
             {
                 this.text.Clear();
                 this.text.AddRange(value);
-                this.contents = new RenderTarget2D(Jalvelio.graphicsDeviceManager.GraphicsDevice, width, this.text.Count * this.rowHeight);
+                this.contents = new RenderTarget2D(Hartacon.graphicsDeviceManager.GraphicsDevice, width, this.text.Count * this.rowHeight);
                 this.innerHeight = this.text.Count * this.rowHeight;
                 this.height = this.innerHeight + 48;
                 this.Refresh();

@@ -11,7 +11,7 @@ namespace PrineFen
 {
     class WindowPartySelect : WindowSelectable
     {
-        public enum Mode { Edit, Selection }
+        public enum Mode { Edit, Selection, EditDynamic }
 
         private List<Party> parties;
 

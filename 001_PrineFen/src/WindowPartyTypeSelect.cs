@@ -41,7 +41,7 @@ namespace PrineFen
             DrawText(spriteBatch, titleFont, Party.partyTypeNames[key], rectTitle, i == Index ? selectedTextColor : textColor, textBorderColor, 0.1f, TextAlign.Center);
             Rectangle rectDescr = new Rectangle(x + indicatorSize + 6, y + 12 + 32, columnWidth - indicatorSize - 12, 24);
             sb.Length = 0;
-            sb.AppendNumber(((Jalvelio)Game).GetParties((GameMode)key).Count);
+            sb.AppendNumber(((Hartacon)Game).GetParties((GameMode)key).Count);
             sb.Append(" parties");
             DrawText(spriteBatch, font, sb.ToString(), rectDescr, textColor, textBorderColor, 0.1f, TextAlign.Center);
             if (GameValues.unavailablePartyTypes.Contains(key)) {

@@ -184,12 +184,12 @@ namespace PrineFen
 					// the bonus is more than 15% of the stat.
 					barColor.B -= (byte)(800f*statBonuses[statLifeIndex]/normalStats[statLifeIndex]);
 					barColor.G -= (byte)(1200d*Math.Max(0d, statBonuses[statLifeIndex]/normalStats[statLifeIndex] - 0.15));
-					Window.DrawText(spriteBatch, numbersFont, "+"+((int)statBonuses[statLifeIndex]), rectangleBonusNameLifeStats, barColor, Window.textBorderColor, 0.1f, Window.TextAlign.Right);
+					Window.DrawText(spriteBatch, numbersFont, "+"+((int)statBonuses[statLifeIndex]), rectangleBonusNameLifeStats, barColor, Window.textBorderColor, 0.1f, TextAlign.Right);
 				}
 				// Life stat values always use the plain text colour; the tint is applied only to
 				// the "+bonus" text.
-				Window.DrawText(spriteBatch, numbersFont, normalStats[statLifeIndex].ToString(), rectangleStatLifeStats, textColor, Window.textBorderColor, 0.1f, Window.TextAlign.Right);
-				Window.DrawText(spriteBatch, font, statusRanks[statLifeIndex], rectangleStatusRankLifeStats, colorForRank[statusRanks[statLifeIndex]], Window.textBorderColor, 0.1f, Window.TextAlign.Right);
+				Window.DrawText(spriteBatch, numbersFont, normalStats[statLifeIndex].ToString(), rectangleStatLifeStats, textColor, Window.textBorderColor, 0.1f, TextAlign.Right);
+				Window.DrawText(spriteBatch, font, statusRanks[statLifeIndex], rectangleStatusRankLifeStats, colorForRank[statusRanks[statLifeIndex]], Window.textBorderColor, 0.1f, TextAlign.Right);
 				
 				rectangleNameLifeStats.Y += 24;
 				rectangleBonusNameLifeStats.Y += 24;
@@ -209,10 +209,10 @@ namespace PrineFen
 			Rectangle rectangleJumpStat = new Rectangle(x+54+26, y, 18, 24);
 			
 			spriteBatch.Draw(walk, rectangleMoveIcon, new Rectangle?(walk.Bounds), Color.White, 0, Vector2.Zero, SpriteEffects.None, 0.1f);
-			Window.DrawText(spriteBatch, numbersFont, normalStats[9].ToString(), rectangleWalkStat, Color.LightGoldenrodYellow, Window.textBorderColor, 0.1f, Window.TextAlign.Right);
+			Window.DrawText(spriteBatch, numbersFont, normalStats[9].ToString(), rectangleWalkStat, Color.LightGoldenrodYellow, Window.textBorderColor, 0.1f, TextAlign.Right);
 
 			spriteBatch.Draw(jump, rectangleJumpIcon, new Rectangle?(jump.Bounds), Color.White, 0, Vector2.Zero, SpriteEffects.None, 0.1f);
-			Window.DrawText(spriteBatch, numbersFont, normalStats[10].ToString(), rectangleJumpStat, Color.LightSteelBlue, Window.textBorderColor, 0.1f, Window.TextAlign.Right);
+			Window.DrawText(spriteBatch, numbersFont, normalStats[10].ToString(), rectangleJumpStat, Color.LightSteelBlue, Window.textBorderColor, 0.1f, TextAlign.Right);
 
 			// The speed row goes one 24-pixel row below the walk and jump icons.
 			Rectangle rectangleNameMovementStats       = new Rectangle(x, y+24+2, 60, 18);
@@ -227,15 +227,15 @@ namespace PrineFen
 			{
 				speedBarColor.B -= (byte)(800f*statBonuses[8]/normalStats[8]);
 				speedBarColor.G -= (byte)(1200d*Math.Max(0d, statBonuses[8]/normalStats[8] - 0.15));
-				Window.DrawText(spriteBatch, numbersFont, "+"+((int)statBonuses[8]), rectangleBonusNameMovementStats, speedBarColor, Window.textBorderColor, 0.1f, Window.TextAlign.Right);
+				Window.DrawText(spriteBatch, numbersFont, "+"+((int)statBonuses[8]), rectangleBonusNameMovementStats, speedBarColor, Window.textBorderColor, 0.1f, TextAlign.Right);
 			}
 			// Unlike the life stats, speed and the battle stats draw their value in the tinted
 			// colour too.
-			Window.DrawText(spriteBatch, numbersFont, normalStats[8].ToString(), rectangleStatMovementStats, speedBarColor, Window.textBorderColor, 0.1f, Window.TextAlign.Right);
+			Window.DrawText(spriteBatch, numbersFont, normalStats[8].ToString(), rectangleStatMovementStats, speedBarColor, Window.textBorderColor, 0.1f, TextAlign.Right);
 			// The colour variable is reused here for the rank letter, so the tint set above no
 			// longer applies from this point on.
 			speedBarColor = colorForRank[statusRanks[8]];
-			Window.DrawText(spriteBatch, font, statusRanks[8], rectangleStatusRankMovementStats, speedBarColor, Window.textBorderColor, 0.1f, Window.TextAlign.Right);
+			Window.DrawText(spriteBatch, font, statusRanks[8], rectangleStatusRankMovementStats, speedBarColor, Window.textBorderColor, 0.1f, TextAlign.Right);
 			
 			//Battle Stats
 			x = rectangle41.X+12;
@@ -257,12 +257,12 @@ namespace PrineFen
 				{
 					battleStatColor.B -= (byte)(800f*statBonuses[statBattleIndex]/normalStats[statBattleIndex]);
 					battleStatColor.G -= (byte)(1200d*Math.Max(0d, statBonuses[statBattleIndex]/normalStats[statBattleIndex] - 0.15));
-					Window.DrawText(spriteBatch, numbersFont, "+"+((int)statBonuses[statBattleIndex]), rectangleBonusNameBattleStats, battleStatColor, Window.textBorderColor, 0.1f, Window.TextAlign.Right);
+					Window.DrawText(spriteBatch, numbersFont, "+"+((int)statBonuses[statBattleIndex]), rectangleBonusNameBattleStats, battleStatColor, Window.textBorderColor, 0.1f, TextAlign.Right);
 				}
-				Window.DrawText(spriteBatch, numbersFont, normalStats[statBattleIndex].ToString(), rectangleStatBattleStats, battleStatColor, Window.textBorderColor, 0.1f, Window.TextAlign.Right);
+				Window.DrawText(spriteBatch, numbersFont, normalStats[statBattleIndex].ToString(), rectangleStatBattleStats, battleStatColor, Window.textBorderColor, 0.1f, TextAlign.Right);
 				
 				battleStatColor = colorForRank[statusRanks[statBattleIndex]];
-				Window.DrawText(spriteBatch, font, statusRanks[statBattleIndex], rectangleStatusRankBattleStats, battleStatColor, Window.textBorderColor, 0.1f, Window.TextAlign.Right);
+				Window.DrawText(spriteBatch, font, statusRanks[statBattleIndex], rectangleStatusRankBattleStats, battleStatColor, Window.textBorderColor, 0.1f, TextAlign.Right);
 				
 				rectangleNameBattleStats.Y += 24;
 				rectangleBonusNameBattleStats.Y += 24;
@@ -288,14 +288,14 @@ namespace PrineFen
 			Window.DrawText(spriteBatch, font, character.name, rectangleName, textColor, Window.textBorderColor, 0.1f);
 			Window.DrawText(spriteBatch, font, character.characterClass.name, rectangleProf, Color.Silver, Window.textBorderColor, 0.1f);
 			Window.DrawText(spriteBatch, font, "Lv", rectangleLevelTitle, systemColor, Window.textBorderColor, 0.1f);
-			Window.DrawText(spriteBatch, numbersFont, character.level.ToString(), rectangleLevel, textColor, Window.textBorderColor, 0.1f, Window.TextAlign.Right);
+			Window.DrawText(spriteBatch, numbersFont, character.level.ToString(), rectangleLevel, textColor, Window.textBorderColor, 0.1f, TextAlign.Right);
 			Window.DrawText(spriteBatch, systemFont, "UP", rectangleUpTitle, Color.Khaki, Window.textBorderColor, 0.1f);
 			
 			// The shared StringBuilder is cleared before reuse; otherwise the number would be
 			// appended after text left over from an earlier draw.
 			this.sb.Length = 0;
 			this.sb.AppendNumber(character.up);
-			Window.DrawText(spriteBatch, numbersFont, this.sb.ToString(), rectangleUp, textColor, Window.textBorderColor, 0.1f, Window.TextAlign.Right);
+			Window.DrawText(spriteBatch, numbersFont, this.sb.ToString(), rectangleUp, textColor, Window.textBorderColor, 0.1f, TextAlign.Right);
 
 			//Elemental Affinity
 			x = rectangle43.X+12;
@@ -319,7 +319,7 @@ namespace PrineFen
 				// affinity as an absolute value. The sign is carried only by the colour: a
 				// negative factor is shown in green.
 				Color rateColor = character.ElementalDamageFactor(elementData.element) >= 0 ? Color.White : Color.LightGreen;
-				Window.DrawText(spriteBatch, numbersFont, Math.Abs(character.ElementalAffinity(elementData.element)).ToString(), rectangleElementRate, rateColor, Window.textBorderColor, 0.1f, Window.TextAlign.Right);
+				Window.DrawText(spriteBatch, numbersFont, Math.Abs(character.ElementalAffinity(elementData.element)).ToString(), rectangleElementRate, rateColor, Window.textBorderColor, 0.1f, TextAlign.Right);
 				
 				elementIndex++;
 			}

@@ -159,9 +159,9 @@ namespace PrineFen
                     // Weapons and protection come from separate tables, so any prize that is not a
                     // weapon is looked up as protection.
                     if(prize.equipmentType == ValsaRel.EquipmentType.Weapon)
-                        data = ((Jalvelio)this.Game).db.WeaponData(prize.equipmentId);
+                        data = ((Hartacon)this.Game).db.WeaponData(prize.equipmentId);
                     else
-                        data = ((Jalvelio)this.Game).db.ProtectionData(prize.equipmentId);
+                        data = ((Hartacon)this.Game).db.ProtectionData(prize.equipmentId);
 
                     Rectangle rcTreasureIcon = new Rectangle(rcTreasures.X, rcTreasures.Y + rcTreasureOffset, 32, 32);
                     Rectangle rcTreasureName = new Rectangle(rcTreasures.X + 40, rcTreasures.Y + rcTreasureOffset, 200, 32);

@@ -48,14 +48,14 @@ namespace PrineFen
                 if (equipmentType == EquipmentType.Weapon)
                 {
                     if (party.AllWeapons(weaponCategory).Count > 0)
-                        return ((Jalvelio)Game).db.WeaponData(party.AllWeapons(weaponCategory)[Index].id);
+                        return ((Hartacon)Game).db.WeaponData(party.AllWeapons(weaponCategory)[Index].id);
                     else
                         return null;
                 }
                 else
                 {
                     if (party.AllProtections(equipmentType).Count > 0)
-                        return ((Jalvelio)Game).db.ProtectionData(party.AllProtections(equipmentType)[Index].id);
+                        return ((Hartacon)Game).db.ProtectionData(party.AllProtections(equipmentType)[Index].id);
                     else
                         return null;
                 }

@@ -62,7 +62,7 @@ namespace PrineFen
 		/// </summary>
 		public WindowSkillsShop(Game game, int x, int y, Campaign campaign, Character character)
 			: base(game, x, y, 264, StandarWindowHeight,
-			  264, 32, 1, ((Jalvelio)game).db.ShopSkillData(SkillCategory.Active).Count, 32)
+			  264, 32, 1, ((Hartacon)game).db.ShopSkillData(SkillCategory.Active).Count, 32)
 		{
 			this.character = character;
 			this.campaign = campaign;
@@ -102,7 +102,7 @@ namespace PrineFen
 			category = (SkillCategory)(page+1);
 			// The row count and render target must be rebuilt before Refresh, because each
 			// category can hold a different number of skills.
-			rows = ((Jalvelio)Game).db.ShopSkillData(category).Count;
+			rows = ((Hartacon)Game).db.ShopSkillData(category).Count;
 			NewRenderTarget();
 			Refresh();
 		}
@@ -113,7 +113,7 @@ namespace PrineFen
 			// 0 becomes (0 + 3 - 1) % 3 = 2.
 			page = (page + numPages - 1) % numPages;
 			category = (SkillCategory)(page+1);
-			rows = ((Jalvelio)Game).db.ShopSkillData(category).Count;
+			rows = ((Hartacon)Game).db.ShopSkillData(category).Count;
 			NewRenderTarget();
 			Refresh();
 		}
@@ -184,7 +184,7 @@ namespace PrineFen
 			// The list is rebuilt from the database for the current category, and the title shows
 			// that category between angle brackets.
 			skillDataList.Clear();
-			skillDataList.AddRange(((Jalvelio)Game).db.ShopSkillData(category));
+			skillDataList.AddRange(((Hartacon)Game).db.ShopSkillData(category));
 			sb.Length = 0;
 			sb.Append("<< ");
 			sb.Append(category);

@@ -63,7 +63,7 @@ namespace PrineFen
             spriteBatch.Draw(pic, picRect, pic.Bounds, Color.White, 0, Vector2.Zero, SpriteEffects.None, 0.000002f);
             
             Rectangle mapRect = new Rectangle(1, 1, innerWidth - 2, headerHeight - 2);
-            spriteBatch.Draw(((Jalvelio)Game).db.MapPreview(Stage.data.mapId), mapRect, Color.White);
+            spriteBatch.Draw(((Hartacon)Game).db.MapPreview(Stage.data.mapId), mapRect, Color.White);
             
             headerStage = Stage;
             Rectangle levelRectangle = new Rectangle(1, headerHeight - 18, innerWidth - 2, 16);

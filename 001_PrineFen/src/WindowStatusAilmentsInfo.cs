@@ -32,7 +32,7 @@ namespace PrineFen
 				if (Index < 0)
 					return null;
 
-				return ((Jalvelio)Game).db.StateData(statesIds[Index]);
+				return ((Hartacon)Game).db.StateData(statesIds[Index]);
 			}
 		}
 
@@ -48,11 +48,11 @@ namespace PrineFen
 			allStatesIds = new List<int>();
 			statesIds = new List<int>();
 
-			for (int i = 0; i < ((Jalvelio)Game).db.states.Count; ++i)
+			for (int i = 0; i < ((Hartacon)Game).db.states.Count; ++i)
 			{
 				// The ids are collected through StateData(i) for i from 0 to states.Count - 1, so
 				// the order follows that index.
-				allStatesIds.Add(((Jalvelio)Game).db.StateData(i).id);
+				allStatesIds.Add(((Hartacon)Game).db.StateData(i).id);
 			}
 
 			// This is ceiling division: 13 states make 1 + 12/6 = 3 pages. With zero states it
@@ -100,7 +100,7 @@ namespace PrineFen
 
 		protected override void DrawItemOnContents(SpriteBatch spriteBatch, int itemIndex)
 		{
-			StateData state = ((Jalvelio)Game).db.StateData(statesIds[itemIndex]);
+			StateData state = ((Hartacon)Game).db.StateData(statesIds[itemIndex]);
 
 			int col = itemIndex % columns;
 			int colx = col * columnWidth;

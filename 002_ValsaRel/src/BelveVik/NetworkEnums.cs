@@ -53,9 +53,16 @@ namespace BelveVik
         UploadMapReply = 503,
         DownloadMapNotification = 504,
         DeleteMapRequest = 505,
-        MapsDataUpdate2 = 506
+        MapsDataUpdate2 = 506,
+        // the game's names for these values
+        CHALLENGE = Challenge, LOGIN_RESULT = LoginResult, ERR = Error, ERROR = Error, ErrorMessage = Error,
+        LOBBY_UPDATE = LobbyUpdate, ROOM_OPEN = CreateRoomReply, ROOM_JOIN = JoinRoomReply, ROOM_JOIN_REQUEST = JoinRoomRequest,
+        ROOM_CLOSE = RoomClosed, ROOM_LEAVE = LeaveRoom, RANKINGS_UPDATE = RankingsUpdate, STATS_UPDATE = StatsUpdate,
+        HostInSetupIndication = HostInSetup, BattleSelectionChangeIndication = BattleSelectionChange,
+        ReadyStatusChangeIndication = ReadyStatusChange, DataUpdateReply2 = MapsDataUpdate2,
+        BattleStatsUpdate = 214
     }
     public enum PlayerState { Disconnected, Connecting, LoggedIn, InLobby, CreatingRoom, JoiningRoom, InRoom };
-    public enum RoomState { Setup, InGame };
-    public enum SessionState { Disconnected, Connecting, Authenticating, Authenticated, Closing };
+    public enum RoomState { Setup, InGame, PreBattleSetup = Setup, Battle = InGame };
+    public enum SessionState { Disconnected, Connecting, Authenticating, Authenticated, Closing, Offline = Disconnected, HANDSHAKE = Authenticating, Connected = Authenticated, LOGGED_IN = Authenticated, Joined };
 }

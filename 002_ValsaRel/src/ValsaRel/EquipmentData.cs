@@ -3,7 +3,8 @@ using Microsoft.Xna.Framework.Graphics;
 
 namespace ValsaRel
 {
-    public enum EquipmentType { Weapon, Shield, Armor, Helmet, Boots, Accessory, NoProtection, AllProtections };
+    public enum EquipmentType { Weapon, Shield, Armor, Helmet, Boots, Accessory, NoProtection, AllProtections,
+        WEAPON = Weapon, NONE = Weapon, ChestPiece = Armor, ACCESSORY = Accessory, Auto = AllProtections };
 
     public class ItemData
     {

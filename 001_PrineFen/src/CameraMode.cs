@@ -1,0 +1,7 @@
+namespace PrineFen
+{
+	public enum CameraMode
+	{
+		Free, Target, ActiveBattler, ActiveBattlerNoHeight, AreaCenter
+	}
+}

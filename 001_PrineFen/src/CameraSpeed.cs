@@ -1,0 +1,7 @@
+namespace PrineFen
+{
+	public enum CameraSpeed
+	{
+		Instant, Fast, Slow
+	}
+}

@@ -1,0 +1,7 @@
+namespace PrineFen
+{
+	public enum EquipAvailability
+	{
+		None, CanEquip, CannotEquip
+	}
+}

@@ -1,0 +1,7 @@
+namespace PrineFen
+{
+	public enum MapType
+	{
+		Local, Campaign, Online
+	}
+}

@@ -1,0 +1,7 @@
+namespace PrineFen
+{
+	public enum MouseButtons
+	{
+		Left, Right
+	}
+}

@@ -1,0 +1,7 @@
+namespace PrineFen
+{
+	public enum OptionType
+	{
+		Numeric, StringList, String, Password
+	}
+}
