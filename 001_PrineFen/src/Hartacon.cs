@@ -209,8 +209,9 @@ namespace PrineFen
             base.Initialize();
 
             session = new Session(this);
-            session.server = "www.game-server.example";
-            session.port = 80;
+            // Settings PRINEFEN_SERVER and PRINEFEN_PORT point the client at another server.
+            session.server = Environment.GetEnvironmentVariable("PRINEFEN_SERVER") ?? "www.game-server.example";
+            session.port = int.TryParse(Environment.GetEnvironmentVariable("PRINEFEN_PORT"), out int port) ? port : 80;
             player = new Player();
 
             Steam.SetMySteamId(player);

@@ -28,6 +28,14 @@ namespace PrineFen
 			}
 		}
 
+		/// <summary>
+		/// The highlighted skill, or null when the character has none.
+		/// </summary>
+		public SkillData Skill
+		{
+			get { return Index >= 0 && Index < skills.Count ? skills[Index] : null; }
+		}
+
 		public WindowCharacterSkills(Game game, int x, int y)
 			: base(game, x, y, 12 + 11*TILE, 254,
 			  12 + 11*TILE, 24, 1, 10, 14)
