@@ -60,9 +60,9 @@ namespace BelveVik
         ROOM_CLOSE = RoomClosed, ROOM_LEAVE = LeaveRoom, RANKINGS_UPDATE = RankingsUpdate, STATS_UPDATE = StatsUpdate,
         HostInSetupIndication = HostInSetup, BattleSelectionChangeIndication = BattleSelectionChange,
         ReadyStatusChangeIndication = ReadyStatusChange, DataUpdateReply2 = MapsDataUpdate2,
-        BattleStatsUpdate = 214
+        BattleStatsUpdate = StatsUpdate
     }
     public enum PlayerState { Disconnected, Connecting, LoggedIn, InLobby, CreatingRoom, JoiningRoom, InRoom };
     public enum RoomState { Setup, InGame, PreBattleSetup = Setup, Battle = InGame };
-    public enum SessionState { Disconnected, Connecting, Authenticating, Authenticated, Closing, Offline = Disconnected, HANDSHAKE = Authenticating, Connected = Authenticated, LOGGED_IN = Authenticated, Joined };
+    public enum SessionState { Disconnected, Connecting, Authenticating, Authenticated, Closing, Offline = Disconnected, HANDSHAKE = Authenticating, Connected = Authenticated, LOGGED_IN = Authenticated, Joined = Authenticated };
 }
