@@ -234,6 +234,7 @@ namespace PrineFen
             Services.AddService(typeof(SpriteBatch), spriteBatch);
 
             titleFont = Content.Load<SpriteFont>("Resources/Fonts/YikesLargeImageFont");
+            CommandHelpImages.LoadContent(Content);
         }
 
         protected override void UnloadContent()
