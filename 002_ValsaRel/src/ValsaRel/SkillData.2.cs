@@ -10,14 +10,14 @@ namespace ValsaRel
         public Element element;
         public int affinity;
     }
-    public enum SkillScope { None, Enemy, Ally, AllyHP0, User, Everyone, Empty, Enemies = Enemy, Fallen = AllyHP0, Self = User };
+    public enum SkillScope { None, Enemy, Ally, AllyHP0, User, Everyone, Empty, Enemies = Everyone, Fallen = AllyHP0, Self = User };
     public enum EventCharacterIdentification { None, Ally, Enemy, Alliance0_Party0_Chararacter0 = Ally, Alliance1_Party0_Chararacter0 = Enemy };
     // ActionPerformerInit runs at once, Keyframe when nothing moves on the map.
     public enum EventCondition { None, IsAlive, NoActionOnMap, Trigger, ActionPerformerInit = None, Keyframe = NoActionOnMap, OnBattleStart = Trigger };
     public enum EventCameraMode { Target, FocusOnTarget = Target };
     public enum EventTarget { User, AllTargets, RandomTarget, Pivot, None, Character, ActionPerformer = User, ActionTargets = AllTargets, Target = AllTargets, SkillArea = Pivot };
     public enum EventSoundCondition { None, Hit, OnlyIfHit = Hit };
-    public enum EventPose { Guard, Attack, Skill, Idle, Walk, Jump, Stand = Idle, Stop = Idle, CastAnimation = Skill, Cast, Sprinkle, Dash };
+    public enum EventPose { Guard, Attack, Skill, Idle, Walk, Jump, Cast, Sprinkle, Dash, Stand = Idle, Stop = Idle, CastAnimation = Skill };
     public struct EventMovement
     {
         public Direction rotation;
