@@ -238,11 +238,11 @@ namespace PrineFen
 			
 			// Bounds shrinks the drawn rectangle by 20 px at zoom 1, scaled with zoom, presumably
 			// as a hit area.
-			bounds = destRect.Shrink((int) (20 / zoom));
+			bounds = Utils.Shrink(destRect, (int) (20 / zoom));
 
 			Color adjustedTint = tint;
 			adjustedTint.A = (byte) Opacity.Value;
-			Color overlayTint = adjustedTint.MixOverlay((byte) overlayOpacity.Value);
+			Color overlayTint = Utils.MixOverlay(adjustedTint, (byte) overlayOpacity.Value);
 			
 			spriteBatch.Draw(texture, destRect, sourceRect,
 			  overlayTint, angle, origin,
@@ -250,7 +250,7 @@ namespace PrineFen
 			
 			if (flash) {
 				adjustedTint.A = (byte) (oscillator * 255);
-				overlayTint = adjustedTint.MixOverlay((byte) overlayOpacity.Value);
+				overlayTint = Utils.MixOverlay(adjustedTint, (byte) overlayOpacity.Value);
 				spriteBatch.Draw(flashContents, destRect, sourceRect,
 				  overlayTint, angle, origin,
 				  SpriteEffects.None, z + 1E-06f);
@@ -260,8 +260,8 @@ namespace PrineFen
 				// The text band is 18 px high at the top of the sprite rectangle and shares its
 				// depth.
 				destRect.Height = 18;
-				overlayTint = new Color(240, 220, 200).MixOverlay((byte) overlayOpacity.Value);
-				spriteBatch.DrawTextBordered(destRect, text, font, overlayTint, Color.Black, z, TextAlign.Center);
+				overlayTint = Utils.MixOverlay(new Color(240, 220, 200), (byte) overlayOpacity.Value);
+				Utils.DrawTextBordered(spriteBatch, destRect, text, font, overlayTint, Color.Black, z, TextAlign.Center);
 			}
 		}
 		
@@ -277,7 +277,7 @@ namespace PrineFen
 
 			Color mixedColor = Color.White;
 			mixedColor.A = (byte) Opacity.Value;
-			Color overlayTint = mixedColor.MixOverlay((byte) overlayOpacity.Value);
+			Color overlayTint = Utils.MixOverlay(mixedColor, (byte) overlayOpacity.Value);
 			
 			Rectangle sourceRect = new Rectangle((frame % columns) * Width,
 				(rows * adjustedOrientation + frame / columns) * Height, Width, Height);
@@ -304,7 +304,7 @@ namespace PrineFen
 					break;
 			}
 			
-			bounds = destRect.Shrink((int) (20 / zoom));
+			bounds = Utils.Shrink(destRect, (int) (20 / zoom));
 			
 			// This Rectangle object tracks the source and destination locations of the objects being drawn
 			// by only changing the relevant coordinates. Kind of cheesy but it saves us from having to create
@@ -427,7 +427,7 @@ namespace PrineFen
 			int adjustedOrientation = orientation % orientations;
 			Color adjustedTint = tint;
 			adjustedTint.A = (byte) Opacity.Value;
-			Color overlayTint = adjustedTint.MixOverlay((byte) overlayOpacity.Value);
+			Color overlayTint = Utils.MixOverlay(adjustedTint, (byte) overlayOpacity.Value);
 
 			Rectangle sourceRect = new Rectangle((frame % columns) * Width,
 			  (rows * adjustedOrientation + frame / columns) * Height, Width, Height);
@@ -451,7 +451,7 @@ namespace PrineFen
 					destRect.X -= (int) (50 * (height - 1) / zoom);
 					break;
 			}
-			bounds = destRect.Shrink((int) (20 / zoom));
+			bounds = Utils.Shrink(destRect, (int) (20 / zoom));
 			
 			Rectangle drawRect = new Rectangle();
 			drawRect.Y = destRect.Y;
@@ -552,7 +552,7 @@ namespace PrineFen
 			
 			Rectangle sourceRect = new Rectangle((frame % columns) * Width,
 				(rows * adjustedOrientation + frame / columns) * Height, Width, Height);
-			bounds = destRect.Shrink((int) (20 / zoom));
+			bounds = Utils.Shrink(destRect, (int) (20 / zoom));
 			
 			Color mixedColor = Color.White;
 			mixedColor.A = (byte) Opacity.Value;

@@ -27,7 +27,7 @@ namespace PrineFen
         
         public Point PointedLocation {
             get { return pointedLocation;  }
-            set { pointedLocation = value; floatPointedLocation = pointedLocation.ToVector(); targetLocation = pointedLocation; }
+            set { pointedLocation = value; floatPointedLocation = pointedLocation.ToVector2(); targetLocation = pointedLocation; }
         }
         private Vector2 floatPointedLocation;
 
@@ -59,8 +59,8 @@ namespace PrineFen
             } else if (speed == CameraSpeed.Slow) {
                 // Slow speed moves delta/300 of the remaining gap, clamped to between 10 and 120
                 // px in magnitude, so it neither stalls near the target nor jumps from far away.
-                floatPointedLocation.X += ((float) delta / 300) * ((targetLocation.X - floatPointedLocation.X).LimitMagnitude(10, 120));
-        		floatPointedLocation.Y += ((float) delta / 300) * ((targetLocation.Y - floatPointedLocation.Y).LimitMagnitude(10, 120));
+                floatPointedLocation.X += ((float) delta / 300) * Utils.LimitMagnitude(targetLocation.X - floatPointedLocation.X, 10, 120);
+        		floatPointedLocation.Y += ((float) delta / 300) * Utils.LimitMagnitude(targetLocation.Y - floatPointedLocation.Y, 10, 120);
         		// The float position keeps sub-pixel progress that rounding to Point would lose.
         		pointedLocation.X = (int) Math.Round(floatPointedLocation.X, 0);
         		pointedLocation.Y = (int) Math.Round(floatPointedLocation.Y, 0);

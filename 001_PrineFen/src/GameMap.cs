@@ -1676,7 +1676,7 @@ namespace PrineFen
             Alliance alliance = new Alliance();
             Party party = new Party(new HTRandom(0), GameMode.Multiplayer, Game);
             alliance.AddParty(party);
-            Character dummy = ((Hartacon)Game).db.GenerateCharacter(new HTRandom(0), -1, 0, 0, false);
+            Character dummy = ((Hartacon)Game).db.GenerateCharacter(new HTRandom(0), -1, 0, 0, false, 0);
             party.AddCharacter(dummy);
 
             List<Point[]> regions = GetRegions(dummy, new Point(-1, -1), new List<Point>());
@@ -1908,7 +1908,7 @@ namespace PrineFen
         public static bool AttackRangeCheckOk(WeaponData weaponData, Point start, Point target)
         {
             double distance = Iso.Distance(start, target);
-            int orientation = Iso.GetDirection8(start, target);
+            int orientation = (int)Iso.GetDirection8(start, target);
 
             if (distance >= weaponData.minRange && distance <= weaponData.maxRange)
             {

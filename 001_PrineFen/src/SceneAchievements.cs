@@ -66,7 +66,7 @@ namespace PrineFen
 			achievementsWindow.Show();
 			achievementsWindow.Active = true;
 			ClearCommandHelp();
-			CommandHelpListAdd(new CommandHelp(IconSet, "Back", Command.B));
+			CommandHelpListAdd(new CommandHelp(b, "Back", Command.B));
 		}
 
 		void UpdatePhaseBrowse()

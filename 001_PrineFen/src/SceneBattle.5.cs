@@ -944,7 +944,7 @@ namespace PrineFen
                 }
             }
             ClearCommandHelp();
-            CommandHelpListAdd(new CommandHelp(confirmButtonTexture, "Continue", Command.A));
+            CommandHelpListAdd(new CommandHelp(a, "Continue", Command.A));
         }
 
         // Resume Phase 7: results & prizes

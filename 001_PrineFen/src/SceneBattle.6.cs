@@ -76,7 +76,7 @@ namespace PrineFen
 		/// </summary>
 		private void UpdateSubPhaseSettingsCommandSelection() 
 		{
-			if (this.Input.Trigger(Command.A) || this.settingsCommandWindow.SelectionClick || this.Click(Command.A))
+			if (Input.Trigger(Command.A) || this.settingsCommandWindow.SelectionClick || this.Click(Command.A))
 			{
 				if (this.settingsCommandWindow.Command == "Options")
 				{
@@ -120,7 +120,7 @@ namespace PrineFen
 					this.ResetCommandHelp();
 				}
 			}
-			else if (this.Input.Trigger(Command.B) || this.Click(Command.B))
+			else if (Input.Trigger(Command.B) || this.Click(Command.B))
 			{
 				this.EndSubPhaseSettingsCommandSelection();
 				this.phase = this.previousPhase;
@@ -151,7 +151,7 @@ namespace PrineFen
 		/// </summary>
 		private void UpdateSubPhaseOptions()
 		{
-			if (this.Input.Trigger(Command.B) || this.Input.Trigger(Command.A)
+			if (Input.Trigger(Command.B) || Input.Trigger(Command.A)
 			    || this.optionsWindow.SelectionClick || this.Click(Command.A) || this.Click(Command.B))
 			{
 				this.EndSubPhaseOptions();
@@ -161,9 +161,9 @@ namespace PrineFen
                 this.subPhase = SubPhase.SettingsCommandSelection;
                 this.ResetCommandHelp();
 			}
-			else if (this.Click(Command.Left) || this.Input.MouseScrollDown())
+			else if (this.Click(Command.Left) || Input.MouseScrollDown())
 				this.optionsWindow.Minus();
-			else if (this.Click(Command.Right) || this.Input.MouseScrollUp())
+			else if (this.Click(Command.Right) || Input.MouseScrollUp())
 				this.optionsWindow.Plus();
 		}
 
@@ -179,7 +179,7 @@ namespace PrineFen
 		/// </summary>
 		private void UpdateSubPhaseSettingsConfirm()
 		{
-			if (this.Input.Trigger(Command.A) || this.settingsConfirmWindow.SelectionClick || this.Click(Command.A))
+			if (Input.Trigger(Command.A) || this.settingsConfirmWindow.SelectionClick || this.Click(Command.A))
 			{
 				this.EndSubPhaseSettingsConfirm();
 				if (this.settingsConfirmWindow.Index == 0)
@@ -200,7 +200,7 @@ namespace PrineFen
 					this.subPhase = SubPhase.SettingsCommandSelection;
 				}
 			}
-			else if (this.Input.Trigger(Command.B) || this.Click(Command.B))
+			else if (Input.Trigger(Command.B) || this.Click(Command.B))
 			{
 				this.EndSubPhaseSettingsConfirm();
 				this.settingsCommandWindow.Active = true;
@@ -219,7 +219,7 @@ namespace PrineFen
 
 		private void UpdateSubPhaseHelp()
 		{
-			if (this.Input.Trigger(Command.B) || this.Click(Command.B))
+			if (Input.Trigger(Command.B) || this.Click(Command.B))
 			{
 				this.EndSubPhaseHelp();
 				this.settingsCommandWindow.Active = true;
@@ -283,7 +283,7 @@ namespace PrineFen
 		private void UpdatePhaseSessionClosed(GameTime gameTime)
 		{
 			// Only a confirm key ends it. Mouse clicks and cancel are ignored here.
-			if (this.Input.Trigger(Command.A))
+			if (Input.Trigger(Command.A))
 			{
 				this.messageWindow.Hide();
 				this.HideOverlay();
@@ -311,7 +311,7 @@ namespace PrineFen
 					// drawn at 0.95.
 					float zIndex = 0.2252f;
 					for (int i = 0; i < 4; i++)
-						if (Utils.IsInside(this.arrowRects[i], this.Input.MousePosition()))
+						if (Utils.IsInside(this.arrowRects[i], Input.MousePosition()))
 							this.spriteBatch.Draw(this.arrows[i], this.arrowRects[i], this.arrows[i].Bounds, Color.Red, 0, Vector2.Zero, SpriteEffects.None, zIndex);
 						else
 						    this.spriteBatch.Draw(this.arrows[i], this.arrowRects[i], this.arrows[i].Bounds, Color.White, 0, Vector2.Zero, SpriteEffects.None, zIndex);

@@ -918,7 +918,7 @@ namespace PrineFen
 						// then builds the ambush battle.
 						HTRandom rng = new HTRandom( DateTime.Now.Millisecond );
 
-						int ambushProbability = campaign.AmbushProbability( targetLocation );
+						int ambushProbability = (int)campaign.AmbushProbability( targetLocation );
 
 						// AmbushProbability is read as a percentage: Next(100) yields 0..99, so 0
 						// never ambushes and 100 or more always does.

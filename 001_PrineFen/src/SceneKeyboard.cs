@@ -96,10 +96,10 @@ namespace PrineFen
 			keysWindow.Active = true;
 
 			ClearCommandHelp();
-			CommandHelpListAdd(new CommandHelp(Keys.A, "Edit", Command.A));
-			CommandHelpListAdd(new CommandHelp(Keys.B, "Discard changes", Command.B));
-			CommandHelpListAdd(new CommandHelp(Keys.Y, "Save and Exit", Command.Y));
-			CommandHelpListAdd(new CommandHelp(Keys.X, "Reset Default", Command.X));
+			CommandHelpListAdd(new CommandHelp(a, "Edit", Command.A));
+			CommandHelpListAdd(new CommandHelp(b, "Discard changes", Command.B));
+			CommandHelpListAdd(new CommandHelp(y, "Save and Exit", Command.Y));
+			CommandHelpListAdd(new CommandHelp(x, "Reset Default", Command.X));
 		}
 
 		private void UpdatePhaseSelect(GameTime gameTime)

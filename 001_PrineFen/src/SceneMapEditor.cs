@@ -312,8 +312,8 @@ namespace PrineFen
                     // before the list is shown, so the selection window finds previews already
                     // stored.
                     case MessageType.DataUpdateReply2:
-                        BelveVik.Protocol.ReadMapsDataUpdate2(onlineMaps, ref onlineMapsPage,
-                            ref onlineMapsNumPages, message);
+                        BelveVik.Protocol.ReadMapsDataUpdate2(onlineMaps, out onlineMapsPage,
+                            out onlineMapsNumPages, message);
                         messageWindow.Hide();
 
                         // Starts avatar loading for each author. Avatars that arrive later raise

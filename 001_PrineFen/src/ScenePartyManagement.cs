@@ -53,7 +53,7 @@ namespace PrineFen
         {
             base.Initialize();
 
-            partyCommandWindow = new WindowCommand(Game, 48, 144, 144, 216, 144, 24, 1, 9, new List<string>() { "Units", "Equip Shop", "Equip", "Training", "Skills Shop", "Skills", "Recruit", "Dismiss", "Rename" });
+            partyCommandWindow = new WindowCommand(Game, 48, 144, 144, 216, 144, 24, 1, 9, new List<string>() { "Units", "Equip Shop", "Equip", "Training", "Skills Shop", "Skills", "Recruit", "Dismiss", "Rename" }, false);
             partyCommandWindow.Initialize();
             // Entries are gated here before the other windows exist. This relies only on the
             // party, not on any window.

@@ -54,7 +54,7 @@ namespace PrineFen
 					case MessageType.CHALLENGE:
 						// The challenge sets the session id, so it must be read before the reply
 						// is built from the session.
-						Protocol.ReadChallengeLogin(ref hgame.session.id, ref time, ref salt, msg);
+						Protocol.ReadChallengeLogin(out hgame.session.id, out time, out salt, msg);
 						// The reply is computed from the server's time and salt together with the
 						// stored password, so each challenge gets a fresh answer.
 						login = Protocol.WriteSteamChallengeReply(time, salt, this.password, hgame.session.NewMessage());
@@ -133,7 +133,7 @@ namespace PrineFen
 			loginMessageWindow.Text = new System.Collections.Generic.List<string>() { "Waiting for server..." };
 			loginMessageWindow.Show();
 			ClearCommandHelp();
-			CommandHelpListAdd(new CommandHelp(IconSet, "Quit", Command.B));
+			CommandHelpListAdd(new CommandHelp(b, "Quit", Command.B));
 		}
 
 		void UpdatePhaseAuthentication()
