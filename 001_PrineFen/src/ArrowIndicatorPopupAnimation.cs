@@ -38,6 +38,8 @@ namespace PrineFen
 				suspendTimeout = Math.Max(suspendTimeout - delta, 0);
 				if (suspendTimeout == 0) Opacity.Value = 255;
 			}
+			// Fades back in once the suspension ends, as Animation does.
+			Opacity.Update(gameTime);
 		}
 
 		public new void Draw(SpriteBatch spriteBatch)
