@@ -31,7 +31,16 @@ namespace PrineFen
         /// <param name="x">X position in game space.</param>
         /// <param name="y">Y position in game space.</param>
         public WindowCharacterSelectH(Game game, int x, int y, int columns, Party party)
-            : base(game, x, y, 192 * columns, 48, 192, 48, party.characters.Count, 1, 0)
+            : this(game, x, y, 192 * columns, 48, party.characters.Count, 1, party)
+        {
+        }
+
+        /// <summary>
+        /// The same selector laid out in the given grid of 192x48 cells; WindowCharacterSelect
+        /// stacks them in one column.
+        /// </summary>
+        protected WindowCharacterSelectH(Game game, int x, int y, int innerWidth, int innerHeight, int columns, int rows, Party party)
+            : base(game, x, y, innerWidth, innerHeight, 192, 48, columns, rows, 0)
         {
             title = "FORMATION";
             this.party = party;
