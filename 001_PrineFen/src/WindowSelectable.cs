@@ -44,6 +44,7 @@ namespace PrineFen
 		private int topRow;
 		private int leftColumn;
 		private bool selectionClick;
+		private Point lastMouse;
 
 		/// <summary>
 		/// While set, neither keys nor the mouse move the cursor, even when Active.
@@ -313,15 +314,18 @@ namespace PrineFen
 		}
 
 		/// <summary>
-		/// Pointing at a visible item selects it; a left click on it sets SelectionClick.
+		/// Moving the mouse onto a visible item selects it; a left click on it sets SelectionClick.
+		/// A mouse left resting on an item does not take the cursor back from the keys.
 		/// </summary>
 		protected override void UpdateMouse()
 		{
 			base.UpdateMouse();
 			selectionClick = false;
+			Point mouse = Input.MousePosition();
+			bool mouseMoved = mouse != lastMouse;
+			lastMouse = mouse;
 			if (!Active || DisabledInput)
 				return;
-			Point mouse = Input.MousePosition();
 			Rectangle itemArea = new Rectangle(position.X + TILE, position.Y + TILE + headerHeight, innerWidth, innerHeight - headerHeight);
 			if (!Utils.IsInside(itemArea, mouse))
 				return;
@@ -332,10 +336,10 @@ namespace PrineFen
 			int i = row * columns + column;
 			if (i >= ItemCount())
 				return;
-			if (i != index)
+			bool click = Input.MouseLeftClick();
+			if (i != index && (mouseMoved || click))
 				SetCursorPosition(i);
-			if (Input.MouseLeftClick())
-				selectionClick = true;
+			selectionClick = click;
 		}
 
 		protected override void CheckRefreshContents(GameTime gameTime)
