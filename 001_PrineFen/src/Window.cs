@@ -110,6 +110,20 @@ namespace PrineFen
 		/// origin.
 		/// </summary>
 		protected static int TILE = 24;
+		/// <summary>
+		/// The contents' inset from the window origin on screen: one TILE of border.
+		/// </summary>
+		protected const int SIDE_MARGIN = 24;
+		/// <summary>
+		/// Layer depths inside the contents: cursors under icons, icons under text.
+		/// </summary>
+		public const float CURSOR_LAYER = 0.05f;
+		public const float ICON_LAYER = 0.08f;
+		public const float TEXT_LAYER = 0.1f;
+		/// <summary>
+		/// Inner height shared by the tall shop lists.
+		/// </summary>
+		protected static int StandarWindowHeight = 408;
 		protected TextEffect textEffect = TextEffect.Bordered;
 		
 		public byte skinOpacity = 255;

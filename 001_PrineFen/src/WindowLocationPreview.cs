@@ -62,46 +62,46 @@ class WindowLocationPreview : Window {
         Rectangle rect;
         //backgrounds
         rect = new Rectangle(0, 0, innerWidth, innerHeight);
-        // Layer depths are relative to Window.z: background lowest, then map preview, stage icon,
+        // Layer depths are relative to z: background lowest, then map preview, stage icon,
         // state icon, and text on top.
-        spriteBatch.Draw(skinBrownPanel, rect, skinBrownPanel.Bounds, Color.White, 0, Vector2.Zero, SpriteEffects.None, Window.z + 0.000001f);
+        spriteBatch.Draw(skinBrownPanel, rect, skinBrownPanel.Bounds, Color.White, 0, Vector2.Zero, SpriteEffects.None, z + 0.000001f);
 
 		// stage icon
 		Texture2D texture = stageIcons[(int)location.data.locationType];
 		rect = new Rectangle(0, 0, 60, 60);
-		spriteBatch.Draw(texture, rect, texture.Bounds, Color.White, 0, Vector2.Zero, SpriteEffects.None, Window.z + 0.000002f);
+		spriteBatch.Draw(texture, rect, texture.Bounds, Color.White, 0, Vector2.Zero, SpriteEffects.None, z + 0.000002f);
 
 		// state icon
 		texture = locationPointPictures[(int)location.state];
         rect = new Rectangle(12, 12, 20, 20);
-		spriteBatch.Draw(texture, rect, texture.Bounds, Color.White, 0, Vector2.Zero, SpriteEffects.None, Window.z + 0.000003f);
+		spriteBatch.Draw(texture, rect, texture.Bounds, Color.White, 0, Vector2.Zero, SpriteEffects.None, z + 0.000003f);
 
         // ambush icon
 		texture = ambushIcon;
         rect = new Rectangle(100, 12, 20, 20);
-		spriteBatch.Draw(texture, rect, texture.Bounds, Color.White, 0, Vector2.Zero, SpriteEffects.None, Window.z + 0.000002f);
+		spriteBatch.Draw(texture, rect, texture.Bounds, Color.White, 0, Vector2.Zero, SpriteEffects.None, z + 0.000002f);
         rect = new Rectangle(120, 12, 48, 20);
         sb.Length = 0;
         // The ambush probability is truncated toward zero, so 37.9 shows as "37%".
         sb.AppendNumber((int) campaign.AmbushProbability(location));
         sb.Append("%");
-		Utils.DrawTextBordered(spriteBatch, rect, sb.ToString(), font, textColor, Color.Black, Window.z + 0.000008f, TextAlign.Right);
+		Utils.DrawTextBordered(spriteBatch, rect, sb.ToString(), font, textColor, Color.Black, z + 0.000008f, TextAlign.Right);
 
 		// preview
 		rect = new Rectangle(2, 2, innerWidth - 4, innerHeight - 24);
 		// Only the first stage's map is previewed, so a location needs at least one stage.
-		spriteBatch.Draw(((Hartacon) Game).db.MapPreview(location.stages[0].data.mapId), rect, ((Hartacon) Game).db.MapPreview(location.stages[0].data.mapId).Bounds, Color.White, 0, Vector2.Zero, SpriteEffects.None, Window.z + 0.0000015f);
+		spriteBatch.Draw(((Hartacon) Game).db.MapPreview(location.stages[0].data.mapId), rect, ((Hartacon) Game).db.MapPreview(location.stages[0].data.mapId).Bounds, Color.White, 0, Vector2.Zero, SpriteEffects.None, z + 0.0000015f);
 
 		// stage level
 		rect = new Rectangle(1, innerHeight - 40, innerWidth - 2, 16);
 		sb.Length = 0;
 		sb.Append("Lv ");
 		sb.AppendNumber(location.level);
-		Utils.DrawTextBordered(spriteBatch, rect, sb.ToString(), mapFont, systemColor, Color.Black, Window.z + 0.000008f, TextAlign.Center);
+		Utils.DrawTextBordered(spriteBatch, rect, sb.ToString(), mapFont, systemColor, Color.Black, z + 0.000008f, TextAlign.Center);
 
 		// stage name
 		rect = new Rectangle(1, innerHeight - 24, innerWidth - 2, 20);
-		Utils.DrawTextBordered(spriteBatch, rect, location.stages[0].data.name, mapFont, textColor, textBorderColor, Window.z + 0.000003f, TextAlign.Center);
+		Utils.DrawTextBordered(spriteBatch, rect, location.stages[0].data.name, mapFont, textColor, textBorderColor, z + 0.000003f, TextAlign.Center);
     }
 }
 

@@ -103,11 +103,11 @@ class WindowMapSelectPreviews : WindowSelectable {
 
         Rectangle destination = new Rectangle(x + 2 + indicatorSize, y + 2, columnWidth - 4 - indicatorSize, rowHeight - 4);
         Color color = Color.White;
-		spriteBatch.Draw(((Hartacon) Game).db.MapPreview(maps[i].id), destination, ((Hartacon) Game).db.MapPreview(maps[i].id).Bounds, color, 0, Vector2.Zero, SpriteEffects.None, Window.z + 0.1f);
+		spriteBatch.Draw(((Hartacon) Game).db.MapPreview(maps[i].id), destination, ((Hartacon) Game).db.MapPreview(maps[i].id).Bounds, color, 0, Vector2.Zero, SpriteEffects.None, z + 0.1f);
 
         // name
         Rectangle rectangle = new Rectangle(x + 4 + indicatorSize, y + rowHeight - 36 - 2 - 24, 158, 24);
-        DrawText(spriteBatch, font, maps[i].name, rectangle, textColor, textBorderColor, Window.z + 0.15f);
+        DrawText(spriteBatch, font, maps[i].name, rectangle, textColor, textBorderColor, z + 0.15f);
 
         // Shows the remote marker next to the author name for maps flagged as network.
         if (maps[i].network) {
@@ -117,21 +117,21 @@ class WindowMapSelectPreviews : WindowSelectable {
 
 		// icon
 		Rectangle rectangle2 = new Rectangle(x + 4 + indicatorSize, y + rowHeight - 36, 32, 32);
-		spriteBatch.Draw(maps[i].player.Avatar, rectangle2, maps[i].player.Avatar.Bounds, Color.White, 0, Vector2.Zero, SpriteEffects.None, Window.z + 0.15f);
+		spriteBatch.Draw(maps[i].player.Avatar, rectangle2, maps[i].player.Avatar.Bounds, Color.White, 0, Vector2.Zero, SpriteEffects.None, z + 0.15f);
 
 		// player
 		Rectangle rectangle3 = new Rectangle(x + 4 + indicatorSize + 32 + 2, y + rowHeight - 2 - 36, 140, 18);
-		DrawText(spriteBatch, font, maps[i].player.Username, rectangle3, textColor, textBorderColor, Window.z + 0.15f);
+		DrawText(spriteBatch, font, maps[i].player.Username, rectangle3, textColor, textBorderColor, z + 0.15f);
 
         if (mapType == MapType.Online) {
             // downloads
             Rectangle rectangle4 = new Rectangle(x + columnWidth - 2 - 60, y + rowHeight - 2 - 60, 60, 40);
             sb.Length = 0;
             sb.AppendNumber(maps[i].downloads);
-            DrawText(spriteBatch, numbersFont, sb.ToString(), rectangle4, textColor, textBorderColor, Window.z + 0.15f, TextAlign.Right);
+            DrawText(spriteBatch, numbersFont, sb.ToString(), rectangle4, textColor, textBorderColor, z + 0.15f, TextAlign.Right);
 
             Rectangle rectangle5 = new Rectangle(x + columnWidth - 2 - 80, y + rowHeight - 2 - 20, 80, 16);
-            DrawText(spriteBatch, font, "downloads", rectangle5, textColor, textBorderColor, Window.z + 0.15f, TextAlign.Right);
+            DrawText(spriteBatch, font, "downloads", rectangle5, textColor, textBorderColor, z + 0.15f, TextAlign.Right);
         }
 	}
 
@@ -140,7 +140,7 @@ class WindowMapSelectPreviews : WindowSelectable {
 
         if (maps.Count == 0) {
             Rectangle rectangle = new Rectangle(0, innerHeight / 2 - 12, innerWidth, 24);
-            DrawText(spriteBatch, font, "no maps", rectangle, textColor, textBorderColor, Window.z + 0.15f, TextAlign.Center);
+            DrawText(spriteBatch, font, "no maps", rectangle, textColor, textBorderColor, z + 0.15f, TextAlign.Center);
         }
 	}
 

@@ -19,6 +19,17 @@ namespace PrineFen
 
         private Mode mode;
 
+        /// <summary>
+        /// Four 248x296 party panels are visible at a time; Parties sets the real column count.
+        /// </summary>
+        public WindowPartySelect(Game game, int x, int y, Mode mode)
+            : base(game, x, y, 4 * 248, 296, 248, 296, 1, 1, 0)
+        {
+            this.mode = mode;
+            parties = new List<Party>();
+            title = "PARTIES";
+        }
+
         public Party Party
         {
             get

@@ -92,29 +92,29 @@ namespace PrineFen
 			spriteBatch.Draw(character.characterClass.portrait, rectangle00, new Rectangle?(character.characterClass.portrait.Bounds), Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0.1f);
 			
 			//Info
-			Window.DrawFrame(spriteBatch, rectangle10, Window.skinTransparentBrownPanel);
+			DrawFrame(spriteBatch, rectangle10, skinTransparentBrownPanel);
 			
 			//Life Stats
-			Window.DrawFrame(spriteBatch, rectangle31, Window.skinTransparentBrownPanel);
+			DrawFrame(spriteBatch, rectangle31, skinTransparentBrownPanel);
 			
 			//Movement
-			Window.DrawFrame(spriteBatch, rectangle20, Window.skinTransparentBrownPanel);
+			DrawFrame(spriteBatch, rectangle20, skinTransparentBrownPanel);
 			
 			//Battle Stats
-			Window.DrawFrame(spriteBatch, rectangle41, Window.skinTransparentBrownPanel);
+			DrawFrame(spriteBatch, rectangle41, skinTransparentBrownPanel);
 
 			//Elemental Affinity
-			Window.DrawFrame(spriteBatch, rectangle43, Window.skinTransparentBrownPanel);
+			DrawFrame(spriteBatch, rectangle43, skinTransparentBrownPanel);
 
 			//Equipment, or Skills and Status Ailment Resistance
 			if (this.statusViewMode == StatusViewMode.Equipment)
 			{
-				Window.DrawFrame(spriteBatch, rectangle33, Window.skinTransparentBrownPanel);
+				DrawFrame(spriteBatch, rectangle33, skinTransparentBrownPanel);
 			}
 			else
 			{
-				Window.DrawFrame(spriteBatch, rectangle32, Window.skinTransparentBrownPanel);
-				Window.DrawFrame(spriteBatch, rectangle42, Window.skinTransparentBrownPanel);
+				DrawFrame(spriteBatch, rectangle32, skinTransparentBrownPanel);
+				DrawFrame(spriteBatch, rectangle42, skinTransparentBrownPanel);
 			}
 			
 			// The index order is shared by normalStats, statBonuses, statusRanks and
@@ -162,7 +162,7 @@ namespace PrineFen
 			// Each section title sits 14 pixels above the content origin and starts back at the
 			// panel's left edge, 12 pixels left of the content.
 			Rectangle rectLifeStatsTitle = new Rectangle(x-12, y-14, 120, 14);
-			Window.DrawText(spriteBatch, systemFont, "Life Stats", rectLifeStatsTitle, systemColor, Window.textBorderColor, 0.1f);
+			DrawText(spriteBatch, systemFont, "Life Stats", rectLifeStatsTitle, systemColor, Window.textBorderColor, 0.1f);
 			
             Rectangle rectangleNameLifeStats       = new Rectangle(x, y+2, 60, 18);
             Rectangle rectangleBonusNameLifeStats  = new Rectangle(x+60, y, 40, 18);
@@ -171,7 +171,7 @@ namespace PrineFen
 			
 			for (int statLifeIndex = 0; statLifeIndex < 2; statLifeIndex++)
 			{
-				Window.DrawText(spriteBatch, systemFont, GameValues.STAT_SHORT_NAMES[statLifeIndex], rectangleNameLifeStats, systemColor, Window.systemBorderColor, 0.1f);
+				DrawText(spriteBatch, systemFont, GameValues.STAT_SHORT_NAMES[statLifeIndex], rectangleNameLifeStats, systemColor, systemBorderColor, 0.1f);
 				
 				Color barColor = textColor;
 				// The bonus text and tint only appear when the whole-number part of the bonus is
@@ -184,12 +184,12 @@ namespace PrineFen
 					// the bonus is more than 15% of the stat.
 					barColor.B -= (byte)(800f*statBonuses[statLifeIndex]/normalStats[statLifeIndex]);
 					barColor.G -= (byte)(1200d*Math.Max(0d, statBonuses[statLifeIndex]/normalStats[statLifeIndex] - 0.15));
-					Window.DrawText(spriteBatch, numbersFont, "+"+((int)statBonuses[statLifeIndex]), rectangleBonusNameLifeStats, barColor, Window.textBorderColor, 0.1f, TextAlign.Right);
+					DrawText(spriteBatch, numbersFont, "+"+((int)statBonuses[statLifeIndex]), rectangleBonusNameLifeStats, barColor, Window.textBorderColor, 0.1f, TextAlign.Right);
 				}
 				// Life stat values always use the plain text colour; the tint is applied only to
 				// the "+bonus" text.
-				Window.DrawText(spriteBatch, numbersFont, normalStats[statLifeIndex].ToString(), rectangleStatLifeStats, textColor, Window.textBorderColor, 0.1f, TextAlign.Right);
-				Window.DrawText(spriteBatch, font, statusRanks[statLifeIndex], rectangleStatusRankLifeStats, colorForRank[statusRanks[statLifeIndex]], Window.textBorderColor, 0.1f, TextAlign.Right);
+				DrawText(spriteBatch, numbersFont, normalStats[statLifeIndex].ToString(), rectangleStatLifeStats, textColor, Window.textBorderColor, 0.1f, TextAlign.Right);
+				DrawText(spriteBatch, font, statusRanks[statLifeIndex], rectangleStatusRankLifeStats, colorForRank[statusRanks[statLifeIndex]], Window.textBorderColor, 0.1f, TextAlign.Right);
 				
 				rectangleNameLifeStats.Y += 24;
 				rectangleBonusNameLifeStats.Y += 24;
@@ -201,7 +201,7 @@ namespace PrineFen
 			x = rectangle20.X+12;
 			y = rectangle20.Y+12;
 			Rectangle rectMovementStatsTitle = new Rectangle(x-12, y-14, 120, 14);
-			Window.DrawText(spriteBatch, systemFont, "Movement Stats", rectMovementStatsTitle, systemColor, Window.textBorderColor, 0.1f);
+			DrawText(spriteBatch, systemFont, "Movement Stats", rectMovementStatsTitle, systemColor, Window.textBorderColor, 0.1f);
 			
 			Rectangle rectangleMoveIcon = new Rectangle(x, y, 24, 24);
 			Rectangle rectangleWalkStat = new Rectangle(x+26, y, 18, 24);
@@ -209,10 +209,10 @@ namespace PrineFen
 			Rectangle rectangleJumpStat = new Rectangle(x+54+26, y, 18, 24);
 			
 			spriteBatch.Draw(walk, rectangleMoveIcon, new Rectangle?(walk.Bounds), Color.White, 0, Vector2.Zero, SpriteEffects.None, 0.1f);
-			Window.DrawText(spriteBatch, numbersFont, normalStats[9].ToString(), rectangleWalkStat, Color.LightGoldenrodYellow, Window.textBorderColor, 0.1f, TextAlign.Right);
+			DrawText(spriteBatch, numbersFont, normalStats[9].ToString(), rectangleWalkStat, Color.LightGoldenrodYellow, Window.textBorderColor, 0.1f, TextAlign.Right);
 
 			spriteBatch.Draw(jump, rectangleJumpIcon, new Rectangle?(jump.Bounds), Color.White, 0, Vector2.Zero, SpriteEffects.None, 0.1f);
-			Window.DrawText(spriteBatch, numbersFont, normalStats[10].ToString(), rectangleJumpStat, Color.LightSteelBlue, Window.textBorderColor, 0.1f, TextAlign.Right);
+			DrawText(spriteBatch, numbersFont, normalStats[10].ToString(), rectangleJumpStat, Color.LightSteelBlue, Window.textBorderColor, 0.1f, TextAlign.Right);
 
 			// The speed row goes one 24-pixel row below the walk and jump icons.
 			Rectangle rectangleNameMovementStats       = new Rectangle(x, y+24+2, 60, 18);
@@ -220,28 +220,28 @@ namespace PrineFen
 			Rectangle rectangleStatMovementStats       = new Rectangle(x+60, y+24, 96, 24);
 			Rectangle rectangleStatusRankMovementStats = new Rectangle(x+156, y+24, 36, 24);
 				
-			Window.DrawText(spriteBatch, systemFont, GameValues.STAT_SHORT_NAMES[8], rectangleNameMovementStats, systemColor, Window.systemBorderColor, 0.1f);
+			DrawText(spriteBatch, systemFont, GameValues.STAT_SHORT_NAMES[8], rectangleNameMovementStats, systemColor, systemBorderColor, 0.1f);
 			
 			Color speedBarColor = textColor;
 			if ((int)statBonuses[8] > 0)
 			{
 				speedBarColor.B -= (byte)(800f*statBonuses[8]/normalStats[8]);
 				speedBarColor.G -= (byte)(1200d*Math.Max(0d, statBonuses[8]/normalStats[8] - 0.15));
-				Window.DrawText(spriteBatch, numbersFont, "+"+((int)statBonuses[8]), rectangleBonusNameMovementStats, speedBarColor, Window.textBorderColor, 0.1f, TextAlign.Right);
+				DrawText(spriteBatch, numbersFont, "+"+((int)statBonuses[8]), rectangleBonusNameMovementStats, speedBarColor, Window.textBorderColor, 0.1f, TextAlign.Right);
 			}
 			// Unlike the life stats, speed and the battle stats draw their value in the tinted
 			// colour too.
-			Window.DrawText(spriteBatch, numbersFont, normalStats[8].ToString(), rectangleStatMovementStats, speedBarColor, Window.textBorderColor, 0.1f, TextAlign.Right);
+			DrawText(spriteBatch, numbersFont, normalStats[8].ToString(), rectangleStatMovementStats, speedBarColor, Window.textBorderColor, 0.1f, TextAlign.Right);
 			// The colour variable is reused here for the rank letter, so the tint set above no
 			// longer applies from this point on.
 			speedBarColor = colorForRank[statusRanks[8]];
-			Window.DrawText(spriteBatch, font, statusRanks[8], rectangleStatusRankMovementStats, speedBarColor, Window.textBorderColor, 0.1f, TextAlign.Right);
+			DrawText(spriteBatch, font, statusRanks[8], rectangleStatusRankMovementStats, speedBarColor, Window.textBorderColor, 0.1f, TextAlign.Right);
 			
 			//Battle Stats
 			x = rectangle41.X+12;
 			y = rectangle41.Y+12;
 			Rectangle rectDefenseStatsTitle = new Rectangle(x-12,y-14, 120, 14);
-			Window.DrawText(spriteBatch, systemFont, "Battle Stats", rectDefenseStatsTitle, systemColor, Window.textBorderColor, 0.1f);
+			DrawText(spriteBatch, systemFont, "Battle Stats", rectDefenseStatsTitle, systemColor, Window.textBorderColor, 0.1f);
 
             Rectangle rectangleNameBattleStats       = new Rectangle(x, y+2, 60, 18);
             Rectangle rectangleBonusNameBattleStats  = new Rectangle(x+60, y, 40, 18);
@@ -250,19 +250,19 @@ namespace PrineFen
 			
 			for (int statBattleIndex = 2; statBattleIndex < 8; statBattleIndex++)
 			{
-				Window.DrawText(spriteBatch, systemFont, GameValues.STAT_SHORT_NAMES[statBattleIndex], rectangleNameBattleStats, systemColor, Window.systemBorderColor, 0.1f);
+				DrawText(spriteBatch, systemFont, GameValues.STAT_SHORT_NAMES[statBattleIndex], rectangleNameBattleStats, systemColor, systemBorderColor, 0.1f);
 				
 				Color battleStatColor = textColor;
 				if ((int)statBonuses[statBattleIndex] > 0)
 				{
 					battleStatColor.B -= (byte)(800f*statBonuses[statBattleIndex]/normalStats[statBattleIndex]);
 					battleStatColor.G -= (byte)(1200d*Math.Max(0d, statBonuses[statBattleIndex]/normalStats[statBattleIndex] - 0.15));
-					Window.DrawText(spriteBatch, numbersFont, "+"+((int)statBonuses[statBattleIndex]), rectangleBonusNameBattleStats, battleStatColor, Window.textBorderColor, 0.1f, TextAlign.Right);
+					DrawText(spriteBatch, numbersFont, "+"+((int)statBonuses[statBattleIndex]), rectangleBonusNameBattleStats, battleStatColor, Window.textBorderColor, 0.1f, TextAlign.Right);
 				}
-				Window.DrawText(spriteBatch, numbersFont, normalStats[statBattleIndex].ToString(), rectangleStatBattleStats, battleStatColor, Window.textBorderColor, 0.1f, TextAlign.Right);
+				DrawText(spriteBatch, numbersFont, normalStats[statBattleIndex].ToString(), rectangleStatBattleStats, battleStatColor, Window.textBorderColor, 0.1f, TextAlign.Right);
 				
 				battleStatColor = colorForRank[statusRanks[statBattleIndex]];
-				Window.DrawText(spriteBatch, font, statusRanks[statBattleIndex], rectangleStatusRankBattleStats, battleStatColor, Window.textBorderColor, 0.1f, TextAlign.Right);
+				DrawText(spriteBatch, font, statusRanks[statBattleIndex], rectangleStatusRankBattleStats, battleStatColor, Window.textBorderColor, 0.1f, TextAlign.Right);
 				
 				rectangleNameBattleStats.Y += 24;
 				rectangleBonusNameBattleStats.Y += 24;
@@ -274,7 +274,7 @@ namespace PrineFen
 			x = rectangle10.X+12;
 			y = rectangle10.Y+12;
 			Rectangle rectCharacterInfoTitle = new Rectangle(x-12, y-14, 120, 14);
-			Window.DrawText(spriteBatch, systemFont, "Info", rectCharacterInfoTitle, systemColor, Window.textBorderColor, 0.1f);
+			DrawText(spriteBatch, systemFont, "Info", rectCharacterInfoTitle, systemColor, Window.textBorderColor, 0.1f);
 			
 			Rectangle rectangleFace = new Rectangle(x, y, 48, 48);
 			Rectangle rectangleName = new Rectangle(x+52, y, 120, 24);
@@ -285,23 +285,23 @@ namespace PrineFen
 			Rectangle rectangleUp = new Rectangle(x+90, y+42, 100-2, 16);
 			
 			spriteBatch.Draw(character.Face, rectangleFace, new Rectangle(0, 0, character.Face.Width, character.Face.Height), Color.White, 0, Vector2.Zero, SpriteEffects.None, 0.1f);
-			Window.DrawText(spriteBatch, font, character.name, rectangleName, textColor, Window.textBorderColor, 0.1f);
-			Window.DrawText(spriteBatch, font, character.characterClass.name, rectangleProf, Color.Silver, Window.textBorderColor, 0.1f);
-			Window.DrawText(spriteBatch, font, "Lv", rectangleLevelTitle, systemColor, Window.textBorderColor, 0.1f);
-			Window.DrawText(spriteBatch, numbersFont, character.level.ToString(), rectangleLevel, textColor, Window.textBorderColor, 0.1f, TextAlign.Right);
-			Window.DrawText(spriteBatch, systemFont, "UP", rectangleUpTitle, Color.Khaki, Window.textBorderColor, 0.1f);
+			DrawText(spriteBatch, font, character.name, rectangleName, textColor, Window.textBorderColor, 0.1f);
+			DrawText(spriteBatch, font, character.characterClass.name, rectangleProf, Color.Silver, Window.textBorderColor, 0.1f);
+			DrawText(spriteBatch, font, "Lv", rectangleLevelTitle, systemColor, Window.textBorderColor, 0.1f);
+			DrawText(spriteBatch, numbersFont, character.level.ToString(), rectangleLevel, textColor, Window.textBorderColor, 0.1f, TextAlign.Right);
+			DrawText(spriteBatch, systemFont, "UP", rectangleUpTitle, Color.Khaki, Window.textBorderColor, 0.1f);
 			
 			// The shared StringBuilder is cleared before reuse; otherwise the number would be
 			// appended after text left over from an earlier draw.
 			this.sb.Length = 0;
 			this.sb.AppendNumber(character.up);
-			Window.DrawText(spriteBatch, numbersFont, this.sb.ToString(), rectangleUp, textColor, Window.textBorderColor, 0.1f, TextAlign.Right);
+			DrawText(spriteBatch, numbersFont, this.sb.ToString(), rectangleUp, textColor, Window.textBorderColor, 0.1f, TextAlign.Right);
 
 			//Elemental Affinity
 			x = rectangle43.X+12;
 			y = rectangle43.Y+12;
 			Rectangle rectElementTitle = new Rectangle(x-12, y-14, 120, 14);
-			Window.DrawText(spriteBatch, systemFont, "Elemental Affinity", rectElementTitle, systemColor, Window.textBorderColor, 0.1f);
+			DrawText(spriteBatch, systemFont, "Elemental Affinity", rectElementTitle, systemColor, Window.textBorderColor, 0.1f);
 			
 			int elementIndex = 0;
 			foreach (ValsaRel.ElementData elementData in ((Hartacon)Game).db.elements)
@@ -319,7 +319,7 @@ namespace PrineFen
 				// affinity as an absolute value. The sign is carried only by the colour: a
 				// negative factor is shown in green.
 				Color rateColor = character.ElementalDamageFactor(elementData.element) >= 0 ? Color.White : Color.LightGreen;
-				Window.DrawText(spriteBatch, numbersFont, Math.Abs(character.ElementalAffinity(elementData.element)).ToString(), rectangleElementRate, rateColor, Window.textBorderColor, 0.1f, TextAlign.Right);
+				DrawText(spriteBatch, numbersFont, Math.Abs(character.ElementalAffinity(elementData.element)).ToString(), rectangleElementRate, rateColor, Window.textBorderColor, 0.1f, TextAlign.Right);
 				
 				elementIndex++;
 			}
@@ -330,7 +330,7 @@ namespace PrineFen
 				x = rectangle42.X+12;
 				y = rectangle42.Y+12;
 				Rectangle rectStateTitle = new Rectangle(x-12, y-14, 180, 14);
-				Window.DrawText(spriteBatch, systemFont, "Status Ailment Resistance", rectStateTitle, systemColor, Window.textBorderColor, 0.1f);
+				DrawText(spriteBatch, systemFont, "Status Ailment Resistance", rectStateTitle, systemColor, Window.textBorderColor, 0.1f);
 				
 				int stateIndex = 0;
 				foreach (ValsaRel.StateData stateData in ((Hartacon)Game).db.states)
@@ -357,7 +357,7 @@ namespace PrineFen
 				x = rectangle32.X+12;
 				y = rectangle32.Y+12;
 				Rectangle rectSkillTitle = new Rectangle(x-12,y-14, 120, 14);
-				Window.DrawText(spriteBatch, systemFont, "Skills", rectSkillTitle, systemColor, Window.textBorderColor, 0.1f);
+				DrawText(spriteBatch, systemFont, "Skills", rectSkillTitle, systemColor, Window.textBorderColor, 0.1f);
 				
 				// At most five skills are listed, to fit the six-tile skills panel; any further
 				// implicit skills are left undrawn.
@@ -369,7 +369,7 @@ namespace PrineFen
 					
 					Rectangle rectangleSkillIconSource = new Rectangle(0, 0, skill.icon.Width, skill.icon.Height);
 					spriteBatch.Draw(skill.icon, rectangleSkillIcon, new Rectangle?(rectangleSkillIconSource), Color.White, 0, Vector2.Zero, SpriteEffects.None, 0.1f);
-					Window.DrawText(spriteBatch, font, skill.name, rectangleSkillName, textColor, Window.textBorderColor, 0.1f);
+					DrawText(spriteBatch, font, skill.name, rectangleSkillName, textColor, Window.textBorderColor, 0.1f);
 	
 					y += 24;
 				}
@@ -381,7 +381,7 @@ namespace PrineFen
 				x = rectangle33.X + 12;
 				y = rectangle33.Y + 12;
 				Rectangle rectEquipmentTitle = new Rectangle(x-12,y-14, 120, 14);
-				Window.DrawText(spriteBatch, systemFont, "Equipment", rectEquipmentTitle, systemColor, Window.textBorderColor, 0.1f);
+				DrawText(spriteBatch, systemFont, "Equipment", rectEquipmentTitle, systemColor, Window.textBorderColor, 0.1f);
 				
 				// Every slot advances one row even when it is empty, so items stay lined up with
 				// their slot positions.
@@ -394,7 +394,7 @@ namespace PrineFen
 					if (equipment != null)
 					{
 						spriteBatch.Draw(equipment.Icon, rectangleEquipIcon, equipment.Icon.Bounds, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0.1f);
-						Window.DrawText(spriteBatch, font, equipment.Name(), rectangleEquipName, textColor, Window.textBorderColor, 0.1f);
+						DrawText(spriteBatch, font, equipment.Name(), rectangleEquipName, textColor, Window.textBorderColor, 0.1f);
 					}
 	
 					y += 24;

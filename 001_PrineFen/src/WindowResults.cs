@@ -69,8 +69,8 @@ namespace PrineFen
                 // textures loaded in LoadContent.
                 spriteBatch.Draw(AllianceShields[alliance.id], rcShield, AllianceShields[alliance.id].Bounds, Color.White, 0, Vector2.Zero, SpriteEffects.None, .1f);
 
-                DrawText(spriteBatch, font, "PARTIES", rcParties, systemColor, textBorderColor);
-                DrawText(spriteBatch, font, "GUP", rcPartiesGP, Color.Khaki, textBorderColor);
+                DrawText(spriteBatch, font, "PARTIES", rcParties, systemColor, textBorderColor, 0.1f);
+                DrawText(spriteBatch, font, "GUP", rcPartiesGP, Color.Khaki, textBorderColor, 0.1f);
 
                 int rcPartyPartyOffset = 32;
 
@@ -112,7 +112,7 @@ namespace PrineFen
                     if (Utils.IsOnline(battleOptions.battleType))
                         partyName += " (" + party.player.Username + ")";
 
-                    DrawText(spriteBatch, font, partyName, rcPartyName, textColor, textBorderColor);
+                    DrawText(spriteBatch, font, partyName, rcPartyName, textColor, textBorderColor, 0.1f);
 
                     rcPartyControl = new Rectangle(rcPartiesGP.X, rcPartiesGP.Y + rcPartyPartyOffset, rcPartiesGP.Width, rcPartiesGP.Height);
                     // The shared builder is cleared before each value so text from the previous
@@ -146,8 +146,8 @@ namespace PrineFen
                     gold = battleOptions.winnersGold;
                 }
 
-                DrawText(spriteBatch, font, GameValues.GP_NAME, rcGP, Color.Gold, Color.Black);
-                DrawText(spriteBatch, numbersFont, gold.ToString(), rcTreasureGold, textColor, textBorderColor);
+                DrawText(spriteBatch, font, GameValues.GP_NAME, rcGP, Color.Gold, Color.Black, 0.1f);
+                DrawText(spriteBatch, numbersFont, gold.ToString(), rcTreasureGold, textColor, textBorderColor, 0.1f);
 
                 int rcTreasureOffset = 0;
 
@@ -167,7 +167,7 @@ namespace PrineFen
                     Rectangle rcTreasureName = new Rectangle(rcTreasures.X + 40, rcTreasures.Y + rcTreasureOffset, 200, 32);
 
                     spriteBatch.Draw(data.icon, rcTreasureIcon, data.icon.Bounds, Color.White, 0, Vector2.Zero, SpriteEffects.None, .1f);
-                    DrawText(spriteBatch, font, data.name, rcTreasureName, textColor, textBorderColor);
+                    DrawText(spriteBatch, font, data.name, rcTreasureName, textColor, textBorderColor, 0.1f);
 
                     rcTreasureOffset += 32;
                 }

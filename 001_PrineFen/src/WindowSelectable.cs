@@ -365,6 +365,9 @@ namespace PrineFen
 		protected override void DrawOnContents(SpriteBatch spriteBatch, GameTime gameTime)
 		{
 			int count = ItemCount();
+			// Subclasses read disabledItems[i] for every item they draw.
+			if (disabledItems.Length < count)
+				Array.Resize(ref disabledItems, count);
 			bool showSelection = Active || !hideSelectionWhenNotActive;
 			if (index >= 0 && index < count && showSelection)
 			{
@@ -381,7 +384,7 @@ namespace PrineFen
 		{
 			// Dimmed while another window has the input.
 			Color color = Active ? Color.White : disabledColor192;
-			DrawFrame(spriteBatch, cursor, skinTransparentBluePanel, color, 0.05f);
+			DrawFrame(spriteBatch, cursor, skinTransparentBluePanel, color, CURSOR_LAYER);
 		}
 
 		/// <summary>
