@@ -62,7 +62,7 @@ class WindowLocationPreview : Window {
         Rectangle rect;
         //backgrounds
         rect = new Rectangle(0, 0, innerWidth, innerHeight);
-        // Layer depths are relative to Window.z: background lowest, then map preview, stage icon,
+        // Layer depths are relative to z: background lowest, then map preview, stage icon,
         // state icon, and text on top.
         spriteBatch.Draw(skinBrownPanel, rect, skinBrownPanel.Bounds, Color.White, 0, Vector2.Zero, SpriteEffects.None, z + 0.000001f);
 
