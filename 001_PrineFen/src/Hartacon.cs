@@ -348,7 +348,7 @@ namespace PrineFen
             }
             // OpenScene leaves the sender on the stack hidden and pushes the new scene on top;
             // CloseScene pops the sender and reshows whatever is now on top.
-            if (activeScene.state == SceneState.Active)
+            if (activeScene.state == SceneState.Hidden)
             {
                 if (openingScene != null)
                 {

@@ -28,6 +28,7 @@ namespace IsoMapEditor.Classes
         [ContentSerializer(Optional = true)]
         public UInt64 authorId;
         [ContentSerializerIgnore]
+        [XmlIgnore]
         public Player player;
         public void Serialize(NetMessage msg)
         {
