@@ -7,28 +7,6 @@ using Xunit;
 namespace PrineFen.Tests
 {
 	/// <summary>
-	/// A bare MonoGame game with a graphics device, which every window needs for its render
-	/// targets. Nothing here loads content, so the windows are driven through their input and
-	/// never drawn. Needs a display (Xvfb).
-	/// </summary>
-	public class DeviceFixture : System.IDisposable
-	{
-		public readonly Game Game = new Game();
-
-		public DeviceFixture()
-		{
-			GraphicsDeviceManager gdm = new GraphicsDeviceManager(Game);
-			((IGraphicsDeviceManager)gdm).CreateDevice();
-			Hartacon.graphicsDeviceManager = gdm;
-		}
-
-		public void Dispose()
-		{
-			Game.Dispose();
-		}
-	}
-
-	/// <summary>
 	/// Presses one key for one frame, as Input.Update would have read it from the keyboard.
 	/// </summary>
 	static class KeyPress
@@ -75,14 +53,18 @@ namespace PrineFen.Tests
 		}
 	}
 
-	[Collection("Device")]
-	public class WindowSelectableTests : IClassFixture<DeviceFixture>
+	[Collection("Game")]
+	public class WindowSelectableTests
 	{
+		readonly GameFixture fixture;
 		readonly Game game;
 
-		public WindowSelectableTests(DeviceFixture fixture)
+		public WindowSelectableTests(GameFixture fixture)
 		{
+			this.fixture = fixture;
 			game = fixture.Game;
+			// A started game, with its device and content.
+			fixture.RunUntil(() => StartTests.AtMainMenu(fixture.Game));
 		}
 
 		// A grid of 3 columns and 8 items (rows 0-2, the last row holding items 6 and 7) with two
@@ -91,26 +73,29 @@ namespace PrineFen.Tests
 		[Fact]
 		public void CursorMovesOverColumnsAndRowsAndScrolls()
 		{
-			Menu menu = new Menu(game, 3, 2, 8);
-			menu.Active = true;
-			menu.Press(Keys.Right);
-			menu.Press(Keys.Right);
-			Assert.Equal(2, menu.Index);
-			menu.Press(Keys.Right);
-			Assert.Equal(2, menu.Index);
-			menu.Press(Keys.Down);
-			Assert.Equal(5, menu.Index);
-			Assert.Equal(0, menu.TopRow);
-			menu.Press(Keys.Down);
-			Assert.Equal(5, menu.Index);
-			menu.Press(Keys.Left);
-			menu.Press(Keys.Down);
-			Assert.Equal(7, menu.Index);
-			Assert.Equal(1, menu.TopRow);
-			menu.Press(Keys.Up);
-			menu.Press(Keys.Up);
-			Assert.Equal(1, menu.Index);
-			Assert.Equal(0, menu.TopRow);
+			fixture.Invoke(() =>
+			{
+				Menu menu = new Menu(game, 3, 2, 8);
+				menu.Active = true;
+				menu.Press(Keys.Right);
+				menu.Press(Keys.Right);
+				Assert.Equal(2, menu.Index);
+				menu.Press(Keys.Right);
+				Assert.Equal(2, menu.Index);
+				menu.Press(Keys.Down);
+				Assert.Equal(5, menu.Index);
+				Assert.Equal(0, menu.TopRow);
+				menu.Press(Keys.Down);
+				Assert.Equal(5, menu.Index);
+				menu.Press(Keys.Left);
+				menu.Press(Keys.Down);
+				Assert.Equal(7, menu.Index);
+				Assert.Equal(1, menu.TopRow);
+				menu.Press(Keys.Up);
+				menu.Press(Keys.Up);
+				Assert.Equal(1, menu.Index);
+				Assert.Equal(0, menu.TopRow);
+			});
 		}
 
 		// A single-column list wraps from the last item to the first and back; Index set from
@@ -118,16 +103,19 @@ namespace PrineFen.Tests
 		[Fact]
 		public void ListWrapsAndIndexScrolls()
 		{
-			Menu menu = new Menu(game, 1, 3, 5);
-			menu.Active = true;
-			menu.Press(Keys.Up);
-			Assert.Equal(4, menu.Index);
-			Assert.Equal(2, menu.TopRow);
-			menu.Press(Keys.Down);
-			Assert.Equal(0, menu.Index);
-			Assert.Equal(0, menu.TopRow);
-			menu.Index = 3;
-			Assert.Equal(1, menu.TopRow);
+			fixture.Invoke(() =>
+			{
+				Menu menu = new Menu(game, 1, 3, 5);
+				menu.Active = true;
+				menu.Press(Keys.Up);
+				Assert.Equal(4, menu.Index);
+				Assert.Equal(2, menu.TopRow);
+				menu.Press(Keys.Down);
+				Assert.Equal(0, menu.Index);
+				Assert.Equal(0, menu.TopRow);
+				menu.Index = 3;
+				Assert.Equal(1, menu.TopRow);
+			});
 		}
 
 		// Only an active window with input enabled moves, and a disabled item can be pointed at
@@ -135,23 +123,26 @@ namespace PrineFen.Tests
 		[Fact]
 		public void InactiveOrDisabledInputStaysAndDisabledItemsAreRefused()
 		{
-			Menu menu = new Menu(game, 1, 4, 4);
-			menu.Press(Keys.Down);
-			Assert.Equal(0, menu.Index);
-			menu.Active = true;
-			menu.DisabledInput = true;
-			menu.Press(Keys.Down);
-			Assert.Equal(0, menu.Index);
-			menu.DisabledInput = false;
-			menu.DisableItem(1);
-			menu.Press(Keys.Down);
-			Assert.Equal(1, menu.Index);
-			Assert.False(menu.CurrentItemEnabled);
-			menu.EnableItem(1);
-			Assert.True(menu.CurrentItemEnabled);
-			menu.Index = -1;
-			Assert.False(menu.CurrentItemEnabled);
-			Assert.Null(menu.Command);
+			fixture.Invoke(() =>
+			{
+				Menu menu = new Menu(game, 1, 4, 4);
+				menu.Press(Keys.Down);
+				Assert.Equal(0, menu.Index);
+				menu.Active = true;
+				menu.DisabledInput = true;
+				menu.Press(Keys.Down);
+				Assert.Equal(0, menu.Index);
+				menu.DisabledInput = false;
+				menu.DisableItem(1);
+				menu.Press(Keys.Down);
+				Assert.Equal(1, menu.Index);
+				Assert.False(menu.CurrentItemEnabled);
+				menu.EnableItem(1);
+				Assert.True(menu.CurrentItemEnabled);
+				menu.Index = -1;
+				Assert.False(menu.CurrentItemEnabled);
+				Assert.Null(menu.Command);
+			});
 		}
 
 		// A writes the key under the cursor at the caret, LB and RB move the caret, Del removes
@@ -159,23 +150,26 @@ namespace PrineFen.Tests
 		[Fact]
 		public void KeyboardWritesAtTheCaret()
 		{
-			TextKeyboard keyboard = new TextKeyboard(game);
-			keyboard.Active = true;
-			keyboard.Text = "Bo";
-			keyboard.Press(Keys.D1);
-			keyboard.Press(Keys.Right);
-			keyboard.Press(Keys.Enter);
-			Assert.Equal("BBo", keyboard.Text);
-			keyboard.Press(Keys.D2);
-			keyboard.Press(Keys.D2);
-			keyboard.Index = 72;
-			Assert.False(keyboard.OnOk);
-			keyboard.Press(Keys.Enter);
-			Assert.Equal("BB", keyboard.Text);
-			keyboard.Press(Keys.Right);
-			Assert.True(keyboard.OnOk);
-			keyboard.Press(Keys.Enter);
-			Assert.Equal("BB", keyboard.Text);
+			fixture.Invoke(() =>
+			{
+				TextKeyboard keyboard = new TextKeyboard(game);
+				keyboard.Active = true;
+				keyboard.Text = "Bo";
+				keyboard.Press(Keys.D1);
+				keyboard.Press(Keys.Right);
+				keyboard.Press(Keys.Enter);
+				Assert.Equal("BBo", keyboard.Text);
+				keyboard.Press(Keys.D2);
+				keyboard.Press(Keys.D2);
+				keyboard.Index = 72;
+				Assert.False(keyboard.OnOk);
+				keyboard.Press(Keys.Enter);
+				Assert.Equal("BB", keyboard.Text);
+				keyboard.Press(Keys.Right);
+				Assert.True(keyboard.OnOk);
+				keyboard.Press(Keys.Enter);
+				Assert.Equal("BB", keyboard.Text);
+			});
 		}
 	}
 }

@@ -188,7 +188,8 @@ namespace PrineFen
 
 		private void UpdateCursorRect()
 		{
-			if (index < 0)
+			// No cursor without an item, nor in a grid laid out with no column (an empty list).
+			if (index < 0 || columns == 0)
 			{
 				cursor = Rectangle.Empty;
 				return;

@@ -1,0 +1,88 @@
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
+using System.Threading;
+using Microsoft.Xna.Framework;
+using Xunit;
+
+namespace PrineFen.Tests
+{
+	/// <summary>
+	/// The one game of the test run (MonoGame's OpenGL device allows one game in a process): the
+	/// real Hartacon, created and run frame by frame on a thread of its own, with its saves in a
+	/// folder of the run's own. Needs a display (Xvfb).
+	/// </summary>
+	public class GameFixture : IDisposable
+	{
+		// Runs what background threads (the database load) handed to the game's thread, as
+		// MonoGame's own loop does before each frame.
+		static readonly MethodInfo runQueuedActions = typeof(Game).Assembly.GetType("Microsoft.Xna.Framework.Threading").GetMethod("Run", BindingFlags.NonPublic | BindingFlags.Static);
+
+		readonly BlockingCollection<Action> work = new BlockingCollection<Action>();
+		public readonly string SaveDir = Path.Combine(Path.GetTempPath(), "prinefen-test-" + Guid.NewGuid().ToString("N"));
+		public Hartacon Game;
+
+		public GameFixture()
+		{
+			Directory.SetCurrentDirectory(AppContext.BaseDirectory);
+			Environment.SetEnvironmentVariable("PRINEFEN_SAVE_DIR", SaveDir);
+			Thread thread = new Thread(() => { foreach (Action action in work.GetConsumingEnumerable()) action(); });
+			thread.IsBackground = true;
+			thread.Start();
+			Invoke(() => Game = new Hartacon());
+		}
+
+		/// <summary>
+		/// Runs the action on the game's thread and waits for it.
+		/// </summary>
+		public void Invoke(Action action)
+		{
+			Exception error = null;
+			using (ManualResetEventSlim done = new ManualResetEventSlim())
+			{
+				work.Add(() =>
+				{
+					try { action(); }
+					catch (Exception e) { error = e; }
+					done.Set();
+				});
+				done.Wait();
+			}
+			if (error != null)
+				ExceptionDispatchInfo.Capture(error).Throw();
+		}
+
+		/// <summary>
+		/// Runs frames until the condition holds.
+		/// </summary>
+		public void RunUntil(Func<bool> condition)
+		{
+			Invoke(() =>
+			{
+				Stopwatch watch = Stopwatch.StartNew();
+				while (!condition())
+				{
+					Assert.True(watch.Elapsed < TimeSpan.FromSeconds(90), "timed out");
+					runQueuedActions.Invoke(null, null);
+					Game.RunOneFrame();
+				}
+			});
+		}
+
+		public void Dispose()
+		{
+			Invoke(() => Game.Dispose());
+			work.CompleteAdding();
+			if (Directory.Exists(SaveDir))
+				Directory.Delete(SaveDir, true);
+		}
+	}
+
+	[CollectionDefinition("Game")]
+	public class GameCollection : ICollectionFixture<GameFixture>
+	{
+	}
+}
