@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
@@ -70,6 +71,25 @@ namespace PrineFen.Tests
 					Game.RunOneFrame();
 				}
 			});
+		}
+
+		/// <summary>
+		/// Closes every scene above the main menu at once (a test's own scenes), and shows the
+		/// menu again.
+		/// </summary>
+		public void ReturnToMainMenu()
+		{
+			Invoke(() =>
+			{
+				List<SceneBase> scenes = (List<SceneBase>)typeof(Hartacon).GetField("scenes", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Game);
+				while (scenes.Count > 0 && !(scenes[scenes.Count - 1] is SceneMainMenu))
+					scenes.RemoveAt(scenes.Count - 1);
+				foreach (string field in new[] { "openingScene", "closingScene" })
+					typeof(Hartacon).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Game, null);
+				if (scenes[scenes.Count - 1].state != SceneState.Active)
+					scenes[scenes.Count - 1].Show();
+			});
+			RunUntil(() => StartTests.AtMainMenu(Game));
 		}
 
 		public void Dispose()
