@@ -1,0 +1,114 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Microsoft.Xna.Framework.Input;
+using ValsaRel;
+using Xunit;
+
+namespace PrineFen.Tests
+{
+	/// <summary>
+	/// Quick Battle from the main menu: SceneBattleSetupHost's parties and controls, then
+	/// SceneBattle played by the AI to its results and back to the setup.
+	/// </summary>
+	[Collection("Game")]
+	public class BattleTests
+	{
+		readonly GameFixture fixture;
+		readonly Hartacon game;
+
+		public BattleTests(GameFixture fixture)
+		{
+			this.fixture = fixture;
+			game = fixture.Game;
+			fixture.RunUntil(() => StartTests.AtMainMenu(game));
+		}
+
+		static object Field(object o, string name)
+		{
+			return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public).GetValue(o);
+		}
+
+		static object Call(object o, string name, params object[] args)
+		{
+			return o.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(o, args);
+		}
+
+		/// <summary>
+		/// Holds the key down for one frame, as SDL's key events would.
+		/// </summary>
+		void Press(Keys key)
+		{
+			List<Keys> keys = (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+			fixture.Invoke(() => keys.Add(key));
+			int frames = 0;
+			fixture.RunUntil(() => frames++ == 1);
+			fixture.Invoke(() => keys.Remove(key));
+			fixture.RunUntil(() => frames++ == 2);
+		}
+
+		// Opens the quick battle setup from the main menu with the first parties in the given
+		// alliances, each of the given number of units, all played by the AI, on the first map.
+		SceneBattleSetupHost OpenSetup(int units, params int[] alliances)
+		{
+			SceneBattleSetupHost setup = null;
+			fixture.Invoke(() =>
+			{
+				game.gameOptions.displaySetupHelp = false;
+				setup = new SceneBattleSetupHost(game, StartTests.TopScene(game), GameMode.Quick, new BelveVik.Room { Host = game.player });
+				game.OpenScene(StartTests.TopScene(game), setup);
+			});
+			fixture.RunUntil(() => StartTests.TopScene(game) == setup && setup.state == SceneState.Active);
+			fixture.Invoke(() =>
+			{
+				setup.BattleOptions.NumCharacters = units;
+				setup.BattleOptions.mapId = 0;
+				List<Party> parties = game.GetParties(GameMode.Quick);
+				PartyBattleInfo[] slots = (PartyBattleInfo[])Field(setup, "partySlots");
+				for (int i = 0; i < alliances.Length; i++)
+				{
+					((WindowSelectable)Field(setup, "frameWindow")).Index = i;
+					Call(setup, "AddLocalParty", parties[i]);
+					parties[i].partyControl = PartyControl.AI;
+					slots[i].allianceId = alliances[i];
+				}
+			});
+			return setup;
+		}
+
+		[Fact]
+		public void TwoAIPartiesPlayAQuickBattleToItsResults()
+		{
+			SceneBattleSetupHost setup = OpenSetup(2, 0, 1);
+			SceneBattle battle = null;
+			fixture.Invoke(() =>
+			{
+				Assert.True((bool)Call(setup, "CanBattleStart"));
+				Call(setup, "StartPhaseBattle");
+			});
+			// Every unit at 1 HP, so the first blow that lands ends a unit and the battle is short.
+			fixture.RunUntil(() => (battle = StartTests.TopScene(game) as SceneBattle) != null && Field(battle, "phase").ToString() == "Phase2_TurnBegin");
+			fixture.Invoke(() =>
+			{
+				foreach (Character c in (List<Character>)Field(battle, "characters"))
+					c.battleStatus.hp = 1;
+			});
+			fixture.RunUntil(() => Field(battle, "phase").ToString() == "Phase7_Results" && Field(battle, "subPhase").ToString() == "ResultsPrizes");
+			List<BattleResult> results = battle.results;
+			Assert.Equal(2, results.Count);
+			Assert.Contains(BattleResult.Victory, results);
+			Press(Keys.Enter);
+			fixture.RunUntil(() => StartTests.TopScene(game) == setup && setup.state == SceneState.Active);
+			fixture.ReturnToMainMenu();
+		}
+
+		[Fact]
+		public void ASetupWithOneAllianceDoesNotStart()
+		{
+			SceneBattleSetupHost setup = OpenSetup(2, 0, 0);
+			fixture.Invoke(() => Assert.False((bool)Call(setup, "CanBattleStart")));
+			fixture.ReturnToMainMenu();
+		}
+	}
+}
