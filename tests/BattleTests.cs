@@ -82,11 +82,10 @@ namespace PrineFen.Tests
 		{
 			SceneBattleSetupHost setup = OpenSetup(2, 0, 1);
 			SceneBattle battle = null;
-			fixture.Invoke(() =>
-			{
-				Assert.True((bool)Call(setup, "CanBattleStart"));
-				Call(setup, "StartPhaseBattle");
-			});
+			// Start, chosen in the command window once a frame has refreshed it.
+			Press(Keys.None);
+			fixture.Invoke(() => ((WindowSelectable)Field(setup, "commandWindow")).Index = 4);
+			Press(Keys.Enter);
 			// Every unit at 1 HP, so the first blow that lands ends a unit and the battle is short.
 			fixture.RunUntil(() => (battle = StartTests.TopScene(game) as SceneBattle) != null && Field(battle, "phase").ToString() == "Phase2_TurnBegin");
 			fixture.Invoke(() =>
@@ -107,7 +106,11 @@ namespace PrineFen.Tests
 		public void ASetupWithOneAllianceDoesNotStart()
 		{
 			SceneBattleSetupHost setup = OpenSetup(2, 0, 0);
-			fixture.Invoke(() => Assert.False((bool)Call(setup, "CanBattleStart")));
+			Press(Keys.None);
+			fixture.Invoke(() => Assert.False(((WindowSelectable)Field(setup, "commandWindow")).IsItemEnabled(4)));
+			fixture.Invoke(() => ((WindowSelectable)Field(setup, "commandWindow")).Index = 4);
+			Press(Keys.Enter);
+			Assert.False(StartTests.TopScene(game) is SceneBattle);
 			fixture.ReturnToMainMenu();
 		}
 	}
