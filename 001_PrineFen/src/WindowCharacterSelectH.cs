@@ -23,7 +23,7 @@ namespace PrineFen
 
         private Texture2D[] rank;
 
-        public Character Character { get { return party.characters[Index]; } }
+        public Character Character { get { return party.characters.Count > 0 ? party.characters[Index] : null; } }
 
         /// <summary>
         /// Creates a new WindowCharacterSelectH (horizontally arranged character selector) object in the given position with the default size.
