@@ -123,7 +123,7 @@ namespace PrineFen.Tests
 		}
 
 		[Fact]
-		public void RecruitHiresForGoldAndRandomPartiesRefuse()
+		public void RecruitHiresForGoldDismissReleasesAndRandomPartiesRefuse()
 		{
 			Party party = NewParty();
 			ScenePartyManagement hq = new ScenePartyManagement(game, party, StartTests.TopScene(game));
@@ -137,14 +137,18 @@ namespace PrineFen.Tests
 			fixture.RunUntil(() => StartTests.TopScene(game) == hq && hq.state == SceneState.Active);
 			Assert.Equal(2, party.characters.Count);
 			Assert.Equal(2500 - party.characters.Sum(c => c.Cost), party.gold);
+			// Dismiss, the selected unit, "Yes".
+			Character kept = party.characters[0];
+			Press(hq, Keys.Down, Keys.Enter, Keys.Enter, Keys.Enter);
+			Assert.Same(kept, Assert.Single(party.characters));
 			// With too little gold a recruit cannot be picked, so none is hired.
 			int gold = party.gold = 10;
-			Press(hq, Keys.Enter);
+			Press(hq, Keys.Up, Keys.Enter);
 			fixture.RunUntil(() => StartTests.TopScene(game) is SceneRecruitment && StartTests.TopScene(game).state == SceneState.Active);
 			recruitment = (SceneRecruitment)StartTests.TopScene(game);
 			Press(recruitment, Keys.Enter, Keys.Y, Keys.Enter);
 			fixture.RunUntil(() => StartTests.TopScene(game) == hq && hq.state == SceneState.Active);
-			Assert.Equal(2, party.characters.Count);
+			Assert.Single(party.characters);
 			Assert.Equal(gold, party.gold);
 			fixture.ReturnToMainMenu();
 

@@ -18,11 +18,13 @@ namespace PrineFen
         }
 
         /// <summary>
-        /// The party may have gained or lost members, so the contents are rebuilt for its size.
+        /// The party may have gained or lost members, so the contents are rebuilt for its size
+        /// and the cursor kept on a member.
         /// </summary>
         public override void Refresh()
         {
             rows = ItemCount();
+            Index = Math.Min(Index, Math.Max(rows - 1, 0));
             NewRenderTarget();
             base.Refresh();
         }
