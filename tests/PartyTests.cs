@@ -48,9 +48,14 @@ namespace PrineFen.Tests
 			return weapon;
 		}
 
+		// The pointer is put away first: windows take the item under a newly seen pointer.
 		void Open(SceneBase scene)
 		{
-			fixture.Invoke(() => game.OpenScene(StartTests.TopScene(game), scene));
+			fixture.Invoke(() =>
+			{
+				Mouse.SetPosition(0, 0);
+				game.OpenScene(StartTests.TopScene(game), scene);
+			});
 			fixture.RunUntil(() => StartTests.TopScene(game) == scene && scene.state == SceneState.Active);
 		}
 
@@ -67,6 +72,30 @@ namespace PrineFen.Tests
 				int frames = 0;
 				fixture.RunUntil(() => frames++ >= 3);
 			}
+		}
+
+		[Fact]
+		public void PartiesAreCreatedAndReleased()
+		{
+			int count = game.allParties.Count;
+			ScenePartySelection selection = new ScenePartySelection(game);
+			Open(selection);
+			// Local, then its empty entry: a new party, opened in Party HQ.
+			Press(selection, Keys.Down, Keys.Down, Keys.Enter, Keys.Enter);
+			fixture.RunUntil(() => StartTests.TopScene(game) is ScenePartyManagement && StartTests.TopScene(game).state == SceneState.Active);
+			Assert.Equal(count + 1, game.allParties.Count);
+			Party party = game.allParties[count];
+			Assert.Equal(GameMode.OTHER, party.type);
+			Assert.Empty(party.characters);
+			Press(StartTests.TopScene(game), Keys.Back);
+			fixture.RunUntil(() => StartTests.TopScene(game) == selection && selection.state == SceneState.Active);
+			// Delete, "No" keeps it; Delete, "Yes" releases it.
+			Press(selection, Keys.X, Keys.Right, Keys.Enter);
+			Assert.Contains(party, game.allParties);
+			Press(selection, Keys.X, Keys.Left, Keys.Enter);
+			Assert.DoesNotContain(party, game.allParties);
+			Assert.Equal(count, game.allParties.Count);
+			fixture.ReturnToMainMenu();
 		}
 
 		[Fact]
