@@ -91,10 +91,10 @@ namespace PrineFen
                 for (int l = 0; l < locations[i].stages.Count; l++)
                 {
                     Stage stage = locations[i].stages[l];
-                    // Stage levels are rebuilt from the location level on load: stage l is at
-                    // level + l. Location levels raised by IncreaseRandomLocationLevel carry into
+                    // Stage levels are rebuilt from the location level on load, stepping by
+                    // 1 + difficulty as Location.SetupStages does. Location levels raised by IncreaseRandomLocationLevel carry into
                     // every stage after a reload.
-                    stage.level = locations[i].level + l;
+                    stage.level = locations[i].level + (1 + savedata.difficulty) * l;
                 }
             }
             links = campaignData.links;

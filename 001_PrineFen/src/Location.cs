@@ -6,7 +6,7 @@ using Microsoft.Xna.Framework.Content;
 
 namespace PrineFen
 {
-    public enum LocationState { Inactive, Current, Completed, Hidden, Active = Current };
+    public enum LocationState { Inactive, Current, Completed, Active = Current, Hidden = Inactive };
 
     public class Stage
     {
