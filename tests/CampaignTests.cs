@@ -1,0 +1,267 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Xml.Serialization;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+
+namespace PrineFen.Tests
+{
+	/// <summary>
+	/// The campaign: a new one set up, saved and loaded back, battle results applied, and the
+	/// party and location menus driven by key presses on the real SceneCampaign.
+	/// </summary>
+	[Collection("Game")]
+	public class CampaignTests
+	{
+		readonly GameFixture fixture;
+		readonly Hartacon game;
+
+		public CampaignTests(GameFixture fixture)
+		{
+			this.fixture = fixture;
+			game = fixture.Game;
+			fixture.RunUntil(() => StartTests.AtMainMenu(game));
+		}
+
+		// A new campaign as SceneCampaignSetup makes it, with the two cheapest recruits.
+		Campaign NewCampaign(int difficulty)
+		{
+			Campaign campaign = new Campaign(game);
+			campaign.LoadContent(game, game.Content);
+			campaign.Setup(difficulty);
+			campaign.setupRecruits.Sort((a, b) => a.Cost - b.Cost);
+			for (int i = 0; i < 2; i++)
+				campaign.party.AddCharacter(campaign.setupRecruits[i].Duplicate());
+			return campaign;
+		}
+
+		// Opens the campaign scene over the main menu and runs it until it takes input.
+		SceneCampaign Open(Campaign campaign)
+		{
+			SceneCampaign scene = null;
+			fixture.Invoke(() =>
+			{
+				game.gameOptions.displayCampaignHelp = false;
+				scene = new SceneCampaign(game, campaign);
+				game.OpenScene(StartTests.TopScene(game), scene);
+			});
+			fixture.RunUntil(() => StartTests.TopScene(game) == scene && scene.state == SceneState.Active);
+			return scene;
+		}
+
+		// One frame of the scene with the key pressed (Enter = A, Back = B), then released.
+		static void Press(SceneBase scene, params Keys[] keys)
+		{
+			foreach (Keys key in keys)
+			{
+				KeyPress.Press(key);
+				scene.Update(new GameTime());
+				KeyPress.Press(Keys.None);
+				scene.Update(new GameTime());
+			}
+		}
+
+		static object Field(object o, string name)
+		{
+			return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+		}
+
+		static void SetField(object o, string name, object value)
+		{
+			FieldInfo field = o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
+			field.SetValue(o, value is string ? System.Enum.Parse(field.FieldType, (string)value) : value);
+		}
+
+		[Fact]
+		public void ANewCampaignBeginsAtItsHomeLocation()
+		{
+			Campaign campaign = null;
+			fixture.Invoke(() => campaign = NewCampaign(1));
+			Location home = campaign.GetLocationById(campaign.homeLocationId);
+			Assert.Equal(48, campaign.setupRecruits.Count);
+			Assert.Equal(LocationState.Active, home.state);
+			Assert.Equal(StageState.Active, home.stages[0].state);
+			Assert.Equal(1, home.level);
+			// Every other location waits, further from home at a higher level.
+			Assert.All(campaign.locations.FindAll(l => l != home), l => Assert.Equal(LocationState.Inactive, l.state));
+			Assert.True(campaign.locations[0].level > campaign.locations[8].level);
+			SceneCampaign scene = Open(campaign);
+			Assert.Same(home, scene.CurrentLocation);
+			Assert.Equal(2, campaign.party.characters.Count);
+			fixture.ReturnToMainMenu();
+		}
+
+		[Fact]
+		public void ACampaignSavedAndLoadedBackIsEqual()
+		{
+			Campaign campaign = null;
+			CampaignSavedata saved = null;
+			string file = Path.Combine(fixture.SaveDir, "0", "0.sav");
+			fixture.Invoke(() =>
+			{
+				campaign = NewCampaign(2);
+				campaign.day = 5;
+				campaign.gup = 7;
+				campaign.party.name = "Saved";
+				saved = new CampaignSavedata(campaign);
+				game.campaignsSavedataList.Add(saved);
+				file = Path.Combine(fixture.SaveDir, game.player.Id.ToString(), game.player.Id + ".sav");
+				if (File.Exists(file))
+					File.Delete(file);
+				game.RequestSave();
+			});
+			fixture.RunUntil(() => File.Exists(file));
+			fixture.Invoke(() =>
+			{
+				game.campaignsSavedataList.Clear();
+				game.RequestLoad();
+			});
+			fixture.RunUntil(() => game.campaignsSavedataList.Count > 0);
+			fixture.Invoke(() =>
+			{
+				Campaign loaded = new Campaign(game, game.campaignsSavedataList[0]);
+				loaded.LoadContent(game, game.Content);
+				CampaignSavedata again = new CampaignSavedata(loaded);
+				again.saveTime = saved.saveTime;
+				Assert.Equal(Xml(saved), Xml(again));
+				for (int i = 0; i < campaign.locations.Count; i++)
+					Assert.Equal(campaign.locations[i].stages.ConvertAll(s => s.level), loaded.locations[i].stages.ConvertAll(s => s.level));
+				game.campaignsSavedataList.Clear();
+			});
+		}
+
+		static string Xml(CampaignSavedata savedata)
+		{
+			StringWriter writer = new StringWriter();
+			new XmlSerializer(typeof(CampaignSavedata)).Serialize(writer, savedata);
+			return writer.ToString();
+		}
+
+		// A won fight on the map at the linked location: it is completed, its own links open,
+		// the party stands there, and a day passes.
+		[Fact]
+		public void AMapBattleWonCompletesTheLocationAndOpensItsLinks()
+		{
+			Campaign campaign = null;
+			fixture.Invoke(() => campaign = NewCampaign(0));
+			SceneCampaign scene = Open(campaign);
+			Location home = scene.CurrentLocation;
+			Location target = campaign.locations.Find(l => l != home && campaign.AreAdjacent(home, l));
+			Location beyond = campaign.locations.Find(l => l != home && l != target && campaign.AreAdjacent(target, l));
+			fixture.Invoke(() =>
+			{
+				SetField(scene, "phase", "Map");
+				SetField(scene, "targetLocation", target);
+				target.state = LocationState.Active;
+				campaign.party.battlePoints = 120;
+				scene.BattleEnd(false, false);
+				Assert.Same(home, scene.CurrentLocation);
+				Assert.Equal(LocationState.Active, target.state);
+				SetField(scene, "phase", "Map");
+				SetField(scene, "targetLocation", target);
+				scene.BattleEnd(true, false);
+			});
+			Assert.Same(target, scene.CurrentLocation);
+			Assert.Equal(target.data.id, campaign.homeLocationId);
+			Assert.Equal(LocationState.Completed, target.state);
+			Assert.Equal(StageState.Completed, target.stages[0].state);
+			Assert.Equal(LocationState.Active, beyond.state);
+			Assert.Equal(3, campaign.day);
+			Assert.Equal(4, campaign.gup);
+			fixture.ReturnToMainMenu();
+		}
+
+		// Movement goes only along links: each location but the ends of the chain has two.
+		[Fact]
+		public void LocationsAreLinkedBothWaysAndAmbushesFollowOpenNeighbours()
+		{
+			Campaign campaign = null;
+			fixture.Invoke(() => campaign = NewCampaign(1));
+			Location a = campaign.locations[3], b = campaign.locations[4], c = campaign.locations[5];
+			Assert.True(campaign.AreAdjacent(a, b));
+			Assert.True(campaign.AreAdjacent(b, a));
+			Assert.False(campaign.AreAdjacent(a, c));
+			Assert.Equal(100, campaign.AmbushProbability(b));
+			b.stages[0].state = StageState.Completed;
+			a.state = LocationState.Completed;
+			// One of two neighbours still open, at difficulty 1: 0.5 * 2 * 25.
+			Assert.Equal(25, campaign.AmbushProbability(b));
+		}
+
+		// Rest gives back a third of max HP to the living, and a day passes; at difficulty above
+		// 0 a location grows stronger.
+		[Fact]
+		public void RestHealsAThirdAndADayPasses()
+		{
+			Campaign campaign = null;
+			fixture.Invoke(() => campaign = NewCampaign(1));
+			SceneCampaign scene = Open(campaign);
+			Character living = campaign.party.characters[0], dead = campaign.party.characters[1];
+			int levels = campaign.locations.ConvertAll(l => l.level).Sum();
+			fixture.Invoke(() =>
+			{
+				living.battleStatus.hp = 1;
+				dead.battleStatus.hp = 0;
+				// Party, then Rest.
+				Press(scene, Keys.Enter, Keys.Down, Keys.Down, Keys.Down, Keys.Down, Keys.Down, Keys.Enter);
+			});
+			Assert.Equal(System.Math.Min(living.MaxHP, 1 + living.MaxHP / 3), living.battleStatus.hp);
+			Assert.Equal(0, dead.battleStatus.hp);
+			Assert.Equal(2, campaign.day);
+			Assert.Equal(levels + 1, campaign.locations.ConvertAll(l => l.level).Sum());
+			fixture.ReturnToMainMenu();
+		}
+
+		// The clinic at a completed village charges a quarter of each living unit's cost per
+		// missing whole of HP and MP, and heals them.
+		[Fact]
+		public void TheClinicChargesForWhatItHeals()
+		{
+			Campaign campaign = null;
+			fixture.Invoke(() => campaign = NewCampaign(0));
+			SceneCampaign scene = Open(campaign);
+			Character unit = campaign.party.characters[0];
+			int gold = campaign.party.gold;
+			fixture.Invoke(() =>
+			{
+				scene.CurrentLocation.state = LocationState.Completed;
+				unit.battleStatus.hp = unit.MaxHP / 2;
+				unit.battleStatus.mp = 0;
+				// Location, then Clinic, then Yes.
+				Press(scene, Keys.Down, Keys.Enter, Keys.Up, Keys.Enter);
+			});
+			int cost = (int)(unit.Cost * 0.25 * (2f - (unit.MaxHP / 2) / (float)unit.MaxHP - 0));
+			Assert.Equal(cost, Field(scene, "clinicCost"));
+			fixture.Invoke(() => Press(scene, Keys.Enter));
+			Assert.Equal(gold - cost, campaign.party.gold);
+			Assert.Equal(unit.MaxHP, unit.battleStatus.hp);
+			Assert.Equal(unit.MaxMP, unit.battleStatus.mp);
+			fixture.ReturnToMainMenu();
+		}
+
+		// The dead: revived at 1 HP after a lost battle below hard; lost for good on hard.
+		[Fact]
+		public void OnHardTheDeadOfALostBattleAreLost()
+		{
+			foreach (int difficulty in new[] { 0, 2 })
+			{
+				Campaign campaign = null;
+				fixture.Invoke(() => campaign = NewCampaign(difficulty));
+				SceneCampaign scene = Open(campaign);
+				Character dead = campaign.party.characters[1];
+				fixture.Invoke(() =>
+				{
+					dead.battleStatus.hp = 0;
+					scene.BattleEnd(false, false);
+				});
+				Assert.Equal(difficulty == 2 ? 1 : 2, campaign.party.characters.Count);
+				if (difficulty == 0)
+					Assert.Equal(1, dead.battleStatus.hp);
+				fixture.ReturnToMainMenu();
+			}
+		}
+	}
+}
