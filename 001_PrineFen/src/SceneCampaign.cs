@@ -211,6 +211,7 @@ namespace PrineFen
 			keyboardWindow.LoadSideButtonsBumpers();
 			keyboardWindow.Visible = false;
 			keyboardWindow.Center();
+			keyboardWindow.Z = OverOverlayZ;
 			Windows.Add(keyboardWindow);
 
 			StartPhaseCommand();
@@ -1426,7 +1427,8 @@ namespace PrineFen
             foreach (Character character in recruits)
             {
                 campaign.party.AddCharacter(character);
-                currentLocation.recruits.Remove(character);
+                // The recruits handed over are copies: the hired one is found by its id.
+                currentLocation.recruits.RemoveAll(recruit => recruit.id == character.id);
             }
 
 			characterSelectWindow.Refresh();
