@@ -215,6 +215,23 @@ namespace PrineFen.Tests
 			fixture.ReturnToMainMenu();
 		}
 
+		// Dismiss is refused while one unit is left, so the party never empties.
+		[Fact]
+		public void TheLastUnitCannotBeDismissed()
+		{
+			Campaign campaign = null;
+			fixture.Invoke(() =>
+			{
+				campaign = NewCampaign(0);
+				campaign.party.characters.RemoveAt(1);
+			});
+			SceneCampaign scene = Open(campaign);
+			// Party, Dismiss, the unit, Yes.
+			fixture.Invoke(() => Press(scene, Keys.Enter, Keys.Down, Keys.Down, Keys.Down, Keys.Down, Keys.Enter, Keys.Enter, Keys.Enter));
+			Assert.Single(campaign.party.characters);
+			fixture.ReturnToMainMenu();
+		}
+
 		// The clinic at a completed village charges a quarter of each living unit's cost per
 		// missing whole of HP and MP, and heals them.
 		[Fact]

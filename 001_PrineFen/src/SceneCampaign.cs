@@ -459,7 +459,7 @@ namespace PrineFen
 
 		private void RefreshRanksCommandWindow()
 		{
-			// Completion locks everything but Units. Otherwise only index 3 is toggled, needing at
+			// Completion locks everything but Units. Otherwise only Dismiss (index 4) is toggled, needing at
 			// least two characters.
 			if ( campaign.complete )
 			{
@@ -474,11 +474,11 @@ namespace PrineFen
 			{
 				if ( campaign.party.characters.Count > 1 )
 				{
-					ranksCommandWindow.EnableItem( 3 );
+					ranksCommandWindow.EnableItem( 4 );
 				}
 				else
 				{
-					ranksCommandWindow.DisableItem( 3 );
+					ranksCommandWindow.DisableItem( 4 );
 				}
 			}
 		}
@@ -723,7 +723,7 @@ namespace PrineFen
 					HideOverlay();
 
 					// Dismiss stays available only while more than one character remains, which
-					// matches the Dismiss item (index 4... via RefreshRanksCommandWindow index 3)
+					// matches the Dismiss item (index 4 in RefreshRanksCommandWindow)
 					// enabling rule.
 					if ( campaign.party.characters.Count > 1 )
 					{
