@@ -211,6 +211,7 @@ namespace PrineFen
 			keyboardWindow.LoadSideButtonsBumpers();
 			keyboardWindow.Visible = false;
 			keyboardWindow.Center();
+			keyboardWindow.Z = OverOverlayZ;
 			Windows.Add(keyboardWindow);
 
 			StartPhaseCommand();
@@ -458,7 +459,7 @@ namespace PrineFen
 
 		private void RefreshRanksCommandWindow()
 		{
-			// Completion locks everything but Units. Otherwise only index 3 is toggled, needing at
+			// Completion locks everything but Units. Otherwise only Dismiss (index 4) is toggled, needing at
 			// least two characters.
 			if ( campaign.complete )
 			{
@@ -473,11 +474,11 @@ namespace PrineFen
 			{
 				if ( campaign.party.characters.Count > 1 )
 				{
-					ranksCommandWindow.EnableItem( 3 );
+					ranksCommandWindow.EnableItem( 4 );
 				}
 				else
 				{
-					ranksCommandWindow.DisableItem( 3 );
+					ranksCommandWindow.DisableItem( 4 );
 				}
 			}
 		}
@@ -722,7 +723,7 @@ namespace PrineFen
 					HideOverlay();
 
 					// Dismiss stays available only while more than one character remains, which
-					// matches the Dismiss item (index 4... via RefreshRanksCommandWindow index 3)
+					// matches the Dismiss item (index 4 in RefreshRanksCommandWindow)
 					// enabling rule.
 					if ( campaign.party.characters.Count > 1 )
 					{
@@ -1426,7 +1427,8 @@ namespace PrineFen
             foreach (Character character in recruits)
             {
                 campaign.party.AddCharacter(character);
-                currentLocation.recruits.Remove(character);
+                // The recruits handed over are copies: the hired one is found by its id.
+                currentLocation.recruits.RemoveAll(recruit => recruit.id == character.id);
             }
 
 			characterSelectWindow.Refresh();
