@@ -36,7 +36,7 @@ namespace PrineFen.Tests
 		}
 
 		// One frame of the scene with only these keys pressed, one after another.
-		void Press(SceneMapEditor editor, params Keys[] keys)
+		void Press(SceneBase editor, params Keys[] keys)
 		{
 			fixture.Invoke(() =>
 			{
@@ -113,6 +113,58 @@ namespace PrineFen.Tests
 			Assert.Equal("Island Copys", copy.name);
 			Assert.Equal("Island", source.name);
 			fixture.Invoke(() => game.db.customMaps.RemoveAll(m => m.id >= source.id));
+			fixture.ReturnToMainMenu();
+		}
+
+		[Fact]
+		public void ACustomMapIsPickedInQuickBattleSetupAndTheBattleStartsOnIt()
+		{
+			MapData map = NewMapData(8, 8);
+			map.id = 910;
+			map.player = game.player;
+			map.validated = true;
+			for (int x = 0; x < 8; x++)
+			{
+				map.maptiles[x].TeamId = 0;
+				map.maptiles[7 * 8 + x].TeamId = 1;
+			}
+			fixture.Invoke(() =>
+			{
+				game.db.customMaps.Add(map);
+				// Its help page, which opens on the first visit, was seen.
+				game.gameOptions.displaySetupHelp = false;
+			});
+			SceneBattleSetupHost setup = null;
+			fixture.Invoke(() => game.OpenScene(StartTests.TopScene(game), setup = new SceneBattleSetupHost(game, StartTests.TopScene(game), ValsaRel.GameMode.Quick, new BelveVik.Room() { Host = game.player })));
+			fixture.RunUntil(() => StartTests.TopScene(game) == setup && setup.state == SceneState.Active);
+			// Two parties of the player's, in alliances 0 and 1 (picked in the setup's own party phase).
+			fixture.Invoke(() =>
+			{
+				for (int i = 0; i < 2; i++)
+				{
+					setup.partySlots[i].party = game.allParties[i];
+					setup.partySlots[i].player = game.allParties[i].player = game.player;
+				}
+			});
+			// Map, the custom one, then Start.
+			Press(setup, Keys.Down, Keys.Enter);
+			WindowMapSelect maps = (WindowMapSelect)Field(setup, "mapSelectWindow");
+			fixture.Invoke(() =>
+			{
+				// The list holds validated maps only, six a page.
+				var page = (System.Collections.Generic.List<MapData>)Field(maps, "maps");
+				while (!page.Contains(map))
+					maps.NextPage();
+				maps.SetCursorPosition(page.IndexOf(map));
+			});
+			Press(setup, Keys.Enter, Keys.Down, Keys.Down, Keys.Down, Keys.Enter);
+			fixture.RunUntil(() => StartTests.TopScene(game) is SceneBattle && StartTests.TopScene(game).state == SceneState.Active);
+			GameMap battleMap = (GameMap)Field(StartTests.TopScene(game), "map");
+			Assert.Equal(910, battleMap.Id);
+			// Everyone starts on the squares painted as spawns.
+			foreach (Character character in (System.Collections.Generic.List<Character>)Field(StartTests.TopScene(game), "characters"))
+				Assert.Contains(character.MapPositionPoint.Y, new[] { 0, 7 });
+			fixture.Invoke(() => game.db.customMaps.Remove(map));
 			fixture.ReturnToMainMenu();
 		}
 
