@@ -79,6 +79,7 @@ namespace PrineFen.Tests
 			MapData loaded = game.db.customMaps.Single(m => m.id == map.id);
 			Assert.Equal(map.maptiles.Select(t => (t.Height, t.TileId, t.ObjectId, t.TeamId)),
 				loaded.maptiles.Select(t => (t.Height, t.TileId, t.ObjectId, t.TeamId)));
+			fixture.Invoke(() => game.db.customMaps.Remove(loaded));
 			fixture.ReturnToMainMenu();
 		}
 
