@@ -28,10 +28,10 @@ namespace PrineFen
 
         protected override void DrawOnContents(SpriteBatch spriteBatch, GameTime gameTime)
         {
-            // Until the first room update the list is empty, and the host alone is shown.
-            List<Player> shown = players;
-            if (shown.Count == 0 && host != null)
-                shown = new List<Player> { host };
+            // The room keeps its host apart from its guests: the host heads the list.
+            List<Player> shown = new List<Player>(players);
+            if (host != null)
+                shown.Insert(0, host);
             for (int i = 0; i < shown.Count && i < MAX_ROWS; i++)
             {
                 Player player = shown[i];
