@@ -41,7 +41,7 @@ namespace PrineFen.Tests
 
 		// Runs the session (and the others given, so they send) as the game's frames would until a
 		// message of the type arrives (others are passed over); it is returned positioned after its type.
-		static NetMessage Await(Session session, MessageType type, params Session[] others)
+		internal static NetMessage Await(Session session, MessageType type, params Session[] others)
 		{
 			DateTime deadline = DateTime.Now.AddSeconds(10);
 			while (DateTime.Now < deadline)
@@ -58,7 +58,7 @@ namespace PrineFen.Tests
 		}
 
 		// The handshake as SceneSteamLogin does it.
-		static bool Login(Session session, ulong id, string name, string password)
+		internal static bool Login(Session session, ulong id, string name, string password)
 		{
 			session.Reset();
 			NetMessage login = Protocol.WriteSteamLogin(id, name, session.NewMessage());

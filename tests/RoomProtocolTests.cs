@@ -1,0 +1,123 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using BelveVik;
+using Microsoft.Xna.Framework;
+using ValsaRel;
+using Xunit;
+
+namespace PrineFen.Tests
+{
+	// The game's own Multiplayer path (SceneChannel, SceneSteamLogin, SceneBattleSetupHost and its
+	// RoomHostProtocol) against the stand-in server on loopback, with a second player made of
+	// BelveVik's Session and Protocol alone.
+	[Collection("Game")]
+	public class RoomProtocolTests : IDisposable
+	{
+		readonly GameFixture fixture;
+		readonly Hartacon game;
+		GameServer.Server server;
+		int port;
+
+		public RoomProtocolTests(GameFixture fixture)
+		{
+			this.fixture = fixture;
+			game = fixture.Game;
+			fixture.RunUntil(() => StartTests.AtMainMenu(game));
+		}
+
+		public void Dispose()
+		{
+			fixture.Invoke(() => game.session.Close());
+			fixture.ReturnToMainMenu();
+			server.Stop();
+		}
+
+		// Starts the stand-in with the secret and opens Multiplayer from the main menu.
+		SceneChannel OpenChannel(string secret)
+		{
+			server = new GameServer.Server(secret);
+			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			server.Start(port);
+			SceneChannel channel = null;
+			fixture.Invoke(() =>
+			{
+				game.session.server = "127.0.0.1";
+				game.session.port = port;
+				game.gameOptions.displaySetupHelp = false;
+				channel = new SceneChannel(game);
+				game.OpenScene(StartTests.TopScene(game), channel);
+			});
+			return channel;
+		}
+
+		static object Field(object owner, string name)
+		{
+			return owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+		}
+
+		// Runs the game's frames, and the other player's session beside them, until that player
+		// gets a message of the type.
+		NetMessage AwaitWhileGameRuns(Session session, MessageType type)
+		{
+			NetMessage found = null;
+			fixture.RunUntil(() =>
+			{
+				session.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(20)));
+				NetMessage msg = session.GetMessage();
+				if (msg != null && msg.Length > 0 && msg.ReadInt32() == (int)type)
+					found = msg;
+				return found != null;
+			});
+			return found;
+		}
+
+		[Fact]
+		public void TheGameHostsARoomThatAGuestJoinsAndLeaves()
+		{
+			SceneChannel channel = OpenChannel("LOGIN_SECRET_PLACEHOLDER");
+			fixture.RunUntil(() => Field(channel, "phase").ToString() == "Lobby" && channel.state == SceneState.Active);
+			Assert.Equal(SessionState.Authenticated, game.session.state);
+
+			// Host Room, as the lobby's command does once the type is chosen.
+			Room room = (Room)Field(channel, "room");
+			room.Type = (int)GameMode.Single;
+			fixture.Invoke(() => typeof(SceneChannel).GetMethod("StartPhaseCreatingRoom", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(channel, null));
+			fixture.RunUntil(() => StartTests.TopScene(game) is SceneBattleSetupHost && StartTests.TopScene(game).state == SceneState.Active);
+			Assert.Equal(game.player.Id, room.Host.Id);
+
+			Session guest = new Session(null) { server = "127.0.0.1", port = port };
+			Assert.True(OnlineTests.Login(guest, 41, "Guest", "LOGIN_SECRET_PLACEHOLDER"));
+			guest.SendMessage(Protocol.WriteJoinRoomRequest(room.Id, 41, "Guest", guest.NewMessage()));
+			bool joined;
+			Protocol.ReadJoinRoomReply(out joined, AwaitWhileGameRuns(guest, MessageType.JoinRoomReply));
+			Assert.True(joined);
+			// The host's room update lists the guest after the host's options and ready flag.
+			NetMessage update = AwaitWhileGameRuns(guest, MessageType.RoomUpdate);
+			fixture.Invoke(() => new BattleOptions(game, GameMode.Single).Deserialize(update));
+			update.ReadBoolean();
+			Assert.Equal(1, update.ReadInt32());
+			Assert.Equal(41UL, update.ReadUInt64());
+			Assert.Equal("Guest", update.ReadString());
+
+			guest.SendMessage(Protocol.WriteLeaveRoom(room.Id, 41, guest.NewMessage()));
+			fixture.RunUntil(() =>
+			{
+				guest.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(20)));
+				return room.Players.Count == 0;
+			});
+		}
+
+		[Fact]
+		public void AServerThatRefusesTheLoginSendsThePlayerBackToTheMainMenu()
+		{
+			OpenChannel("another secret");
+			fixture.RunUntil(() => StartTests.AtMainMenu(game));
+			Assert.NotEqual(SessionState.Authenticated, game.session.state);
+		}
+	}
+}
