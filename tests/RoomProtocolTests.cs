@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
@@ -109,6 +110,62 @@ namespace PrineFen.Tests
 			{
 				guest.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(20)));
 				return room.Players.Count == 0;
+			});
+		}
+
+		[Fact]
+		public void TheGameJoinsARoomAsGuestUntilTheHostClosesIt()
+		{
+			SceneChannel channel = OpenChannel("LOGIN_SECRET_PLACEHOLDER");
+			Session host = new Session(null) { server = "127.0.0.1", port = port };
+			Assert.True(OnlineTests.Login(host, 51, "Host", "LOGIN_SECRET_PLACEHOLDER"));
+			host.SendMessage(Protocol.WriteCreateRoomRequest((int)GameMode.Single, host.NewMessage()));
+			int roomId;
+			Protocol.ReadCreateRoomReply(out roomId, OnlineTests.Await(host, MessageType.CreateRoomReply));
+			List<Room> rooms = (List<Room>)Field(channel, "rooms");
+			fixture.RunUntil(() => Field(channel, "phase").ToString() == "Lobby" && rooms.Exists(r => r.Id == roomId));
+
+			// Join Room with the listed room chosen, as the rooms window does.
+			fixture.Invoke(() =>
+			{
+				typeof(SceneChannel).GetField("room", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(channel, rooms.Find(r => r.Id == roomId));
+				typeof(SceneChannel).GetMethod("StartPhaseJoiningRoom", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(channel, null);
+			});
+			AwaitWhileGameRuns(host, MessageType.JoinRoomRequest);
+			host.SendMessage(Protocol.WriteJoinRoomReply(roomId, game.player.Id, true, host.NewMessage()));
+			fixture.RunUntil(() =>
+			{
+				host.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(20)));
+				return StartTests.TopScene(game) is SceneBattleSetupClient && StartTests.TopScene(game).state == SceneState.Active;
+			});
+			Room joined = (Room)Field(channel, "room");
+
+			// The host's room update, as RoomHostProtocol writes it: options, its ready flag, the
+			// guests, six empty slots.
+			NetMessage update = host.NewMessage();
+			update.Write((int)MessageType.RoomUpdate);
+			fixture.Invoke(() => new BattleOptions(game, GameMode.Single).Serialize(update));
+			update.Write(true);
+			update.Write(1);
+			update.Write(game.player.Id);
+			update.Write(game.player.Username);
+			update.Write(false);
+			for (int i = 0; i < 6; i++)
+				update.Write(false);
+			host.SendMessage(update);
+			fixture.RunUntil(() =>
+			{
+				host.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(20)));
+				return joined.Players.Count == 1 && joined.Host.Ready;
+			});
+			Assert.Equal(game.player.Id, joined.Players[0].Id);
+
+			// The host leaves: the server closes the room, and the game goes back to the lobby.
+			host.SendMessage(Protocol.WriteLeaveRoom(roomId, 51, host.NewMessage()));
+			fixture.RunUntil(() =>
+			{
+				host.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(20)));
+				return StartTests.TopScene(game) == channel && Field(channel, "phase").ToString() == "Lobby";
 			});
 		}
 
