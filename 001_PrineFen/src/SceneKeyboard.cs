@@ -173,6 +173,7 @@ namespace PrineFen
 		{
 			phase = Phase.Set;
 			keysWindow.phase = WindowKeysPhase.Set;
+			keysWindow.ReDraw();
 			ClearCommandHelp();
 		}
 

@@ -38,7 +38,7 @@ namespace PrineFen
         /// Overwrites the binding under the current selection, so Index must be a valid index into
         /// keys.
         /// </summary>
-        public Keys Key { set { keys[Index] = value; } }
+        public Keys Key { set { keys[Index] = value; ReDraw(); } }
 
         public WindowKeys(Game game, int x, int y, List<Keys> keys)
             : base(game, x, y, 640, 516, 320, 24, 2, 9,
