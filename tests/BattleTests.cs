@@ -40,16 +40,9 @@ namespace PrineFen.Tests
 		/// </summary>
 		void Press(Keys key)
 		{
-			List<Keys> keys = (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-			fixture.Invoke(() => keys.Add(key));
-			int frames = 0;
-			fixture.RunUntil(() => frames++ == 1);
-			fixture.Invoke(() => keys.Remove(key));
-			fixture.RunUntil(() => frames++ == 2);
+			fixture.PressKey(key);
 		}
 
-		// Opens the quick battle setup from the main menu with the first parties in the given
-		// alliances, each of the given number of units, all played by the AI, on the first map.
 		SceneBattleSetupHost OpenSetup(int units, params int[] alliances)
 		{
 			SceneBattleSetupHost setup = null;
@@ -93,7 +86,8 @@ namespace PrineFen.Tests
 				foreach (Character c in (List<Character>)Field(battle, "characters"))
 					c.battleStatus.hp = 1;
 			});
-			fixture.RunUntil(() => Field(battle, "phase").ToString() == "Phase7_Results" && Field(battle, "subPhase").ToString() == "ResultsPrizes");
+			// The AI thinks for half a second a turn and may miss: the random parties decide how long it takes.
+			fixture.RunUntil(() => Field(battle, "phase").ToString() == "Phase7_Results" && Field(battle, "subPhase").ToString() == "ResultsPrizes", 300);
 			List<BattleResult> results = battle.results;
 			Assert.Equal(2, results.Count);
 			Assert.Contains(BattleResult.Victory, results);

@@ -59,18 +59,32 @@ namespace PrineFen.Tests
 		/// <summary>
 		/// Runs frames until the condition holds.
 		/// </summary>
-		public void RunUntil(Func<bool> condition)
+		public void RunUntil(Func<bool> condition, int seconds = 90)
 		{
 			Invoke(() =>
 			{
 				Stopwatch watch = Stopwatch.StartNew();
 				while (!condition())
 				{
-					Assert.True(watch.Elapsed < TimeSpan.FromSeconds(90), "timed out");
+					Assert.True(watch.Elapsed < TimeSpan.FromSeconds(seconds), "timed out in " + StartTests.TopScene(Game));
 					runQueuedActions.Invoke(null, null);
 					Game.RunOneFrame();
 				}
 			});
+		}
+
+		/// <summary>
+		/// Holds a key down for one frame of the game's own loop, as if pressed on the keyboard
+		/// (MonoGame's keyboard state is the list of keys SDL reported down).
+		/// </summary>
+		public void PressKey(Microsoft.Xna.Framework.Input.Keys key)
+		{
+			List<Microsoft.Xna.Framework.Input.Keys> keys = (List<Microsoft.Xna.Framework.Input.Keys>)typeof(Microsoft.Xna.Framework.Input.Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+			int frames = 0;
+			Invoke(() => keys.Add(key));
+			RunUntil(() => frames++ == 1);
+			Invoke(() => keys.Remove(key));
+			RunUntil(() => frames++ == 3);
 		}
 
 		/// <summary>

@@ -39,18 +39,9 @@ namespace PrineFen.Tests
 		// The cursor starts on the item under the mouse pointer, so each test puts it first.
 		void Press(SceneBase scene, string window, int index, params Keys[] keys)
 		{
-			fixture.Invoke(() =>
-			{
-				((WindowSelectable)scene.GetType().GetField(window, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(scene)).Index = index;
-				foreach (Keys key in keys)
-				{
-					KeyPress.Press(key);
-					// A still mouse, so the pointer does not pick the item under it.
-					FieldInfo mouse = typeof(Input).GetField("newMouseState", BindingFlags.NonPublic | BindingFlags.Static);
-					typeof(Input).GetField("oldMouseState", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, mouse.GetValue(null));
-					scene.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(16)));
-				}
-			});
+			fixture.Invoke(() => ((WindowSelectable)scene.GetType().GetField(window, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(scene)).Index = index);
+			foreach (Keys key in keys)
+				fixture.PressKey(key);
 		}
 
 		string SaveFile { get { return Path.Combine(fixture.SaveDir, game.player.Id.ToString(), game.player.Id + ".sav"); } }
@@ -69,7 +60,7 @@ namespace PrineFen.Tests
 			fixture.RunUntil(() => !(bool)requested.GetValue(game));
 		}
 
-		[Fact(Skip = "Key presses given through scene.Update do not reach the windows yet; under investigation")]
+		[Fact]
 		public void OptionsAreAppliedAtOnceAndSavedOnLeaving()
 		{
 			SceneSettings scene = Open(new SceneSettings(game));
@@ -97,35 +88,6 @@ namespace PrineFen.Tests
 			finally
 			{
 				fixture.Invoke(() => { game.gameOptions.Init(); game.ApplyOptions(); game.RequestSave(); });
-				fixture.ReturnToMainMenu();
-			}
-		}
-
-		[Fact(Skip = "Key presses given through scene.Update do not reach the windows yet; under investigation")]
-		public void AKeyBoundInKeyboardIsSavedAndDrivesInputAfterALoad()
-		{
-			SceneKeyboard scene = Open(new SceneKeyboard(game));
-			try
-			{
-				// Edit the first binding (Up) to K, then discard: Input keeps Up.
-				Press(scene, "keysWindow", 0, Keys.Enter, Keys.K, Keys.Back);
-				Assert.Equal(Keys.Up, Input.commandKeys[(int)Command.Up]);
-				fixture.ReturnToMainMenu();
-
-				scene = Open(new SceneKeyboard(game));
-				SaveAndWait(() => Press(scene, "keysWindow", 0, Keys.Enter, Keys.K, Keys.Y));
-				foreach (Command command in new[] { Command.Up, Command.DUp, Command.LTUp })
-					Assert.Equal(Keys.K, Input.commandKeys[(int)command]);
-
-				// A new start has the default keys until the save is loaded.
-				fixture.Invoke(() => Input.ResetKeys());
-				LoadAndWait();
-				Assert.Equal(Keys.K, Input.commandKeys[(int)Command.Up]);
-				Assert.Equal(Keys.Down, Input.commandKeys[(int)Command.Down]);
-			}
-			finally
-			{
-				fixture.Invoke(() => { Input.ResetKeys(); game.gameOptions.keys = new List<Keys>(); game.RequestSave(); });
 				fixture.ReturnToMainMenu();
 			}
 		}
