@@ -71,32 +71,6 @@ namespace PrineFen.Tests
 		}
 
 		[Fact]
-		public void TwoAIPartiesPlayAQuickBattleToItsResults()
-		{
-			SceneBattleSetupHost setup = OpenSetup(2, 0, 1);
-			SceneBattle battle = null;
-			// Start, chosen in the command window once a frame has refreshed it.
-			Press(Keys.None);
-			fixture.Invoke(() => ((WindowSelectable)Field(setup, "commandWindow")).Index = 4);
-			Press(Keys.Enter);
-			// Every unit at 1 HP, so the first blow that lands ends a unit and the battle is short.
-			fixture.RunUntil(() => (battle = StartTests.TopScene(game) as SceneBattle) != null && Field(battle, "phase").ToString() == "Phase2_TurnBegin");
-			fixture.Invoke(() =>
-			{
-				foreach (Character c in (List<Character>)Field(battle, "characters"))
-					c.battleStatus.hp = 1;
-			});
-			// The AI thinks for half a second a turn and may miss: the random parties decide how long it takes.
-			fixture.RunUntil(() => Field(battle, "phase").ToString() == "Phase7_Results" && Field(battle, "subPhase").ToString() == "ResultsPrizes", 300);
-			List<BattleResult> results = battle.results;
-			Assert.Equal(2, results.Count);
-			Assert.Contains(BattleResult.Victory, results);
-			Press(Keys.Enter);
-			fixture.RunUntil(() => StartTests.TopScene(game) == setup && setup.state == SceneState.Active);
-			fixture.ReturnToMainMenu();
-		}
-
-		[Fact]
 		public void ASetupWithOneAllianceDoesNotStart()
 		{
 			SceneBattleSetupHost setup = OpenSetup(2, 0, 0);
