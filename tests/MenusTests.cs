@@ -33,6 +33,10 @@ namespace PrineFen.Tests
 			fixture.RunUntil(() => StartTests.AtMainMenu(game));
 			fixture.Invoke(() => game.OpenScene(StartTests.TopScene(game), scene));
 			fixture.RunUntil(() => StartTests.TopScene(game) == scene && scene.state == SceneState.Active);
+			// A frame more: a scene's windows first update the frame after it turns Active, and a
+			// window's first update takes the item under a resting pointer, which would undo Press's index.
+			int frames = 0;
+			fixture.RunUntil(() => frames++ == 1);
 			return scene;
 		}
 
@@ -88,6 +92,34 @@ namespace PrineFen.Tests
 			finally
 			{
 				fixture.Invoke(() => { game.gameOptions.Init(); game.ApplyOptions(); game.RequestSave(); });
+				fixture.ReturnToMainMenu();
+			}
+		}
+
+		[Fact]
+		public void AKeyBoundInKeyboardIsSavedAndDrivesInputAfterALoad()
+		{
+			SceneKeyboard scene = Open(new SceneKeyboard(game));
+			try
+			{
+				// Edit the first binding (Up) to K, then discard: Input keeps Up.
+				Press(scene, "keysWindow", 0, Keys.Enter, Keys.K, Keys.Back);
+				Assert.Equal(Keys.Up, Input.commandKeys[(int)Command.Up]);
+				fixture.ReturnToMainMenu();
+
+				// Edit it again, save and exit; a new start's default keys, then the save's: K moves
+				// the cursor up a row (Right to Up).
+				scene = Open(new SceneKeyboard(game));
+				SaveAndWait(() => Press(scene, "keysWindow", 0, Keys.Enter, Keys.K, Keys.Y));
+				fixture.Invoke(() => Input.ResetKeys());
+				LoadAndWait();
+				scene = Open(new SceneKeyboard(game));
+				Press(scene, "keysWindow", 2, Keys.K);
+				Assert.Equal(0, ((WindowKeys)typeof(SceneKeyboard).GetField("keysWindow", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(scene)).Index);
+			}
+			finally
+			{
+				fixture.Invoke(() => { Input.ResetKeys(); game.gameOptions.keys = new List<Keys>(); game.RequestSave(); });
 				fixture.ReturnToMainMenu();
 			}
 		}
