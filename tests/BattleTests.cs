@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using ValsaRel;
 using Xunit;
@@ -45,6 +46,11 @@ namespace PrineFen.Tests
 
 		SceneBattleSetupHost OpenSetup(int units, params int[] alliances)
 		{
+			return OpenSetup(units, PartyControl.AI, alliances);
+		}
+
+		SceneBattleSetupHost OpenSetup(int units, PartyControl control, params int[] alliances)
+		{
 			SceneBattleSetupHost setup = null;
 			fixture.Invoke(() =>
 			{
@@ -63,11 +69,169 @@ namespace PrineFen.Tests
 				{
 					((WindowSelectable)Field(setup, "frameWindow")).Index = i;
 					Call(setup, "AddLocalParty", parties[i]);
-					parties[i].partyControl = PartyControl.AI;
+					parties[i].partyControl = control == PartyControl.AI ? control : control + i;
 					slots[i].allianceId = alliances[i];
 				}
 			});
 			return setup;
+		}
+
+		/// <summary>
+		/// Starts the setup's battle (one unit a party, two parties on map 0) and runs it to its
+		/// first turn. matchDuration is the setup's Match Duration option (0 = 50 turns).
+		/// </summary>
+		SceneBattle StartBattle(SceneBattleSetupHost setup, int matchDuration)
+		{
+			SceneBattle battle = null;
+			fixture.Invoke(() => setup.BattleOptions.options[2].value = matchDuration);
+			// Start, chosen in the command window once a frame has refreshed it.
+			Press(Keys.None);
+			fixture.Invoke(() => ((WindowSelectable)Field(setup, "commandWindow")).Index = 4);
+			Press(Keys.Enter);
+			fixture.RunUntil(() => (battle = StartTests.TopScene(game) as SceneBattle) != null && Field(battle, "phase").ToString() == "Phase2_TurnBegin");
+			return battle;
+		}
+
+		void RunToResults(SceneBattle battle, int seconds)
+		{
+			fixture.RunUntil(() => Field(battle, "phase").ToString() == "Phase7_Results" && Field(battle, "subPhase").ToString() == "ResultsPrizes", seconds);
+		}
+
+		/// <summary>
+		/// Two AI parties play a quick battle to its results and back to the setup. The game's
+		/// small data set gives level 1 units that often cannot hurt each other (power below
+		/// defence and vitality, and a guard cuts a 1 point blow to 0), and the AI then guards
+		/// for ever: the setup's Match Duration of 50 turns is what ends such a battle, so the
+		/// battle is put at its 46th turn. Every unit at 1 HP, so a blow that lands decides it.
+		/// </summary>
+		[Fact]
+		public void TwoAIPartiesPlayAQuickBattleToItsResults()
+		{
+			SceneBattleSetupHost setup = OpenSetup(1, 0, 1);
+			SceneBattle battle = StartBattle(setup, 0);
+			fixture.Invoke(() =>
+			{
+				Assert.Equal(50, battle.battleOptions.MatchDuration);
+				battle.turn = 46;
+				foreach (Character c in (List<Character>)Field(battle, "characters"))
+					c.battleStatus.hp = 1;
+			});
+			RunToResults(battle, 120);
+			fixture.Invoke(() =>
+			{
+				bool decided = battle.alliances.Count(a => a.IsDefeated()) == 1;
+				Assert.Equal(battle.alliances.Select(a => a.IsDefeated() ? BattleResult.Defeat : decided ? BattleResult.Victory : BattleResult.Draw), battle.results);
+				Assert.True(decided || battle.turn == 50);
+			});
+			Press(Keys.Enter);
+			fixture.RunUntil(() => StartTests.TopScene(game) == setup && setup.state == SceneState.Active);
+			// BattleEnd heals the units again for the next battle.
+			Assert.All(game.GetParties(GameMode.Quick).Take(2).SelectMany(p => p.characters), c => Assert.Equal(c.MaxHP, c.HP));
+			fixture.ReturnToMainMenu();
+		}
+
+		[Fact]
+		public void AnAllianceWithEveryUnitDownLosesAtTheNextTurn()
+		{
+			SceneBattleSetupHost setup = OpenSetup(1, 0, 1);
+			SceneBattle battle = StartBattle(setup, 2);
+			fixture.Invoke(() =>
+			{
+				foreach (Character c in battle.alliances[1].parties[0].characters)
+					c.Kill();
+			});
+			RunToResults(battle, 60);
+			Assert.Equal(new[] { BattleResult.Victory, BattleResult.Defeat }, battle.results);
+			Press(Keys.Enter);
+			fixture.RunUntil(() => StartTests.TopScene(game) == setup && setup.state == SceneState.Active);
+			fixture.ReturnToMainMenu();
+		}
+
+		/// <summary>
+		/// The rules the battle rests on, on two human units of a real battle waiting for commands.
+		/// </summary>
+		[Fact]
+		public void BattleRules()
+		{
+			SceneBattleSetupHost setup = OpenSetup(1, PartyControl.Player1, 0, 1);
+			SceneBattle battle = StartBattle(setup, 2);
+			fixture.RunUntil(() => Field(battle, "subPhase").ToString() == "CommandSelection");
+			fixture.Invoke(() =>
+			{
+				Character a = battle.alliances[0].parties[0].characters[0];
+				Character t = battle.alliances[1].parties[0].characters[0];
+				a.MapPosition = new Microsoft.Xna.Framework.Vector2(1, 2);
+				t.MapPosition = new Microsoft.Xna.Framework.Vector2(1, 3);
+				Point ap = a.MapPositionPoint, tp = t.MapPositionPoint;
+				t.SetActionSkip(new List<Point>(), Direction.North);
+
+				// Damage: power less the target's defence and vitality, cut by a guard. A sword
+				// (power from strength) and a strong arm.
+				EquipmentItem weapon = a.equipmentSlots[0].equippedObject;
+				a.equipmentSlots[0].equippedObject = new Weapon(game.db.WeaponData(2), game);
+				a.strengthPlus += 200;
+				int damage = t.AttackEffect(a, ap, false, true).HpDamage;
+				Assert.True(damage > 20);
+				t.vitalityPlus += 10;
+				Assert.Equal(damage - 10, t.AttackEffect(a, ap, false, true).HpDamage);
+				t.SetActionGuard(new List<Point>(), Direction.North);
+				Assert.Equal((int)((damage - 10) * 0.65), t.AttackEffect(a, ap, false, true).HpDamage);
+				t.SetActionSkip(new List<Point>(), Direction.North);
+
+				// Range: a weapon reaches the tiles within its range; an attack targets the enemy there.
+				List<Point> range = (List<Point>)Call(battle, "GetWeaponRangePositions", a, game.db.WeaponData(a.Weapon.id), ap);
+				Assert.Contains(tp, range);
+				Assert.DoesNotContain(new Point(ap.X + game.db.WeaponData(a.Weapon.id).maxRange + 1, ap.Y), range);
+				BattleAction attack = new BattleAction();
+				attack.Attack(tp, new List<Point> { ap }, Direction.South);
+				Assert.Equal(new[] { t }, (List<Character>)Call(battle, "GetTargets", a, ap, attack));
+
+				// Area: Fire's area of 1 around the target is the target and its four neighbours,
+				// and it takes the enemy in it.
+				SkillData fire = game.db.skills.First(k => k.name == "Fire");
+				List<Point> area = (List<Point>)Call(battle, "GetSkillAreaPositions", fire, tp, Direction.South, Point.Zero);
+				Assert.Equal(new[] { tp, new Point(tp.X - 1, tp.Y), new Point(tp.X + 1, tp.Y), new Point(tp.X, tp.Y - 1), new Point(tp.X, tp.Y + 1) }.OrderBy(p => p.X * 100 + p.Y), area.OrderBy(p => p.X * 100 + p.Y));
+				BattleAction skill = new BattleAction();
+				skill.Skill(tp, Direction.South, fire, new List<Point> { ap });
+				Assert.Equal(new[] { t }, (List<Character>)Call(battle, "GetTargets", a, ap, skill));
+
+				// Turn order: the lowest action time acts next, the dead never; an attack costs
+				// more time than a guard, a guard more than a skip.
+				float[] delays = new float[3];
+				int i = 0;
+				foreach (Action set in new Action[] { () => a.SetActionSkip(new List<Point>(), Direction.South), () => a.SetActionGuard(new List<Point>(), Direction.South), () => a.SetActionAttack(tp, new List<Point>(), Direction.South) })
+				{
+					set();
+					float before = a.nextActionTime;
+					a.ApplyActionDelay();
+					delays[i++] = a.nextActionTime - before;
+				}
+				Assert.True(delays[0] < delays[1] && delays[1] < delays[2]);
+				t.nextActionTime = a.nextActionTime - 1;
+				Call(battle, "SelectActiveBattler");
+				Assert.Same(t, battle.activeBattler);
+				t.battleStatus.hp = 0;
+				Call(battle, "SelectActiveBattler");
+				Assert.Same(a, battle.activeBattler);
+				t.battleStatus.hp = 1;
+
+				// The AI's choice: it attacks an enemy it can fell, and guards beside one it
+				// cannot hurt.
+				battle.activeBattler = a;
+				typeof(SceneBattle).GetField("initialActiveBattlerPosition", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(battle, ap);
+				typeof(SceneBattle).GetField("activeBattlerWalkPositions", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(battle, Call(battle, "GetActiveBattlerWalkPositions"));
+				Call(battle, "SelectAIAction");
+				Assert.Equal(BattleActionType.Attack, a.action.Type);
+				Assert.Equal(tp, a.action.areaCenter);
+				a.strengthPlus -= 400;
+				Call(battle, "SelectAIAction");
+				Assert.Equal(BattleActionType.Guard, a.action.Type);
+				a.strengthPlus += 200;
+				t.vitalityPlus -= 10;
+				a.equipmentSlots[0].equippedObject = weapon;
+				battle.BattleEnd();
+			});
+			fixture.ReturnToMainMenu();
 		}
 
 		[Fact]
