@@ -715,6 +715,8 @@ namespace PrineFen
                         SoundEffect s = Game.Content.Load<SoundEffect>("Resources/Sounds/Cursor");
                         s.Play();
                     }
+                    // The card is drawn once into its render target: redraw it with the new control.
+                    CurrentPartyBattleInfoWindow.Refresh();
                 }
             }
             else  if (Input.Trigger(Command.Down) || Click(Command.Down) || CurrentPartyBattleInfoWindow.ControlClick())
@@ -739,6 +741,7 @@ namespace PrineFen
                         SoundEffect s = Game.Content.Load<SoundEffect>("Resources/Sounds/Cursor");
                         s.Play();
                     }
+                    CurrentPartyBattleInfoWindow.Refresh();
                 }
             }
             else if (Input.Trigger(Command.Y) || Click(Command.Y) || CurrentPartyBattleInfoWindow.AllianceClick())
