@@ -215,13 +215,13 @@ namespace PrineFen.Tests
 				Assert.Same(a, battle.activeBattler);
 				t.battleStatus.hp = 1;
 
-				// The AI's choice: it attacks an enemy it can fell, and guards beside one it
-				// cannot hurt.
+				// The AI's choice: it strikes an enemy it can fell (an attack, or a skill when a
+				// counterattack halves the attack's worth), and guards beside one it cannot hurt.
 				battle.activeBattler = a;
 				typeof(SceneBattle).GetField("initialActiveBattlerPosition", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(battle, ap);
 				typeof(SceneBattle).GetField("activeBattlerWalkPositions", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(battle, Call(battle, "GetActiveBattlerWalkPositions"));
 				Call(battle, "SelectAIAction");
-				Assert.Equal(BattleActionType.Attack, a.action.Type);
+				Assert.Contains(a.action.Type, new[] { BattleActionType.Attack, BattleActionType.Skill });
 				Assert.Equal(tp, a.action.areaCenter);
 				a.strengthPlus -= 400;
 				Call(battle, "SelectAIAction");
