@@ -4,6 +4,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using BelveVik;
+using IsoMapEditor.Classes;
 using Microsoft.Xna.Framework;
 using ValsaRel;
 using Xunit;
@@ -140,6 +141,36 @@ namespace PrineFen.Tests
 			Protocol.ReadRankingsUpdate(rankings, out page, out numPages, Await(host, MessageType.RANKINGS_UPDATE));
 			Assert.Equal(new ulong[] { 31, 32 }, rankings.ConvertAll(r => r.player.Id));
 			Assert.True(rankings[0].won == 1 && rankings[1].lost == 1 && rankings[0].rating > rankings[1].rating);
+		}
+
+		// The map editor's upload, then Search from another player, and Delete, which only the
+		// author's request carries out.
+		[Fact]
+		public void AnUploadedMapIsFoundByAnotherPlayerAndDeletedByItsAuthor()
+		{
+			Session author = Connect(), other = Connect();
+			Assert.True(Login(author, 61, "Maker", Secret));
+			Assert.True(Login(other, 62, "Finder", Secret));
+			MapData map = new MapData { name = "Twin Peaks", tilesetId = 1, width = 2, height = 1,
+				maptiles = new[] { new MapTile(0, 0) { Height = 2 }, new MapTile(1, 0) } };
+			author.SendMessage(Protocol.WriteUploadMapRequest(map, 1, author.NewMessage()));
+			Await(author, MessageType.UploadMapReply);
+
+			List<MapData> found = new List<MapData>();
+			int page, numPages;
+			other.SendMessage(Protocol.WriteMapsDataUpdateRequest(1, "peaks", 1, "Maker", 1, 0, 0, other.NewMessage()));
+			Protocol.ReadMapsDataUpdate2(found, out page, out numPages, Await(other, MessageType.MapsDataUpdate2));
+			MapData listed = Assert.Single(found);
+			Assert.True(listed.id >= 500 && listed.authorId == 61 && listed.name == "Twin Peaks" && listed.maptiles[0].Height == 2);
+
+			other.SendMessage(Protocol.WriteDeleteMapNotification(listed.id, other.NewMessage()));
+			other.SendMessage(Protocol.WriteMapsDataUpdateRequest(0, "", 0, "", 0, 0, 0, other.NewMessage()));
+			Protocol.ReadMapsDataUpdate2(found, out page, out numPages, Await(other, MessageType.MapsDataUpdate2));
+			Assert.Single(found);
+			author.SendMessage(Protocol.WriteDeleteMapNotification(listed.id, author.NewMessage()));
+			author.SendMessage(Protocol.WriteMapsDataUpdateRequest(0, "", 0, "", 0, 0, 0, author.NewMessage()));
+			Protocol.ReadMapsDataUpdate2(found, out page, out numPages, Await(author, MessageType.MapsDataUpdate2));
+			Assert.True(found.Count == 0 && numPages == 1);
 		}
 	}
 }

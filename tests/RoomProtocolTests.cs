@@ -78,7 +78,7 @@ namespace PrineFen.Tests
 		}
 
 		[Fact]
-		public void TheGameHostsARoomThatAGuestJoinsAndLeaves()
+		public void TheGameHostsARoomThatAGuestJoinsTakesABattleCommandAndLeaves()
 		{
 			SceneChannel channel = OpenChannel("LOGIN_SECRET_PLACEHOLDER");
 			fixture.RunUntil(() => Field(channel, "phase").ToString() == "Lobby" && channel.state == SceneState.Active);
@@ -104,6 +104,20 @@ namespace PrineFen.Tests
 			Assert.Equal(1, update.ReadInt32());
 			Assert.Equal(41UL, update.ReadUInt64());
 			Assert.Equal("Guest", update.ReadString());
+
+			// A battle command of the host's reaches the guest through RoomHostProtocol and the
+			// server, as the guest's RoomClientProtocol reads it: room, author, action.
+			BattleAction action = new BattleAction();
+			action.Guard(new List<Point> { new Point(3, 4) }, Direction.North);
+			object protocol = Field(StartTests.TopScene(game), "roomProtocol");
+			fixture.Invoke(() => ((RoomHostProtocol)protocol).SendBattleCommand(action));
+			NetMessage command = AwaitWhileGameRuns(guest, MessageType.BattleCommand);
+			Assert.Equal(room.Id, command.ReadInt32());
+			Assert.Equal(game.player.Id, command.ReadUInt64());
+			BattleAction received = new BattleAction();
+			received.Deserialize(command);
+			Assert.True(received.Type == BattleActionType.Guard && received.Direction == Direction.North);
+			Assert.Equal(new Point(3, 4), Assert.Single(received.preActionPath));
 
 			guest.SendMessage(Protocol.WriteLeaveRoom(room.Id, 41, guest.NewMessage()));
 			fixture.RunUntil(() =>
