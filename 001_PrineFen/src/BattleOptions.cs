@@ -180,6 +180,8 @@ namespace PrineFen
             options[4].value = inc.ReadInt32();
             options[5].value = ClampIndex(inc.ReadInt32(), turnTimeoutValue.Count);
 
+            winnerPrizes.Clear();
+            losersPrizes.Clear();
             int numItems = inc.ReadInt32();
             for (int i = 0; i < numItems; i++)
             {
