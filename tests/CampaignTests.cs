@@ -280,5 +280,75 @@ namespace PrineFen.Tests
 				fixture.ReturnToMainMenu();
 			}
 		}
+			// Setup gives the village its dungeon (deeper on hard, levels stepping by 1 + difficulty)
+		// and its tavern recruits; once the village is completed the Location menu opens both.
+		[Fact]
+		public void ACompletedVillageOpensItsDungeonAndTavern()
+		{
+			Campaign campaign = null;
+			fixture.Invoke(() => campaign = NewCampaign(2));
+			SceneCampaign scene = Open(campaign);
+			Location home = scene.CurrentLocation;
+			Assert.Equal(new List<int> { 1, 4, 7, 10 }, home.stages.ConvertAll(s => s.level));
+			Assert.InRange(home.recruits.Count, 8, 15);
+			fixture.Invoke(() =>
+			{
+				home.state = LocationState.Completed;
+				// Location, Dungeon: the stage list is the dungeon's stages after the first.
+				Press(scene, Keys.Down, Keys.Enter, Keys.Enter);
+				Assert.Same(home.stages[1], ((WindowStageSelection)Field(scene, "dungeonStageSelectionWindow")).Stage);
+				home.stages[1].state = StageState.Active;
+				scene.BattleEnd(true, false);
+				Assert.Equal(StageState.Completed, home.stages[1].state);
+				Assert.Equal(StageState.Active, home.stages[2].state);
+				// Back to the Location menu, then Tavern.
+				Press(scene, Keys.Back, Keys.Down, Keys.Down, Keys.Down, Keys.Down, Keys.Enter);
+			});
+			fixture.RunUntil(() => StartTests.TopScene(game) is SceneRecruitment);
+			Assert.Same(home.recruits, Field(StartTests.TopScene(game), "recruits"));
+			fixture.ReturnToMainMenu();
+		}
+
+		// The last dungeon stage won completes the campaign: the party joins the Legends
+		// (type Online) and the difficulty's achievement is set.
+		[Fact]
+		public void WinningTheLastDungeonMakesTheLegendsParty()
+		{
+			Campaign campaign = null;
+			fixture.Invoke(() => campaign = NewCampaign(1));
+			SceneCampaign scene = Open(campaign);
+			fixture.Invoke(() =>
+			{
+				foreach (Location location in campaign.locations)
+					location.stages[location.stages.Count - 1].state = StageState.Completed;
+				scene.BattleEnd(true, false);
+			});
+			Party legend = game.allParties.Find(p => p.id == campaign.party.id);
+			Assert.True(campaign.complete);
+			Assert.Equal(ValsaRel.GameMode.Online, legend.type);
+			Assert.Equal(campaign.party.characters.Count, legend.characters.Count);
+			Steamworks.SteamUserStats.GetAchievement("SinglePlayerCampaignMedium", out bool achieved);
+			Assert.True(achieved);
+			fixture.Invoke(() => game.allParties.Remove(legend));
+			fixture.ReturnToMainMenu();
+		}
+
+		// A party lost whole ends the campaign; A goes back to the main menu.
+		[Fact]
+		public void AWipedPartyIsGameOver()
+		{
+			Campaign campaign = null;
+			fixture.Invoke(() => campaign = NewCampaign(2));
+			SceneCampaign scene = Open(campaign);
+			fixture.Invoke(() =>
+			{
+				campaign.party.characters.ForEach(c => c.battleStatus.hp = 0);
+				scene.BattleEnd(false, false);
+				Assert.Equal("GameOver", Field(scene, "phase").ToString());
+				Press(scene, Keys.Enter);
+			});
+			Assert.Empty(campaign.party.characters);
+			fixture.RunUntil(() => StartTests.AtMainMenu(game));
+		}
 	}
 }

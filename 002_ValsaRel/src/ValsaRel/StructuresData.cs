@@ -3,7 +3,9 @@ using Microsoft.Xna.Framework;
 
 namespace ValsaRel
 {
-    public enum LocationType {Village, Forest, Town, City, Castle, Mountain, Dungeon};
+    // The game names the location with a dungeon and a tavern Dungeon; it is the village (the
+    // Location menu opens at a completed Village), so the two names share one value.
+    public enum LocationType {Village, Forest, Town, City, Castle, Mountain, Dungeon = Village};
     public struct EnemyData
     {
         public int characterClassId;
