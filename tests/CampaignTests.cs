@@ -174,6 +174,42 @@ namespace PrineFen.Tests
 			fixture.ReturnToMainMenu();
 		}
 
+		// The map moves the party only along a link. A completed neighbour whose own links are
+		// all completed cannot ambush, so the party travels there, heals a third, and a day passes.
+		[Fact]
+		public void TheMapMovesAlongLinksOnly()
+		{
+			Campaign campaign = null;
+			fixture.Invoke(() => campaign = NewCampaign(0));
+			SceneCampaign scene = Open(campaign);
+			Location home = scene.CurrentLocation;
+			Location far = campaign.locations.Find(l => l != home && !campaign.AreAdjacent(home, l));
+			Location next = campaign.locations.Find(l => l != home && campaign.AreAdjacent(home, l));
+			Character unit = campaign.party.characters[0];
+			fixture.Invoke(() =>
+			{
+				foreach (Location location in campaign.locations)
+				{
+					location.state = LocationState.Completed;
+					location.stages[0].state = StageState.Completed;
+				}
+				unit.battleStatus.hp = 1;
+				object map = Field(scene, "worldMapWindow");
+				// Map, then A on a location not linked to home: nothing happens.
+				Press(scene, Keys.Down, Keys.Down, Keys.Enter);
+				SetField(map, "pointer", far.data.coordinates.ToVector2());
+				Press(scene, Keys.Enter);
+				Assert.Same(home, scene.CurrentLocation);
+				SetField(map, "pointer", next.data.coordinates.ToVector2());
+				Press(scene, Keys.Enter);
+			});
+			Assert.Same(next, scene.CurrentLocation);
+			Assert.Equal(next.data.id, campaign.homeLocationId);
+			Assert.Equal(2, campaign.day);
+			Assert.Equal(1 + unit.MaxHP / 3, unit.battleStatus.hp);
+			fixture.ReturnToMainMenu();
+		}
+
 		// Movement goes only along links: each location but the ends of the chain has two.
 		[Fact]
 		public void LocationsAreLinkedBothWaysAndAmbushesFollowOpenNeighbours()
