@@ -186,6 +186,7 @@ namespace PrineFen.Tests
 			Location far = campaign.locations.Find(l => l != home && !campaign.AreAdjacent(home, l));
 			Location next = campaign.locations.Find(l => l != home && campaign.AreAdjacent(home, l));
 			Character unit = campaign.party.characters[0];
+			int levels = campaign.locations.ConvertAll(l => l.level).Sum();
 			fixture.Invoke(() =>
 			{
 				foreach (Location location in campaign.locations)
@@ -207,6 +208,8 @@ namespace PrineFen.Tests
 			Assert.Equal(next.data.id, campaign.homeLocationId);
 			Assert.Equal(2, campaign.day);
 			Assert.Equal(1 + unit.MaxHP / 3, unit.battleStatus.hp);
+			// On easy the enemies' strength is static: no location grows with the day.
+			Assert.Equal(levels, campaign.locations.ConvertAll(l => l.level).Sum());
 			fixture.ReturnToMainMenu();
 		}
 
