@@ -174,6 +174,45 @@ namespace PrineFen.Tests
 			fixture.ReturnToMainMenu();
 		}
 
+		// The map moves the party only along a link. A completed neighbour whose own links are
+		// all completed cannot ambush, so the party travels there, heals a third, and a day passes.
+		[Fact]
+		public void TheMapMovesAlongLinksOnly()
+		{
+			Campaign campaign = null;
+			fixture.Invoke(() => campaign = NewCampaign(0));
+			SceneCampaign scene = Open(campaign);
+			Location home = scene.CurrentLocation;
+			Location far = campaign.locations.Find(l => l != home && !campaign.AreAdjacent(home, l));
+			Location next = campaign.locations.Find(l => l != home && campaign.AreAdjacent(home, l));
+			Character unit = campaign.party.characters[0];
+			int levels = campaign.locations.ConvertAll(l => l.level).Sum();
+			fixture.Invoke(() =>
+			{
+				foreach (Location location in campaign.locations)
+				{
+					location.state = LocationState.Completed;
+					location.stages[0].state = StageState.Completed;
+				}
+				unit.battleStatus.hp = 1;
+				object map = Field(scene, "worldMapWindow");
+				// Map, then A on a location not linked to home: nothing happens.
+				Press(scene, Keys.Down, Keys.Down, Keys.Enter);
+				SetField(map, "pointer", far.data.coordinates.ToVector2());
+				Press(scene, Keys.Enter);
+				Assert.Same(home, scene.CurrentLocation);
+				SetField(map, "pointer", next.data.coordinates.ToVector2());
+				Press(scene, Keys.Enter);
+			});
+			Assert.Same(next, scene.CurrentLocation);
+			Assert.Equal(next.data.id, campaign.homeLocationId);
+			Assert.Equal(2, campaign.day);
+			Assert.Equal(1 + unit.MaxHP / 3, unit.battleStatus.hp);
+			// On easy the enemies' strength is static: no location grows with the day.
+			Assert.Equal(levels, campaign.locations.ConvertAll(l => l.level).Sum());
+			fixture.ReturnToMainMenu();
+		}
+
 		// Movement goes only along links: each location but the ends of the chain has two.
 		[Fact]
 		public void LocationsAreLinkedBothWaysAndAmbushesFollowOpenNeighbours()
@@ -279,6 +318,76 @@ namespace PrineFen.Tests
 					Assert.Equal(1, dead.battleStatus.hp);
 				fixture.ReturnToMainMenu();
 			}
+		}
+			// Setup gives the village its dungeon (deeper on hard, levels stepping by 1 + difficulty)
+		// and its tavern recruits; once the village is completed the Location menu opens both.
+		[Fact]
+		public void ACompletedVillageOpensItsDungeonAndTavern()
+		{
+			Campaign campaign = null;
+			fixture.Invoke(() => campaign = NewCampaign(2));
+			SceneCampaign scene = Open(campaign);
+			Location home = scene.CurrentLocation;
+			Assert.Equal(new List<int> { 1, 4, 7, 10 }, home.stages.ConvertAll(s => s.level));
+			Assert.InRange(home.recruits.Count, 8, 15);
+			fixture.Invoke(() =>
+			{
+				home.state = LocationState.Completed;
+				// Location, Dungeon: the stage list is the dungeon's stages after the first.
+				Press(scene, Keys.Down, Keys.Enter, Keys.Enter);
+				Assert.Same(home.stages[1], ((WindowStageSelection)Field(scene, "dungeonStageSelectionWindow")).Stage);
+				home.stages[1].state = StageState.Active;
+				scene.BattleEnd(true, false);
+				Assert.Equal(StageState.Completed, home.stages[1].state);
+				Assert.Equal(StageState.Active, home.stages[2].state);
+				// Back to the Location menu, then Tavern.
+				Press(scene, Keys.Back, Keys.Down, Keys.Down, Keys.Down, Keys.Down, Keys.Enter);
+			});
+			fixture.RunUntil(() => StartTests.TopScene(game) is SceneRecruitment);
+			Assert.Same(home.recruits, Field(StartTests.TopScene(game), "recruits"));
+			fixture.ReturnToMainMenu();
+		}
+
+		// The last dungeon stage won completes the campaign: the party joins the Legends
+		// (type Online) and the difficulty's achievement is set.
+		[Fact]
+		public void WinningTheLastDungeonMakesTheLegendsParty()
+		{
+			Campaign campaign = null;
+			fixture.Invoke(() => campaign = NewCampaign(1));
+			SceneCampaign scene = Open(campaign);
+			fixture.Invoke(() =>
+			{
+				foreach (Location location in campaign.locations)
+					location.stages[location.stages.Count - 1].state = StageState.Completed;
+				scene.BattleEnd(true, false);
+			});
+			Party legend = game.allParties.Find(p => p.id == campaign.party.id);
+			Assert.True(campaign.complete);
+			Assert.Equal(ValsaRel.GameMode.Online, legend.type);
+			Assert.Equal(campaign.party.characters.Count, legend.characters.Count);
+			Steamworks.SteamUserStats.GetAchievement("SinglePlayerCampaignMedium", out bool achieved);
+			Assert.True(achieved);
+			fixture.Invoke(() => game.allParties.Remove(legend));
+			fixture.ReturnToMainMenu();
+		}
+
+		// A party lost whole ends the campaign; A goes back to the main menu.
+		[Fact]
+		public void AWipedPartyIsGameOver()
+		{
+			Campaign campaign = null;
+			fixture.Invoke(() => campaign = NewCampaign(2));
+			SceneCampaign scene = Open(campaign);
+			fixture.Invoke(() =>
+			{
+				campaign.party.characters.ForEach(c => c.battleStatus.hp = 0);
+				scene.BattleEnd(false, false);
+				Assert.Equal("GameOver", Field(scene, "phase").ToString());
+				Press(scene, Keys.Enter);
+			});
+			Assert.Empty(campaign.party.characters);
+			fixture.RunUntil(() => StartTests.AtMainMenu(game));
 		}
 	}
 }
