@@ -98,35 +98,40 @@ namespace PrineFen.Tests
 		}
 
 		/// <summary>
-		/// Two AI parties play a quick battle to its results and back to the setup. The game's
-		/// small data set gives level 1 units that often cannot hurt each other (power below
-		/// defence and vitality, and a guard cuts a 1 point blow to 0), and the AI then guards
-		/// for ever: the setup's Match Duration of 50 turns is what ends such a battle, so the
-		/// battle is put at its 46th turn. Every unit at 1 HP, so a blow that lands decides it.
+		/// Two AI parties, one unit each, play a quick battle to its results and back to the
+		/// setup: one side falls well before the setup's Match Duration of 50 turns.
 		/// </summary>
 		[Fact]
 		public void TwoAIPartiesPlayAQuickBattleToItsResults()
 		{
 			SceneBattleSetupHost setup = OpenSetup(1, 0, 1);
 			SceneBattle battle = StartBattle(setup, 0);
+			fixture.Invoke(() => Assert.Equal(50, battle.battleOptions.MatchDuration));
+			RunToResults(battle, 240);
 			fixture.Invoke(() =>
 			{
-				Assert.Equal(50, battle.battleOptions.MatchDuration);
-				battle.turn = 46;
-				foreach (Character c in (List<Character>)Field(battle, "characters"))
-					c.battleStatus.hp = 1;
-			});
-			RunToResults(battle, 120);
-			fixture.Invoke(() =>
-			{
-				bool decided = battle.alliances.Count(a => a.IsDefeated()) == 1;
-				Assert.Equal(battle.alliances.Select(a => a.IsDefeated() ? BattleResult.Defeat : decided ? BattleResult.Victory : BattleResult.Draw), battle.results);
-				Assert.True(decided || battle.turn == 50);
+				Assert.Equal(1, battle.alliances.Count(a => a.IsDefeated()));
+				Assert.Equal(battle.alliances.Select(a => a.IsDefeated() ? BattleResult.Defeat : BattleResult.Victory), battle.results);
+				Assert.True(battle.turn < 50);
 			});
 			Press(Keys.Enter);
 			fixture.RunUntil(() => StartTests.TopScene(game) == setup && setup.state == SceneState.Active);
 			// BattleEnd heals the units again for the next battle.
 			Assert.All(game.GetParties(GameMode.Quick).Take(2).SelectMany(p => p.characters), c => Assert.Equal(c.MaxHP, c.HP));
+			fixture.ReturnToMainMenu();
+		}
+
+		[Fact]
+		public void ABattleStillUndecidedAtItsMatchDurationIsADraw()
+		{
+			SceneBattleSetupHost setup = OpenSetup(1, 0, 1);
+			SceneBattle battle = StartBattle(setup, 0);
+			fixture.Invoke(() => battle.turn = 49);
+			RunToResults(battle, 60);
+			Assert.Equal(50, battle.turn);
+			Assert.Equal(new[] { BattleResult.Draw, BattleResult.Draw }, battle.results);
+			Press(Keys.Enter);
+			fixture.RunUntil(() => StartTests.TopScene(game) == setup && setup.state == SceneState.Active);
 			fixture.ReturnToMainMenu();
 		}
 
@@ -223,11 +228,13 @@ namespace PrineFen.Tests
 				Call(battle, "SelectAIAction");
 				Assert.Contains(a.action.Type, new[] { BattleActionType.Attack, BattleActionType.Skill });
 				Assert.Equal(tp, a.action.areaCenter);
-				a.strengthPlus -= 400;
+				t.vitalityPlus += 500;
+				t.resistPlus += 500;
 				Call(battle, "SelectAIAction");
 				Assert.Equal(BattleActionType.Guard, a.action.Type);
-				a.strengthPlus += 200;
-				t.vitalityPlus -= 10;
+				a.strengthPlus -= 200;
+				t.vitalityPlus -= 510;
+				t.resistPlus -= 500;
 				a.equipmentSlots[0].equippedObject = weapon;
 				battle.BattleEnd();
 			});
