@@ -93,6 +93,9 @@ namespace PrineFen.Tests
 		/// </summary>
 		public void ReturnToMainMenu()
 		{
+			// A scene still initializing on its worker thread reads openingScene: let it finish first.
+			FieldInfo worker = typeof(Hartacon).GetField("sceneInitializeThread", BindingFlags.NonPublic | BindingFlags.Instance);
+			RunUntil(() => !(worker.GetValue(Game) is Thread t && t.IsAlive));
 			Invoke(() =>
 			{
 				List<SceneBase> scenes = (List<SceneBase>)typeof(Hartacon).GetField("scenes", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Game);
