@@ -101,6 +101,15 @@ namespace PrineFen
                 pointer = scene.TargetLocation.data.coordinates.ToVector2();
         }
 
+        /// <summary>
+        /// The map is drawn anew each time it is shown: a battle or a move changes the locations' states.
+        /// </summary>
+        public override void Show()
+        {
+            Refresh();
+            base.Show();
+        }
+
         public override void Update(GameTime gameTime)
         {
             mouseLeftClick = false;
