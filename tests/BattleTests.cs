@@ -58,7 +58,7 @@ namespace PrineFen.Tests
 				setup = new SceneBattleSetupHost(game, StartTests.TopScene(game), GameMode.Quick, new BelveVik.Room { Host = game.player });
 				game.OpenScene(StartTests.TopScene(game), setup);
 			});
-			fixture.RunUntil(() => StartTests.TopScene(game) == setup && setup.state == SceneState.Active);
+			fixture.RunUntilActive(setup);
 			fixture.Invoke(() =>
 			{
 				setup.BattleOptions.NumCharacters = units;
@@ -115,7 +115,7 @@ namespace PrineFen.Tests
 				Assert.True(battle.turn < 50);
 			});
 			Press(Keys.Enter);
-			fixture.RunUntil(() => StartTests.TopScene(game) == setup && setup.state == SceneState.Active);
+			fixture.RunUntilActive(setup);
 			// BattleEnd heals the units again for the next battle.
 			Assert.All(game.GetParties(GameMode.Quick).Take(2).SelectMany(p => p.characters), c => Assert.Equal(c.MaxHP, c.HP));
 			fixture.ReturnToMainMenu();
@@ -131,7 +131,7 @@ namespace PrineFen.Tests
 			Assert.Equal(50, battle.turn);
 			Assert.Equal(new[] { BattleResult.Draw, BattleResult.Draw }, battle.results);
 			Press(Keys.Enter);
-			fixture.RunUntil(() => StartTests.TopScene(game) == setup && setup.state == SceneState.Active);
+			fixture.RunUntilActive(setup);
 			fixture.ReturnToMainMenu();
 		}
 
@@ -148,7 +148,7 @@ namespace PrineFen.Tests
 			RunToResults(battle, 60);
 			Assert.Equal(new[] { BattleResult.Victory, BattleResult.Defeat }, battle.results);
 			Press(Keys.Enter);
-			fixture.RunUntil(() => StartTests.TopScene(game) == setup && setup.state == SceneState.Active);
+			fixture.RunUntilActive(setup);
 			fixture.ReturnToMainMenu();
 		}
 

@@ -48,7 +48,7 @@ namespace PrineFen.Tests
 				scene = new SceneCampaign(game, campaign);
 				game.OpenScene(StartTests.TopScene(game), scene);
 			});
-			fixture.RunUntil(() => StartTests.TopScene(game) == scene && scene.state == SceneState.Active);
+			fixture.RunUntilActive(scene);
 			return scene;
 		}
 

@@ -74,6 +74,14 @@ namespace PrineFen.Tests
 		}
 
 		/// <summary>
+		/// Runs frames until the scene is on top and takes input.
+		/// </summary>
+		public void RunUntilActive(SceneBase scene)
+		{
+			RunUntil(() => StartTests.TopScene(Game) == scene && scene.state == SceneState.Active);
+		}
+
+		/// <summary>
 		/// Holds a key down for one frame of the game's own loop, as if pressed on the keyboard
 		/// (MonoGame's keyboard state is the list of keys SDL reported down).
 		/// </summary>

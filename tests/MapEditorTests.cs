@@ -31,7 +31,7 @@ namespace PrineFen.Tests
 		{
 			SceneMapEditor editor = null;
 			fixture.Invoke(() => game.OpenScene(StartTests.TopScene(game), editor = new SceneMapEditor(game)));
-			fixture.RunUntil(() => StartTests.TopScene(game) == editor && editor.state == SceneState.Active);
+			fixture.RunUntilActive(editor);
 			return editor;
 		}
 
@@ -137,7 +137,7 @@ namespace PrineFen.Tests
 			});
 			SceneBattleSetupHost setup = null;
 			fixture.Invoke(() => game.OpenScene(StartTests.TopScene(game), setup = new SceneBattleSetupHost(game, StartTests.TopScene(game), ValsaRel.GameMode.Quick, new BelveVik.Room() { Host = game.player })));
-			fixture.RunUntil(() => StartTests.TopScene(game) == setup && setup.state == SceneState.Active);
+			fixture.RunUntilActive(setup);
 			// Two parties of the player's, in alliances 0 and 1 (picked in the setup's own party phase).
 			fixture.Invoke(() =>
 			{

@@ -32,7 +32,7 @@ namespace PrineFen.Tests
 		{
 			fixture.RunUntil(() => StartTests.AtMainMenu(game));
 			fixture.Invoke(() => game.OpenScene(StartTests.TopScene(game), scene));
-			fixture.RunUntil(() => StartTests.TopScene(game) == scene && scene.state == SceneState.Active);
+			fixture.RunUntilActive(scene);
 			// A frame more: a scene's windows first update the frame after it turns Active, and a
 			// window's first update takes the item under a resting pointer, which would undo Press's index.
 			int frames = 0;

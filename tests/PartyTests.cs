@@ -56,7 +56,7 @@ namespace PrineFen.Tests
 				Mouse.SetPosition(0, 0);
 				game.OpenScene(StartTests.TopScene(game), scene);
 			});
-			fixture.RunUntil(() => StartTests.TopScene(game) == scene && scene.state == SceneState.Active);
+			fixture.RunUntilActive(scene);
 		}
 
 		// One frame of the scene with the key just pressed, then a few plain frames.
@@ -88,7 +88,7 @@ namespace PrineFen.Tests
 			Assert.Equal(GameMode.OTHER, party.type);
 			Assert.Empty(party.characters);
 			Press(StartTests.TopScene(game), Keys.Back);
-			fixture.RunUntil(() => StartTests.TopScene(game) == selection && selection.state == SceneState.Active);
+			fixture.RunUntilActive(selection);
 			// Delete, "No" keeps it; Delete, "Yes" releases it.
 			Press(selection, Keys.X, Keys.Right, Keys.Enter);
 			Assert.Contains(party, game.allParties);
@@ -163,7 +163,7 @@ namespace PrineFen.Tests
 			SceneRecruitment recruitment = (SceneRecruitment)StartTests.TopScene(game);
 			// Two recruits side by side, then Recruit and "Yes".
 			Press(recruitment, Keys.Enter, Keys.Right, Keys.Enter, Keys.Y, Keys.Enter);
-			fixture.RunUntil(() => StartTests.TopScene(game) == hq && hq.state == SceneState.Active);
+			fixture.RunUntilActive(hq);
 			Assert.Equal(2, party.characters.Count);
 			Assert.Equal(2500 - party.characters.Sum(c => c.Cost), party.gold);
 			// Dismiss, the selected unit, "Yes".
@@ -176,7 +176,7 @@ namespace PrineFen.Tests
 			fixture.RunUntil(() => StartTests.TopScene(game) is SceneRecruitment && StartTests.TopScene(game).state == SceneState.Active);
 			recruitment = (SceneRecruitment)StartTests.TopScene(game);
 			Press(recruitment, Keys.Enter, Keys.Y, Keys.Enter);
-			fixture.RunUntil(() => StartTests.TopScene(game) == hq && hq.state == SceneState.Active);
+			fixture.RunUntilActive(hq);
 			Assert.Single(party.characters);
 			Assert.Equal(gold, party.gold);
 			fixture.ReturnToMainMenu();
