@@ -92,8 +92,8 @@ namespace PrineFen
                 {
                     Stage stage = locations[i].stages[l];
                     // Stage levels are rebuilt from the location level on load, stepping by
-                    // 1 + difficulty as Location.SetupStages does. Location levels raised by IncreaseRandomLocationLevel carry into
-                    // every stage after a reload.
+                    // 1 + difficulty as Location.SetupStages does. Location levels raised by
+                    // IncreaseRandomLocationLevel carry into every stage after a reload.
                     stage.level = locations[i].level + (1 + savedata.difficulty) * l;
                 }
             }
