@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using ValsaRel;
@@ -189,6 +190,24 @@ namespace PrineFen.Tests
 			Press(hq, Keys.Down, Keys.Down, Keys.Down, Keys.Down, Keys.Down, Keys.Down, Keys.Enter, Keys.Down, Keys.Enter);
 			Assert.Same(hq, StartTests.TopScene(game));
 			Assert.Single(random.characters);
+			fixture.ReturnToMainMenu();
+		}
+
+		// Gold for the first two recruits less one: the second is greyed while the first is picked
+		// and enabled again when the pick is undone.
+		[Fact]
+		public void RecruitGreyedForGoldIsEnabledAgainWhenAPickIsUndone()
+		{
+			Party party = NewParty();
+			party.gold = game.db.recruits[0].Cost + game.db.recruits[1].Cost - 1;
+			SceneRecruitment recruitment = new SceneRecruitment(game, StartTests.TopScene(game), party);
+			Open(recruitment);
+			WindowRecruitSelect window = (WindowRecruitSelect)typeof(SceneRecruitment).GetField("recruitSelectWindow", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(recruitment);
+			Assert.True(window.IsItemEnabled(1));
+			Press(recruitment, Keys.Enter);
+			Assert.False(window.IsItemEnabled(1));
+			Press(recruitment, Keys.Enter);
+			Assert.True(window.IsItemEnabled(1));
 			fixture.ReturnToMainMenu();
 		}
 

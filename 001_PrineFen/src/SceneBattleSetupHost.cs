@@ -321,11 +321,6 @@ namespace PrineFen
             {
                 commandWindow.DisableItem(4);
             }
-            else
-            {
-                // Refresh keeps disabled items, so Start is enabled again once the rules hold.
-                commandWindow.EnableItem(4);
-            }
         }
 
         public bool PlayerJoinRequest()

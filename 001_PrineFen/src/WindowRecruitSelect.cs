@@ -158,7 +158,7 @@ namespace PrineFen
 		
 		/// <summary>
 		/// Rebuilds the visible slice for the current page, then re-applies the disable rules;
-		/// base.Refresh must run before DisableItem calls or they would apply to the old item set.
+		/// base.Refresh enables every item again, so it runs before the DisableItem calls.
 		/// </summary>
 		public override void Refresh()
 		{

@@ -200,13 +200,15 @@ namespace PrineFen
 		}
 
 		/// <summary>
-		/// Redraws the items and the header. A cursor move or a change of Active only redraws the
-		/// items (ReDraw), and RefreshHeader only the header.
+		/// Redraws the items and the header, with every item enabled again: callers disable theirs
+		/// after it. A cursor move or a change of Active only redraws the items (ReDraw), and
+		/// RefreshHeader only the header.
 		/// </summary>
 		public override void Refresh()
 		{
 			// indicatorSize and the margins may have changed since the cursor was placed.
 			UpdateCursorRect();
+			Array.Clear(disabledItems, 0, disabledItems.Length);
 			refreshHeaderFlag = true;
 			base.Refresh();
 		}
