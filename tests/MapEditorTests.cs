@@ -83,6 +83,19 @@ namespace PrineFen.Tests
 			fixture.ReturnToMainMenu();
 		}
 
+		// Spawn team 1, then the palette turned to Tools, which has one item: the cursor is kept on
+		// it, so A opens painting and paints the middle square unpassable.
+		[Fact]
+		public void APaletteTurnedToFewerItemsKeepsTheCursorOnOne()
+		{
+			SceneMapEditor editor = OpenEditor();
+			Press(editor, Keys.Enter, Keys.Enter, Keys.D2, Keys.D2, Keys.Right, Keys.D2, Keys.Enter, Keys.Enter, Keys.Back, Keys.Back);
+			MapData map = game.db.customMaps.Last();
+			Assert.True(map.maptiles[6 * 12 + 6].ForcedUnpassable);
+			fixture.Invoke(() => game.db.customMaps.Remove(map));
+			fixture.ReturnToMainMenu();
+		}
+
 		[Fact]
 		public void ALocalMapIsClonedAndTheCloneRenamed()
 		{

@@ -206,6 +206,8 @@ namespace PrineFen
 		/// </summary>
 		public override void Refresh()
 		{
+			// The items may be fewer than when the cursor was placed: it stays on the last one.
+			index = Math.Min(index, Math.Max(ItemCount() - 1, 0));
 			// indicatorSize and the margins may have changed since the cursor was placed.
 			UpdateCursorRect();
 			Array.Clear(disabledItems, 0, disabledItems.Length);

@@ -27,7 +27,7 @@ namespace PrineFen
         public IsoMapEditor.Classes.TileData SelectedTileData
         {
             // Index points into the filtered tileData list, so the result depends on the current
-            // Type; an empty list or an out-of-range Index throws.
+            // Type; an empty list throws.
             get { return tileData[Index]; }
         }
 
