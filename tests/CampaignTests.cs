@@ -94,6 +94,37 @@ namespace PrineFen.Tests
 			fixture.ReturnToMainMenu();
 		}
 
+		// Campaign, <New>, Easy, the recruitment left with no units: back at the difficulty.
+		// Easy again and one recruit: the campaign begins set up once, each dungeon holding the
+		// dungeon stages of one roll in order (a second Setup appended a second run).
+		[Fact]
+		public void ANewCampaignLeftWithoutUnitsIsSetUpOnce()
+		{
+			SceneBase slots = null;
+			fixture.Invoke(() =>
+			{
+				game.gameOptions.displayCampaignHelp = false;
+				slots = new SceneCampaignSavedataSelection(game, SceneCampaignSavedataSelection.Mode.Load, null);
+				game.OpenScene(StartTests.TopScene(game), slots);
+			});
+			fixture.RunUntilActive(slots);
+			fixture.Invoke(() => Press(slots, Keys.Enter));
+			fixture.RunUntil(() => StartTests.TopScene(game) is SceneCampaignSetup && StartTests.TopScene(game).state == SceneState.Active);
+			SceneBase setup = StartTests.TopScene(game);
+			fixture.Invoke(() => Press(setup, Keys.Enter));
+			fixture.RunUntil(() => StartTests.TopScene(game) is SceneRecruitment && StartTests.TopScene(game).state == SceneState.Active);
+			fixture.Invoke(() => Press(StartTests.TopScene(game), Keys.Back));
+			fixture.RunUntilActive(setup);
+			fixture.Invoke(() => Press(setup, Keys.Enter));
+			fixture.RunUntil(() => StartTests.TopScene(game) is SceneRecruitment && StartTests.TopScene(game).state == SceneState.Active);
+			// The first recruit, Recruit and "Yes".
+			fixture.Invoke(() => Press(StartTests.TopScene(game), Keys.Enter, Keys.Y, Keys.Enter));
+			fixture.RunUntil(() => StartTests.TopScene(game) is SceneCampaign && StartTests.TopScene(game).state == SceneState.Active);
+			Campaign campaign = (Campaign)Field(StartTests.TopScene(game), "campaign");
+			Assert.All(campaign.locations, l => Assert.Equal(game.db.dungeonStages.Take(l.stages.Count - 1), l.stages.Skip(1).Select(s => s.data)));
+			fixture.ReturnToMainMenu();
+		}
+
 		[Fact]
 		public void ACampaignSavedAndLoadedBackIsEqual()
 		{

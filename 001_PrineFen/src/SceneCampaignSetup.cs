@@ -40,11 +40,12 @@ namespace PrineFen
 		public override void Show()
 		{
 			base.Show();
-			// Back from the recruitment: the campaign begins once the party has units.
+			// Back from the recruitment: the campaign is set up and begins once the party has units.
 			if (phase == Phase.Recruitment)
 			{
 				if (campaign.party.characters.Count > 0)
 				{
+					campaign.Setup(difficultyWindow.Index);
 					((Hartacon)Game).CloseParentScene();
 					((Hartacon)Game).SwitchScene(this, new SceneCampaign(Game, campaign));
 				}
@@ -81,7 +82,6 @@ namespace PrineFen
 			else if ((Input.Trigger(Command.A) || difficultyWindow.SelectionClick || Click(Command.A)) && difficultyWindow.CurrentItemEnabled)
 			{
 				difficultyWindow.Active = false;
-				campaign.Setup(difficultyWindow.Index);
 				phase = Phase.Recruitment;
 				((Hartacon)Game).OpenScene(this, new SceneRecruitment(Game, this, campaign.party, campaign.setupRecruits));
 			}
