@@ -9,7 +9,7 @@ namespace PrineFen
     /// </summary>
     class WindowCampaignInfo : Window
     {
-        private const int LINE = 24;
+        private const int LINE = 14;
 
         private Campaign campaign;
 
@@ -37,7 +37,7 @@ namespace PrineFen
             for (int i = 0; i < labels.Length; i++)
             {
                 int y = (i + 1) * LINE;
-                DrawText(spriteBatch, systemFont, labels[i], new Rectangle(4, y + 4, 84, LINE - 8), systemColor, systemBorderColor, 0.1f);
+                DrawText(spriteBatch, systemFont, labels[i], new Rectangle(4, y, 84, LINE), systemColor, systemBorderColor, 0.1f);
                 DrawText(spriteBatch, titleFont, values[i], new Rectangle(88, y, innerWidth - 92, LINE), textColor, textBorderColor, 0.1f, TextAlign.Right);
             }
         }
