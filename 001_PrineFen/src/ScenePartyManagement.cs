@@ -354,6 +354,7 @@ namespace PrineFen
                     // recomputed before returning to the command phase.
                     party.characters.Remove(characterSelectWindow.Character);
                     characterSelectWindow.Refresh();
+                    partyInfoWindow.Refresh();
 
                     releaseCharacterConfirmWindow.Visible = false;
                     releaseCharacterConfirmWindow.Active = false;
