@@ -638,11 +638,10 @@ namespace PrineFen
                         this.equipmentType = EquipmentType.Weapon;
                         this.weaponCategory = WeaponCategory.Sword;
                         break;
-                    // The case numbers follow the label order in Initialize. Label 2 is "Bows" but
-                    // maps to Staff, and label 5 is "Staves" but maps to Bow.
+                    // The case numbers follow the label order in Initialize.
                     case 2:
                         this.equipmentType = EquipmentType.Weapon;
-                        this.weaponCategory = WeaponCategory.Staff;
+                        this.weaponCategory = WeaponCategory.Bow;
                         break;
                     case 3:
                         this.equipmentType = EquipmentType.Weapon;
@@ -654,7 +653,7 @@ namespace PrineFen
                         break;
                     case 5:
                         this.equipmentType = EquipmentType.Weapon;
-                        this.weaponCategory = WeaponCategory.Bow;
+                        this.weaponCategory = WeaponCategory.Staff;
                         break;
                     case 6:
                         this.equipmentType = EquipmentType.Weapon;
