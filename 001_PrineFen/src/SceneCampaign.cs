@@ -211,7 +211,6 @@ namespace PrineFen
 			keyboardWindow.LoadSideButtonsBumpers();
 			keyboardWindow.Visible = false;
 			keyboardWindow.Center();
-			keyboardWindow.Z = OverOverlayZ;
 			Windows.Add(keyboardWindow);
 
 			StartPhaseCommand();
