@@ -241,6 +241,35 @@ namespace PrineFen.Tests
 			fixture.ReturnToMainMenu();
 		}
 
+		/// <summary>
+		/// The Skill command's details show a Range skill's range and area (the game's Line kind):
+		/// Fire's figures (1/4, 2) are drawn apart from Strike's (1/2, 1), where "---" is the same.
+		/// </summary>
+		[Fact]
+		public void TheSkillDetailsShowTheRangeAndAreaOfARangeSkill()
+		{
+			SceneBattleSetupHost setup = OpenSetup(1, PartyControl.Player1, 0, 1);
+			SceneBattle battle = StartBattle(setup, 2);
+			fixture.RunUntil(() => Field(battle, "subPhase").ToString() == "CommandSelection");
+			fixture.Invoke(() =>
+			{
+				WindowSkillInfo info = (WindowSkillInfo)Field(battle, "skillInfoWindow");
+				info.Weapon = game.db.WeaponData(battle.activeBattler.Weapon.id);
+				info.ClassId = battle.activeBattler.characterClass.id;
+				Func<string, Color[]> figures = name =>
+				{
+					info.Skill = game.db.skills.First(k => k.name == name);
+					info.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(300)));
+					Color[] pixels = new Color[50 * 48];
+					((Microsoft.Xna.Framework.Graphics.RenderTarget2D)Field(info, "contents")).GetData(0, new Rectangle(434, 204, 50, 48), pixels, 0, pixels.Length);
+					return pixels;
+				};
+				Assert.NotEqual(figures("Strike"), figures("Fire"));
+				battle.BattleEnd();
+			});
+			fixture.ReturnToMainMenu();
+		}
+
 		[Fact]
 		public void ASetupWithOneAllianceDoesNotStart()
 		{

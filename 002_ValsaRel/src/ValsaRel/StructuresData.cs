@@ -39,7 +39,7 @@ namespace ValsaRel
     public enum DamageType { Piercing, Slashing, Crushing };
     public enum AreaType { Range, Rotational,
         // the game's names
-        Line = Rotational, Blink = Rotational, Burst = Range, Pattern = Rotational, All, Target, Single };
+        Line = Range, Blink = Rotational, Burst = Range, Pattern = Rotational, All, Target, Single };
     public enum WeaponCategory { Knuckles, Sword, Axe, Spear, Bow, Staff, Hammer, Knives, All,
         // the game's names for these values
         Knuckle = Knuckles, Bare = Knuckles, OneHandedSword = Sword, Polearm = Spear, Gun = Bow, Saxhorn = Staff,
