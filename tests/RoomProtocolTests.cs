@@ -127,31 +127,42 @@ namespace PrineFen.Tests
 			});
 		}
 
-		[Fact]
-		public void TheGameJoinsARoomAsGuestUntilTheHostClosesIt()
+		// Opens Multiplayer and joins, from the lobby, the room that a host made of BelveVik alone
+		// (player 51) creates; returns once the game's guest setup is up.
+		SceneChannel JoinAsGuest(out Session host, out int roomId)
 		{
 			SceneChannel channel = OpenChannel("LOGIN_SECRET_PLACEHOLDER");
-			Session host = new Session(null) { server = "127.0.0.1", port = port };
+			Session session = host = new Session(null) { server = "127.0.0.1", port = port };
 			Assert.True(OnlineTests.Login(host, 51, "Host", "LOGIN_SECRET_PLACEHOLDER"));
 			host.SendMessage(Protocol.WriteCreateRoomRequest((int)GameMode.Single, host.NewMessage()));
-			int roomId;
-			Protocol.ReadCreateRoomReply(out roomId, OnlineTests.Await(host, MessageType.CreateRoomReply));
+			int id;
+			Protocol.ReadCreateRoomReply(out id, OnlineTests.Await(host, MessageType.CreateRoomReply));
 			List<Room> rooms = (List<Room>)Field(channel, "rooms");
-			fixture.RunUntil(() => Field(channel, "phase").ToString() == "Lobby" && rooms.Exists(r => r.Id == roomId));
+			fixture.RunUntil(() => Field(channel, "phase").ToString() == "Lobby" && rooms.Exists(r => r.Id == id));
 
 			// Join Room with the listed room chosen, as the rooms window does.
 			fixture.Invoke(() =>
 			{
-				typeof(SceneChannel).GetField("room", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(channel, rooms.Find(r => r.Id == roomId));
+				typeof(SceneChannel).GetField("room", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(channel, rooms.Find(r => r.Id == id));
 				typeof(SceneChannel).GetMethod("StartPhaseJoiningRoom", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(channel, null);
 			});
 			AwaitWhileGameRuns(host, MessageType.JoinRoomRequest);
-			host.SendMessage(Protocol.WriteJoinRoomReply(roomId, game.player.Id, true, host.NewMessage()));
+			host.SendMessage(Protocol.WriteJoinRoomReply(id, game.player.Id, true, host.NewMessage()));
 			fixture.RunUntil(() =>
 			{
-				host.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(20)));
+				session.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(20)));
 				return StartTests.TopScene(game) is SceneBattleSetupClient && StartTests.TopScene(game).state == SceneState.Active;
 			});
+			roomId = id;
+			return channel;
+		}
+
+		[Fact]
+		public void TheGameJoinsARoomAsGuestUntilTheHostClosesIt()
+		{
+			Session host;
+			int roomId;
+			SceneChannel channel = JoinAsGuest(out host, out roomId);
 			Room joined = (Room)Field(channel, "room");
 
 			// The host's room update, as RoomHostProtocol writes it: options, its ready flag, the
@@ -181,6 +192,75 @@ namespace PrineFen.Tests
 				host.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(20)));
 				return StartTests.TopScene(game) == channel && Field(channel, "phase").ToString() == "Lobby";
 			});
+		}
+
+		/// <summary>
+		/// The host's PlayersLeftIndication reaches the guest's battle: the party of the player
+		/// who left defaults.
+		/// </summary>
+		[Fact]
+		public void TheGuestsBattleIsToldOfAPlayerWhoLeft()
+		{
+			Session host;
+			int roomId;
+			JoinAsGuest(out host, out roomId);
+
+			// The host's room update with the game and a second guest (52) in the room, and one
+			// unit each for the host's party and that guest's in two alliances; then the start.
+			NetMessage update = host.NewMessage();
+			update.Write((int)MessageType.RoomUpdate);
+			NetMessage start = host.NewMessage();
+			start.Write((int)MessageType.StartBattleIndication);
+			fixture.Invoke(() =>
+			{
+				BattleOptions options = new BattleOptions(game, GameMode.Single) { mapId = 0, NumCharacters = 1 };
+				options.Serialize(update);
+				options.Serialize(start);
+			});
+			start.Write(7);
+			update.Write(true);
+			update.Write(2);
+			update.Write(game.player.Id);
+			update.Write(game.player.Username);
+			update.Write(false);
+			update.Write(52UL);
+			update.Write("Leaver");
+			update.Write(false);
+			List<Party> parties = game.GetParties(GameMode.Quick);
+			for (int i = 0; i < 6; i++)
+			{
+				update.Write(i < 2);
+				if (i < 2)
+				{
+					update.Write(i);
+					update.Write(i == 0 ? 51UL : 52UL);
+					update.Write(parties[i].name);
+					update.Write(parties[i].id);
+					update.Write(1);
+					new CharacterSavedata(parties[i].characters[0]).Serialize(update);
+					update.Write(true);
+				}
+			}
+			host.SendMessage(update);
+			host.SendMessage(start);
+			SceneBattle battle = null;
+			fixture.RunUntil(() =>
+			{
+				host.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(20)));
+				return (battle = StartTests.TopScene(game) as SceneBattle) != null && Field(battle, "subPhase").ToString() == "CommandWaiting";
+			});
+
+			NetMessage left = host.NewMessage();
+			left.Write((int)MessageType.PlayersLeftIndication);
+			left.Write(1);
+			left.Write(52UL);
+			host.SendMessage(left);
+			fixture.RunUntil(() =>
+			{
+				host.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(20)));
+				return Field(battle, "phase").ToString() == "PhaseGhostParties";
+			}, 30);
+			Assert.Equal(52UL, Assert.Single((List<Party>)Field(battle, "ghostParties")).player.Id);
 		}
 
 		[Fact]

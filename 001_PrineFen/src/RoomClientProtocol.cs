@@ -149,6 +149,10 @@ namespace PrineFen
                         ProcessStatsUpdate(msg);
                         break;
 
+                    case MessageType.PlayersLeftIndication:
+                        ProcessPlayersLeftIndication(msg);
+                        break;
+
                     case MessageType.Error:
                         ProcessError(msg);
                         break;
