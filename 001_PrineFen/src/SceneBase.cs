@@ -31,7 +31,7 @@ namespace PrineFen
         private Texture2D black;
         private Color overlayTint = Color.Transparent;
         protected const int OverlayZ = 15000;
-        protected const int OverOverlayZ = 16000;
+        public const int OverOverlayZ = 16000;
         protected const int HelpOverlayZ = 17000;
         protected const int HelpWindowZ = 18000;
         protected const int PopupMessageOverlayZ = 250000;

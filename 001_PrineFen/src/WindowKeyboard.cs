@@ -60,9 +60,8 @@ namespace PrineFen
 		{
 			title = "KEYBOARD";
 			indicatorSize = 0;
-			// Raised to the scenes' OverOverlayZ, so it draws above the overlay they dim the screen
-			// with when it opens, and under their help.
-			Z = 16000;
+			// Above the overlay the scenes dim the screen with when it opens, and under their help.
+			Z = SceneBase.OverOverlayZ;
 		}
 
 		private static List<string> BuildKeys()
