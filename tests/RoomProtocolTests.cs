@@ -66,15 +66,24 @@ namespace PrineFen.Tests
 		NetMessage AwaitWhileGameRuns(Session session, MessageType type)
 		{
 			NetMessage found = null;
-			fixture.RunUntil(() =>
+			RunWithSessionUntil(session, () =>
 			{
-				session.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(20)));
 				NetMessage msg = session.GetMessage();
 				if (msg != null && msg.Length > 0 && msg.ReadInt32() == (int)type)
 					found = msg;
 				return found != null;
 			});
 			return found;
+		}
+
+		// Runs the game's frames, and the other player's session beside them, until the condition holds.
+		void RunWithSessionUntil(Session session, Func<bool> condition, int seconds = 90)
+		{
+			fixture.RunUntil(() =>
+			{
+				session.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(20)));
+				return condition();
+			}, seconds);
 		}
 
 		[Fact]
@@ -120,11 +129,7 @@ namespace PrineFen.Tests
 			Assert.Equal(new Point(3, 4), Assert.Single(received.preActionPath));
 
 			guest.SendMessage(Protocol.WriteLeaveRoom(room.Id, 41, guest.NewMessage()));
-			fixture.RunUntil(() =>
-			{
-				guest.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(20)));
-				return room.Players.Count == 0;
-			});
+			RunWithSessionUntil(guest, () => room.Players.Count == 0);
 		}
 
 		// Opens Multiplayer and joins, from the lobby, the room that a host made of BelveVik alone
@@ -132,7 +137,7 @@ namespace PrineFen.Tests
 		SceneChannel JoinAsGuest(out Session host, out int roomId)
 		{
 			SceneChannel channel = OpenChannel("LOGIN_SECRET_PLACEHOLDER");
-			Session session = host = new Session(null) { server = "127.0.0.1", port = port };
+			host = new Session(null) { server = "127.0.0.1", port = port };
 			Assert.True(OnlineTests.Login(host, 51, "Host", "LOGIN_SECRET_PLACEHOLDER"));
 			host.SendMessage(Protocol.WriteCreateRoomRequest((int)GameMode.Single, host.NewMessage()));
 			int id;
@@ -148,11 +153,7 @@ namespace PrineFen.Tests
 			});
 			AwaitWhileGameRuns(host, MessageType.JoinRoomRequest);
 			host.SendMessage(Protocol.WriteJoinRoomReply(id, game.player.Id, true, host.NewMessage()));
-			fixture.RunUntil(() =>
-			{
-				session.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(20)));
-				return StartTests.TopScene(game) is SceneBattleSetupClient && StartTests.TopScene(game).state == SceneState.Active;
-			});
+			RunWithSessionUntil(host, () => StartTests.TopScene(game) is SceneBattleSetupClient && StartTests.TopScene(game).state == SceneState.Active);
 			roomId = id;
 			return channel;
 		}
@@ -178,20 +179,12 @@ namespace PrineFen.Tests
 			for (int i = 0; i < 6; i++)
 				update.Write(false);
 			host.SendMessage(update);
-			fixture.RunUntil(() =>
-			{
-				host.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(20)));
-				return joined.Players.Count == 1 && joined.Host.Ready;
-			});
+			RunWithSessionUntil(host, () => joined.Players.Count == 1 && joined.Host.Ready);
 			Assert.Equal(game.player.Id, joined.Players[0].Id);
 
 			// The host leaves: the server closes the room, and the game goes back to the lobby.
 			host.SendMessage(Protocol.WriteLeaveRoom(roomId, 51, host.NewMessage()));
-			fixture.RunUntil(() =>
-			{
-				host.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(20)));
-				return StartTests.TopScene(game) == channel && Field(channel, "phase").ToString() == "Lobby";
-			});
+			RunWithSessionUntil(host, () => StartTests.TopScene(game) == channel && Field(channel, "phase").ToString() == "Lobby");
 		}
 
 		/// <summary>
@@ -244,22 +237,14 @@ namespace PrineFen.Tests
 			host.SendMessage(update);
 			host.SendMessage(start);
 			SceneBattle battle = null;
-			fixture.RunUntil(() =>
-			{
-				host.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(20)));
-				return (battle = StartTests.TopScene(game) as SceneBattle) != null && Field(battle, "subPhase").ToString() == "CommandWaiting";
-			});
+			RunWithSessionUntil(host, () => (battle = StartTests.TopScene(game) as SceneBattle) != null && Field(battle, "subPhase").ToString() == "CommandWaiting");
 
 			NetMessage left = host.NewMessage();
 			left.Write((int)MessageType.PlayersLeftIndication);
 			left.Write(1);
 			left.Write(52UL);
 			host.SendMessage(left);
-			fixture.RunUntil(() =>
-			{
-				host.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(20)));
-				return Field(battle, "phase").ToString() == "PhaseGhostParties";
-			}, 30);
+			RunWithSessionUntil(host, () => Field(battle, "phase").ToString() == "PhaseGhostParties", 30);
 			Assert.Equal(52UL, Assert.Single((List<Party>)Field(battle, "ghostParties")).player.Id);
 		}
 
