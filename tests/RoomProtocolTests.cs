@@ -188,8 +188,8 @@ namespace PrineFen.Tests
 		}
 
 		/// <summary>
-		/// The host's PlayersLeftIndication reaches the guest's battle: the party of the player
-		/// who left defaults.
+		/// The host's PlayersLeftIndication reaches the guest's battle after the RoomUpdate that
+		/// drops the player: the party of the player who left defaults.
 		/// </summary>
 		[Fact]
 		public void TheGuestsBattleIsToldOfAPlayerWhoLeft()
@@ -200,45 +200,51 @@ namespace PrineFen.Tests
 
 			// The host's room update with the game and a second guest (52) in the room, and one
 			// unit each for the host's party and that guest's in two alliances; then the start.
-			NetMessage update = host.NewMessage();
-			update.Write((int)MessageType.RoomUpdate);
+			// Once 52 has left, the host sends the update without it and its party, then the
+			// indication. Each message is made just before it is sent, as the session numbers them.
+			List<Party> parties = game.GetParties(GameMode.Quick);
+			Func<int, NetMessage> update = guests =>
+			{
+				NetMessage msg = host.NewMessage();
+				msg.Write((int)MessageType.RoomUpdate);
+				fixture.Invoke(() => new BattleOptions(game, GameMode.Single) { mapId = 0, NumCharacters = 1 }.Serialize(msg));
+				msg.Write(true);
+				msg.Write(guests);
+				msg.Write(game.player.Id);
+				msg.Write(game.player.Username);
+				msg.Write(false);
+				if (guests == 2)
+				{
+					msg.Write(52UL);
+					msg.Write("Leaver");
+					msg.Write(false);
+				}
+				for (int i = 0; i < 6; i++)
+				{
+					msg.Write(i < guests);
+					if (i < guests)
+					{
+						msg.Write(i);
+						msg.Write(i == 0 ? 51UL : 52UL);
+						msg.Write(parties[i].name);
+						msg.Write(parties[i].id);
+						msg.Write(1);
+						new CharacterSavedata(parties[i].characters[0]).Serialize(msg);
+						msg.Write(true);
+					}
+				}
+				return msg;
+			};
+			host.SendMessage(update(2));
 			NetMessage start = host.NewMessage();
 			start.Write((int)MessageType.StartBattleIndication);
-			fixture.Invoke(() =>
-			{
-				BattleOptions options = new BattleOptions(game, GameMode.Single) { mapId = 0, NumCharacters = 1 };
-				options.Serialize(update);
-				options.Serialize(start);
-			});
+			fixture.Invoke(() => new BattleOptions(game, GameMode.Single) { mapId = 0, NumCharacters = 1 }.Serialize(start));
 			start.Write(7);
-			update.Write(true);
-			update.Write(2);
-			update.Write(game.player.Id);
-			update.Write(game.player.Username);
-			update.Write(false);
-			update.Write(52UL);
-			update.Write("Leaver");
-			update.Write(false);
-			List<Party> parties = game.GetParties(GameMode.Quick);
-			for (int i = 0; i < 6; i++)
-			{
-				update.Write(i < 2);
-				if (i < 2)
-				{
-					update.Write(i);
-					update.Write(i == 0 ? 51UL : 52UL);
-					update.Write(parties[i].name);
-					update.Write(parties[i].id);
-					update.Write(1);
-					new CharacterSavedata(parties[i].characters[0]).Serialize(update);
-					update.Write(true);
-				}
-			}
-			host.SendMessage(update);
 			host.SendMessage(start);
 			SceneBattle battle = null;
 			RunWithSessionUntil(host, () => (battle = StartTests.TopScene(game) as SceneBattle) != null && Field(battle, "subPhase").ToString() == "CommandWaiting");
 
+			host.SendMessage(update(1));
 			NetMessage left = host.NewMessage();
 			left.Write((int)MessageType.PlayersLeftIndication);
 			left.Write(1);
@@ -246,6 +252,8 @@ namespace PrineFen.Tests
 			host.SendMessage(left);
 			RunWithSessionUntil(host, () => Field(battle, "phase").ToString() == "PhaseGhostParties", 30);
 			Assert.Equal(52UL, Assert.Single((List<Party>)Field(battle, "ghostParties")).player.Id);
+			// Told once: a later indication must not name 52 again.
+			Assert.Empty(((RoomClientProtocol)Field(battle, "protocol")).ghostPlayers);
 		}
 
 		[Fact]

@@ -392,10 +392,15 @@ namespace PrineFen
             for (int i = 0; i < playerCount && i < inc.Length; i++)
             {
                 ulong playerId = inc.ReadUInt64();
-                ghostPlayers.Add(GetPlayerById(playerId));
+                // The host's RoomUpdate without the player comes first, so one no longer in the
+                // room is named by its Id alone, which is all the battle matches its parties by.
+                ghostPlayers.Add(GetPlayerById(playerId) ?? new Player { Id = playerId });
             }
 
             battleScene.PlayersLeftIndication(ghostPlayers);
+            // Emptied once told, as the host's is once sent, so a later indication names only
+            // the players it holds.
+            ghostPlayers.Clear();
         }
 
         #region Client Messages
