@@ -126,8 +126,27 @@ namespace PrineFen.Tests
 		{
 			SceneBattleSetupHost setup = OpenSetup(1, 0, 1);
 			SceneBattle battle = StartBattle(setup, 0);
-			fixture.Invoke(() => battle.turn = 49);
+			// Neither unit can hurt the other, so the battle stays undecided to its turn limit.
+			Character[] units = null;
+			fixture.Invoke(() =>
+			{
+				battle.turn = 49;
+				units = battle.alliances.Select(a => a.parties[0].characters[0]).ToArray();
+				foreach (Character c in units)
+				{
+					c.vitalityPlus += 500;
+					c.resistPlus += 500;
+				}
+			});
 			RunToResults(battle, 60);
+			fixture.Invoke(() =>
+			{
+				foreach (Character c in units)
+				{
+					c.vitalityPlus -= 500;
+					c.resistPlus -= 500;
+				}
+			});
 			Assert.Equal(50, battle.turn);
 			Assert.Equal(new[] { BattleResult.Draw, BattleResult.Draw }, battle.results);
 			Press(Keys.Enter);

@@ -387,6 +387,7 @@ namespace PrineFen
                         (Enum.GetValues(typeof(PartyControl)).Length - 1));
                     SoundEffect soundEffect = Game.Content.Load<SoundEffect>("Resources/Sounds/Cursor");
                     soundEffect.Play();
+                    CurrentPartyWindow.Refresh();
                 }
             }
             else if (Input.Trigger(Command.Down) || Click(Command.Down))
@@ -399,6 +400,7 @@ namespace PrineFen
                         (Enum.GetValues(typeof(PartyControl)).Length - 1));
                     SoundEffect soundEffect = Game.Content.Load<SoundEffect>("Resources/Sounds/Cursor");
                     soundEffect.Play();
+                    CurrentPartyWindow.Refresh();
                 }
             }
         }
