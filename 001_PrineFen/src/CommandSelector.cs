@@ -362,7 +362,7 @@ namespace PrineFen
             // the icons at z + 3e-6.
             spriteBatch.Draw(selector, new Vector2(position.X + 110, position.Y + 110), selector.Bounds, color, selectorRotation, new Vector2(44, 76.5f), new Vector2(1, 1), SpriteEffects.None, z + 3e-6f);
 
-            spriteBatch.Draw(commandText[Index +(secondaryCommands ? 4 : 0)], new Rectangle(position.X + 65, position.Y + 90, 90, 100), selector.Bounds, color, 0, Vector2.Zero, SpriteEffects.None, z + 0.000001f);
+            spriteBatch.Draw(commandText[Index +(secondaryCommands ? 4 : 0)], new Rectangle(position.X + 65, position.Y + 90, 90, 100), null, color, 0, Vector2.Zero, SpriteEffects.None, z + 0.000001f);
         }
 
         private void DrawIcons(SpriteBatch spriteBatch) // Draws the command icons
