@@ -81,7 +81,7 @@ namespace PrineFen
 			// Progress grows with elapsed time and is clamped to 1, so the projectile stops
 			// exactly on the destination.
 			movementProgress = Math.Min(1.0f, movementProgress + milliseconds / duration);
-			position = origin + (movementProgress * movement);
+			position = origin + (movementProgress * (destination - origin));
 
 			if (isArrow)
 			{
