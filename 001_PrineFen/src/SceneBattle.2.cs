@@ -492,7 +492,7 @@ namespace PrineFen {
 					bool maxPathReached = false;
 					while (!maxPathReached) {
 						if (path.Count <= 0)
-							continue;
+							path = new List<Point> { activeBattler.MapPositionPoint };
 						maxPathReached = true;
 						// A path includes the start tile, so Count - 1 is the number of steps.
 						// With WalkRange 3 at most 4 points remain.
@@ -527,7 +527,7 @@ namespace PrineFen {
 					bool maxPathReached = false;
 					while (!maxPathReached) {
 						if (path.Count <= 0)
-							continue;
+							path = new List<Point> { activeBattler.MapPositionPoint };
 						maxPathReached = true;
 						while (path.Count - 1 > activeBattler.WalkRange)
 							path.RemoveAt(path.Count - 1);
