@@ -172,6 +172,28 @@ namespace PrineFen.Tests
 		}
 
 		/// <summary>
+		/// Two players leave one after the other, as the room tells the battle: the first one's
+		/// units fall and the turn goes on; once the second one's fall, one alliance stands and
+		/// the battle is over.
+		/// </summary>
+		[Fact]
+		public void PartiesLeftByTheirPlayersOneAfterTheOtherEachFall()
+		{
+			SceneBattleSetupHost setup = OpenSetup(1, PartyControl.Player1, 0, 1, 2);
+			SceneBattle battle = StartBattle(setup, 2);
+			fixture.RunUntil(() => Field(battle, "subPhase").ToString() == "CommandSelection");
+			List<Party> ghosts = (List<Party>)Field(battle, "ghostParties");
+			List<Party> leaving = battle.alliances.SelectMany(a => a.parties).Where(p => p != battle.activeBattler.party).ToList();
+			fixture.Invoke(() => ghosts.Add(leaving[0]));
+			fixture.RunUntil(() => ghosts.Count == 0 && Field(battle, "phase").ToString() != "PhaseGhostParties", 60);
+			Assert.Equal("Phase2_TurnBegin", Field(battle, "phase").ToString());
+			Assert.All(leaving[0].characters.Where(c => c.selectedForBattle), c => Assert.True(c.IsDead));
+			fixture.Invoke(() => ghosts.Add(leaving[1]));
+			fixture.RunUntilActive(setup);
+			fixture.ReturnToMainMenu();
+		}
+
+		/// <summary>
 		/// The rules the battle rests on, on two human units of a real battle waiting for commands.
 		/// </summary>
 		[Fact]

@@ -447,6 +447,7 @@ namespace PrineFen
 			messageWindow.Show();
 			timeout = 2000;
 			subPhase = SubPhase.GhostPartyMessage;
+			ghostCharacterIndex = 0;
 			if (isHost)
 			{
 				((RoomHostProtocol)protocol).SendPlayersLeftIndication();
@@ -483,7 +484,7 @@ namespace PrineFen
 			{
 				messageWindow.Hide();
 				// ghostCharacterIndex must be valid for the first ghost party here; it is reset to
-				// 0 only when moving to the next party.
+				// 0 when the phase starts and when moving to the next party.
 				map.PointOnCharacter(ghostParties[0].characters[ghostCharacterIndex]);
 				subPhase = SubPhase.GhostMovingCamera;
 				timeout = 300;
