@@ -482,7 +482,7 @@ namespace PrineFen
             {
                 // Fighters can be changed only for parties controlled locally. Otherwise the A
                 // press is ignored and the window stays active.
-                if (Party.IsLocal(CurrentPartySlot.party.partyControl))
+                if (CurrentPartySlot.party != null && Party.IsLocal(CurrentPartySlot.party.partyControl))
                 {
                     CurrentPartyWindow.Active = false;
                     StartPhaseBattleSelectionChange();
