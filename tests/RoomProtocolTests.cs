@@ -93,8 +93,25 @@ namespace PrineFen.Tests
 			fixture.RunUntil(() => Field(channel, "phase").ToString() == "Lobby" && channel.state == SceneState.Active);
 			Assert.Equal(SessionState.Authenticated, game.session.state);
 
-			// Host Room, as the lobby's command does once the type is chosen.
+			// Top Players, and Host Room as the lobby's command does once the type is chosen, each
+			// quit at once: the lobby is back, and the server's reply that follows is dropped (no
+			// rankings over the lobby, no hosting scene). Then Host Room again.
 			Room room = (Room)Field(channel, "room");
+			foreach (string start in new[] { "StartPhaseRankings", "StartPhaseCreatingRoom" })
+			{
+				room.Type = (int)GameMode.Single;
+				fixture.Invoke(() =>
+				{
+					typeof(SceneChannel).GetMethod(start, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(channel, null);
+					KeyPress.Press(Microsoft.Xna.Framework.Input.Keys.Back);
+					channel.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(16)));
+				});
+				DateTime replied = DateTime.Now.AddSeconds(2);
+				fixture.RunUntil(() => DateTime.Now > replied);
+				Assert.Equal("Lobby", Field(channel, "phase").ToString());
+				Assert.Same(channel, StartTests.TopScene(game));
+				Assert.False(((WindowSelectable)Field(channel, "rankingsWindow")).Active);
+			}
 			room.Type = (int)GameMode.Single;
 			fixture.Invoke(() => typeof(SceneChannel).GetMethod("StartPhaseCreatingRoom", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(channel, null));
 			fixture.RunUntil(() => StartTests.TopScene(game) is SceneBattleSetupHost && StartTests.TopScene(game).state == SceneState.Active);

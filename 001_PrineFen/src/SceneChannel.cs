@@ -267,8 +267,10 @@ namespace PrineFen
 					case MessageType.RANKINGS_UPDATE:
 						int rankingPage;
 						int rankingNumPages = 0;
-						// Sets the rankings window to Ready even when the player is no longer in
-						// the Rankings phase.
+						// A reply that arrives after the player has left the Rankings phase is
+						// dropped.
+						if (phase != Phase.Rankings)
+							break;
 						Protocol.ReadRankingsUpdate(rankings, out rankingPage, out rankingNumPages, nm);
 						foreach (Ranking ranking in rankings)
 						{
@@ -333,8 +335,7 @@ namespace PrineFen
 				}
 			}
 
-			// CreatingRoom, Hosting and InRoom have no update here, so the B cancel in
-			// UpdatePhaseCreatingRoom is never reached and those phases only change on a server
+			// Hosting and InRoom have no update here, so those phases only change on a server
 			// message or a return from a setup scene.
 			switch (phase)
 			{
@@ -346,6 +347,9 @@ namespace PrineFen
 					break;
 				case Phase.TypeSelection:
 					UpdatePhaseTypeSelection();
+					break;
+				case Phase.CreatingRoom:
+					UpdatePhaseCreatingRoom();
 					break;
 				case Phase.RoomSelect:
 					UpdatePhaseRoomSelect();
