@@ -245,6 +245,7 @@ namespace PrineFen {
                         else {
                             EquipFromInventory();
                             characterEquipmentWindow.RefreshEquipmentSlots();
+                            inventoryWindow.Refresh();
                             StartSlotSelection();
                         }
                     }
@@ -298,11 +299,11 @@ namespace PrineFen {
                             HideOverlay();
                         } break;
                     }
+                    // Runs on every A press on an enabled choice in this phase. The dialog
+                    // then closes back to slot selection.
+                    inventoryWindow.Refresh();
+                    StartSlotSelection();
                 }
-                // Runs on every A press in this phase, including a disabled choice. The dialog
-                // then closes back to slot selection.
-                inventoryWindow.Refresh();
-                StartSlotSelection();
             }
         }
 
