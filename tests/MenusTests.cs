@@ -116,6 +116,10 @@ namespace PrineFen.Tests
 				scene = Open(new SceneKeyboard(game));
 				Press(scene, "keysWindow", 2, Keys.K);
 				Assert.Equal(0, ((WindowKeys)typeof(SceneKeyboard).GetField("keysWindow", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(scene)).Index);
+
+				// Reset Default, then discard: Input keeps K.
+				Press(scene, "keysWindow", 0, Keys.X, Keys.Back);
+				Assert.Equal(Keys.K, Input.commandKeys[(int)Command.Up]);
 			}
 			finally
 			{

@@ -114,10 +114,12 @@ namespace PrineFen
 
 			if (Input.Trigger(Command.X) || Click(Command.X))
 			{
-				// Defaults are written into Input at once, before Save and Exit, and the window is
-				// reloaded from them.
+				// The window is reloaded from the defaults; Input keeps its current keys until
+				// Save and Exit.
+				List<Keys> current = Input.commandKeys;
 				Input.ResetKeys();
 				List<Keys> keys = GetKeys();
+				Input.commandKeys = current;
 				keysWindow.keys = keys;
 				keysWindow.Refresh();
 				return;
