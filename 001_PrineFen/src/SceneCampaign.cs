@@ -763,7 +763,7 @@ namespace PrineFen
 				// full MP gives 200*0.25*0.5 = 25. Dead characters cost nothing and are not
 				// healed.
 				if ( !campaign.party.characters[i].IsDead )
-					clinicCost += (int)( campaign.party.characters[ i ].Cost * 0.25 * ( 2f - campaign.party.characters[ i ].battleStatus.hp / (float)campaign.party.characters[ i ].MaxHP - campaign.party.characters[ i ].battleStatus.mp / (float)campaign.party.characters[ i ].MaxMP ) );
+					clinicCost += (int)( campaign.party.characters[ i ].Cost * 0.25 * ( 2f - campaign.party.characters[ i ].battleStatus.hp / (float)campaign.party.characters[ i ].MaxHP - ( campaign.party.characters[ i ].MaxMP > 0 ? campaign.party.characters[ i ].battleStatus.mp / (float)campaign.party.characters[ i ].MaxMP : 1f ) ) );
 			}
 
 			clinicConfirmWindow.Text = new List<string> { "Restore party's health for " + clinicCost + " " + GameValues.GP_NAME + "?" };

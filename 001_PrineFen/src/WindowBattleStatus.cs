@@ -298,11 +298,11 @@ namespace PrineFen
             if (character.IsAlive)
             {
                 Rectangle sourceBox = this.barMP.Bounds;
-                sourceBox.Width = (int)(sourceBox.Width * ((float)character.MP / (float)character.MaxMP));
+                sourceBox.Width = character.MaxMP > 0 ? (int)(sourceBox.Width * ((float)character.MP / (float)character.MaxMP)) : 0;
                 box.Height = characterMPBox.Height / 2;
                 box.Y += box.Height;
                 spriteBatch.Draw(this.barBG, box, this.barBG.Bounds, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0.04f);
-                box.Width = (int)(box.Width * ((float)character.MP / (float)character.MaxMP));
+                box.Width = character.MaxMP > 0 ? (int)(box.Width * ((float)character.MP / (float)character.MaxMP)) : 0;
                 spriteBatch.Draw(this.barMP, box, sourceBox, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0.05f);
             }
 

@@ -123,12 +123,12 @@ namespace PrineFen
             // MP
             Rectangle fillMPdest = mpTextDest;
             Rectangle fillMPsrc = barMP.Bounds;
-            // Same cropping rule as HP, scaled by MP/MaxMP; a character with MaxMP of zero needs
-            // the same care.
-            fillMPsrc.Width = (int)((float)fillMPsrc.Width * ((float)character.MP / (float)character.MaxMP));
+            // Same cropping rule as HP, scaled by MP/MaxMP; a character with MaxMP of zero gets
+            // an empty bar.
+            fillMPsrc.Width = character.MaxMP > 0 ? (int)((float)fillMPsrc.Width * ((float)character.MP / (float)character.MaxMP)) : 0;
             fillMPdest.Height /= 2; fillMPdest.Y += 10;
             spriteBatch.Draw(barBG, fillMPdest, barBG.Bounds, Color.White, 0, Vector2.Zero, SpriteEffects.None, 0.04f);            
-            fillMPdest.Width = (int)((float)fillMPdest.Width * ((float)character.MP / (float)character.MaxMP));
+            fillMPdest.Width = character.MaxMP > 0 ? (int)((float)fillMPdest.Width * ((float)character.MP / (float)character.MaxMP)) : 0;
             spriteBatch.Draw(barMP, fillMPdest, fillMPsrc, Color.White, 0, Vector2.Zero, SpriteEffects.None, 0.05f);
             if (character.IsDead) color = disabledColor128;
             else color = Color.DeepSkyBlue;

@@ -116,12 +116,12 @@ namespace PrineFen
 			DrawText(spriteBatch, numbersFont, sb.ToString(), rectHP, numbers, Window.textBorderColor, 0.1f, TextAlign.Right);
 			Rectangle bmp = rectMP;
 			Rectangle bmpSource = barMP.Bounds;
-			// Same cropping as the HP bar; MaxMP of zero gives a NaN or infinite ratio here too.
-			bmpSource.Width = (int)((float)bmpSource.Width * ((float)character.MP/(float)character.MaxMP));
+			// Same cropping as the HP bar; MaxMP of zero gives an empty bar.
+			bmpSource.Width = character.MaxMP > 0 ? (int)((float)bmpSource.Width * ((float)character.MP/(float)character.MaxMP)) : 0;
 			bmp.Height /= 2;
 			bmp.Y += 10;
 			spriteBatch.Draw(barBG, bmp, barBG.Bounds, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0.04f);
-			bmp.Width = (int)((float)bmp.Width * ((float)character.MP/(float)character.MaxMP));
+			bmp.Width = character.MaxMP > 0 ? (int)((float)bmp.Width * ((float)character.MP/(float)character.MaxMP)) : 0;
 			spriteBatch.Draw(barMP, bmp, bmpSource, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0.05f);
 			numbers = character.IsDead ? disabledColor128 : Color.DeepSkyBlue;
 			sb.Length = 0;
