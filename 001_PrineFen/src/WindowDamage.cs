@@ -136,8 +136,8 @@ namespace PrineFen
 
             try
             {
-                // equipDmgLeft grows by 50 per piece, but the two rectangles are built once
-                // beforehand, so every piece draws in the same spot.
+                // equipDmgLeft grows by 50 per piece and the two rectangles move with it, so
+                // each piece draws in its own spot.
                 int equipDmgLeft = 120, equipDmgTop = 50;
                 Rectangle equipDmgSrcRect = new Rectangle(equipDmgLeft, equipDmgTop, 24, 24);
                 Rectangle equipDmgDstRect = new Rectangle(equipDmgLeft + 24, equipDmgTop, 24, 24);
@@ -149,18 +149,24 @@ namespace PrineFen
                     // the broken end state.
                     spriteBatch.Draw(equipDmgIcons[character.Weapon.health][Math.Max(0, character.Weapon.health - damage.WeaponDamage)], equipDmgDstRect, equipDmgIcons[0][0].Bounds, Color.White, 0, Vector2.Zero, SpriteEffects.None, 0.1f);
                     equipDmgLeft += 50;
+                    equipDmgSrcRect.X = equipDmgLeft;
+                    equipDmgDstRect.X = equipDmgLeft + 24;
                 }
                 if (damage.ArmorDamage != 0)
                 {
                     spriteBatch.Draw(character.Armor.Icon, equipDmgSrcRect, character.Armor.Icon.Bounds, Color.White, 0, Vector2.Zero, SpriteEffects.None, 0.1f);
                     spriteBatch.Draw(equipDmgIcons[character.Armor.health][Math.Max(0, character.Armor.health - damage.ArmorDamage)], equipDmgDstRect, equipDmgIcons[0][0].Bounds, Color.White, 0, Vector2.Zero, SpriteEffects.None, 0.1f);
                     equipDmgLeft += 50;
+                    equipDmgSrcRect.X = equipDmgLeft;
+                    equipDmgDstRect.X = equipDmgLeft + 24;
                 }
                 if (damage.ShieldDamage != 0)
                 {
                     spriteBatch.Draw(character.Shield.Icon, equipDmgSrcRect, character.Shield.Icon.Bounds, Color.White, 0, Vector2.Zero, SpriteEffects.None, 0.1f);
                     spriteBatch.Draw(equipDmgIcons[character.Shield.health][Math.Max(0, character.Shield.health - damage.ShieldDamage)], equipDmgDstRect, equipDmgIcons[0][0].Bounds, Color.White, 0, Vector2.Zero, SpriteEffects.None, 0.1f);
                     equipDmgLeft += 50;
+                    equipDmgSrcRect.X = equipDmgLeft;
+                    equipDmgDstRect.X = equipDmgLeft + 24;
                 }
                 if (damage.HelmetDamage != 0)
                 {
