@@ -15,7 +15,7 @@ namespace PrineFen
     {
         const int maxRows = 12;
         int page;
-        int numPages;
+        int numPages = 1;
         List<Player> players;
         List<Player> allPlayers;
 
