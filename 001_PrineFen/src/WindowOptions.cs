@@ -106,10 +106,12 @@ namespace PrineFen
                     if (PrineFen.Input.Repeat(PrineFen.Command.Right))
                     {
                         options[Index].Plus();
+                        Refresh();
                     }
                     else if (PrineFen.Input.Repeat(PrineFen.Command.Left))
                     {
                         options[Index].Minus();
+                        Refresh();
                     }
                     break;
             }
