@@ -103,6 +103,8 @@ namespace PrineFen.Tests
 		public void ShopBuysAndSellsForGold()
 		{
 			Party party = NewParty("Alaire");
+			// Renamed to two letters: the lists show a wearer's name cut to three.
+			party.characters[0].name = "Al";
 			SceneShop shop = new SceneShop(game, party, 0, 99, StartTests.TopScene(game));
 			Open(shop);
 			// Buy, the first item of the first category (a Cestus, 100 GP), then "Buy".

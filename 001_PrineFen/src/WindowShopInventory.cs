@@ -190,8 +190,8 @@ namespace PrineFen
             {
                 spriteBatch.Draw(character.Face, charRect, character.Face.Bounds, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0.1f);
                 // Abbreviates the wearer's name to its first three characters plus a dot;
-                // Substring throws for names shorter than three characters.
-                DrawText(spriteBatch, font, character.name.Substring(0, 3) + ".", charName, textColor, textBorderColor, 0.1f);
+                // shorter names are shown whole.
+                DrawText(spriteBatch, font, character.name.Substring(0, Math.Min(3, character.name.Length)) + ".", charName, textColor, textBorderColor, 0.1f);
             }
         }
 
