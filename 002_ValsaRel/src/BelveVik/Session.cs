@@ -26,6 +26,7 @@ namespace BelveVik
         public float cumulativeRTT;
 
         private BackgroundWorker sendWorker;
+        private readonly object queueLock = new object();
 
         public int lastReceivedSN;
         public int errorCount;
@@ -93,6 +94,7 @@ namespace BelveVik
         public NetMessage GetMessage()
         {
             
+            lock (queueLock)
             if (inputQueue.Count > 0)
             {
                 NetMessage msg = inputQueue.First<NetMessage>();
@@ -121,6 +123,7 @@ namespace BelveVik
         private void EnqueueMessage(NetMessage msg)
         {
             // Stacks are pretty slow. Use the last = first approach
+            lock (queueLock)
             outputQueue.Insert(0, msg);
         }
 
@@ -144,6 +147,7 @@ namespace BelveVik
                     response = new NetMessage(id, sn, responseMessage);
                     MessageType type = (MessageType)response.Type;
                     
+                    lock (queueLock)
                     switch (type)
                     {
                         case MessageType.Ack:
@@ -194,9 +198,10 @@ namespace BelveVik
                 else
                 {
                     errorCount++;
+                    lock (queueLock)
                     if (state != SessionState.Closing)
                     {
-                        outputQueue.Insert(0, request);
+                        outputQueue.Add(request);
                     }
                 }
             }
@@ -204,14 +209,16 @@ namespace BelveVik
             {
                 errorCount++;
 
+                lock (queueLock)
                 if (state != SessionState.Closing)
                 {
-                    outputQueue.Insert(0, request);
+                    outputQueue.Add(request);
                 }
                 
                 
             }
 
+            lock (queueLock)
             if (errorCount >= 3)
             {
                 this.state = SessionState.Disconnected;
