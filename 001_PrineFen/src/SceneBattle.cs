@@ -535,8 +535,9 @@ namespace PrineFen
                         }
 
                         // The loop has no bound: it only ends once a walkable tile turns up.
-                        // takenPositions is not checked here, so two units may be given the same
-                        // tile.
+                        // takenPositions is not checked here; a tile already given to a unit is
+                        // refused anyway, as IsPositionWalkable with no alliance counts every living
+                        // unit.
                         while (!stop)
                         {
                             int x = rng.Next(map.Width);
