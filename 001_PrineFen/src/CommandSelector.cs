@@ -103,7 +103,7 @@ namespace PrineFen
             set { if (index != value) { 
                     SoundEffect snd = Game.Content.Load<SoundEffect>("Resources/Sounds/Cursor"); 
                     snd.Play();
-                    index = value; oldRotation = selectorRotation; targetRotation = (float)((float)(index * Math.PI / 2.0)); rotationProgress = 0.0f; 
+                    index = value; oldRotation = selectorRotation; targetRotation = (float)(index * Math.PI / 2.0); rotationProgress = 0.0f; 
                 } 
             }
         }
