@@ -37,6 +37,8 @@ namespace PrineFen
 		public BattleStatus(Game game, BattleStatusSavedata data)
 			: base(game)
 		{
+			hp = data.hp;
+			mp = data.mp;
 			alteredStates = new List<State>();
 			// The ids, fills and turns arrays are read by the same index, so they must be the same
 			// length.
