@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using ValsaRel;
 using Xunit;
@@ -277,6 +278,26 @@ namespace PrineFen.Tests
 				t.vitalityPlus -= 510;
 				t.resistPlus -= 500;
 				a.equipmentSlots[0].equippedObject = weapon;
+
+				// Drain: an HP and MP drain is taken once (not once a popup), by the performer and
+				// by each target alike.
+				List<Damage> drains = (List<Damage>)Field(battle, "drainDamages");
+				object sequences = Field(battle, "actionSequences");
+				typeof(SceneBattle).GetField("actionTargets", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(battle, new List<Character> { t });
+				typeof(SceneBattle).GetField("waitCount", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(battle, 400f);
+				int aHp = a.battleStatus.currentHpDamage, aMp = a.battleStatus.currentMpDamage, tHp = t.battleStatus.currentHpDamage, tMp = t.battleStatus.currentMpDamage;
+				foreach (EventTarget target in new[] { EventTarget.ActionPerformer, EventTarget.ActionTargets })
+				{
+					drains.Clear();
+					drains.Add(new Damage { HpDamage = -6, MpDamage = -4 });
+					EventData applyDrain = new EventData { type = EventType.ApplyDrain, target = target, condition = EventCondition.ActionPerformerInit, time = -1 };
+					typeof(SceneBattle).GetField("actionSequences", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(battle,
+						new List<Sequence> { new Sequence(a, new SequenceData { events = new List<EventData> { applyDrain } }) });
+					Call(battle, "UpdateActionSequences", new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(16)));
+				}
+				typeof(SceneBattle).GetField("actionSequences", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(battle, sequences);
+				Assert.Equal((aHp - 6, aMp - 4), (a.battleStatus.currentHpDamage, a.battleStatus.currentMpDamage));
+				Assert.Equal((tHp - 6, tMp - 4), (t.battleStatus.currentHpDamage, t.battleStatus.currentMpDamage));
 				battle.BattleEnd();
 			});
 			fixture.ReturnToMainMenu();
@@ -306,6 +327,47 @@ namespace PrineFen.Tests
 					return pixels;
 				};
 				Assert.NotEqual(figures("Strike"), figures("Fire"));
+				battle.BattleEnd();
+			});
+			fixture.ReturnToMainMenu();
+		}
+
+		/// <summary>
+		/// The command picker draws the highlighted symbol on the chosen command alone, and
+		/// bordered text set in a box taller than it (a doom counter's count) sits as high when
+		/// aligned as when not.
+		/// </summary>
+		[Fact]
+		public void TheCommandPickerHighlightsTheChosenSymbolAndAlignedTextIsCentred()
+		{
+			SceneBattleSetupHost setup = OpenSetup(1, PartyControl.Player1, 0, 1);
+			SceneBattle battle = StartBattle(setup, 2);
+			fixture.RunUntil(() => Field(battle, "subPhase").ToString() == "CommandSelection");
+			fixture.Invoke(() =>
+			{
+				object selector = Field(battle, "characterCommandSelector");
+				Assert.All((Texture2D[])Field(selector, "selectedCommandIcons"), icon => Assert.Contains("/sel_symbol_", icon.Name));
+				Assert.All((Texture2D[])Field(selector, "commandIcons"), icon => Assert.Contains("/symbol_", icon.Name));
+
+				SpriteFont font = game.Content.Load<SpriteFont>("Resources/Fonts/YikesImageFont");
+				Func<Action<SpriteBatch, Rectangle>, int> topRow = draw =>
+				{
+					using (RenderTarget2D box = new RenderTarget2D(game.GraphicsDevice, 48, 64))
+					using (SpriteBatch batch = new SpriteBatch(game.GraphicsDevice))
+					{
+						game.GraphicsDevice.SetRenderTarget(box);
+						game.GraphicsDevice.Clear(Color.Transparent);
+						batch.Begin();
+						draw(batch, box.Bounds);
+						batch.End();
+						game.GraphicsDevice.SetRenderTarget(null);
+						Color[] pixels = new Color[48 * 64];
+						box.GetData(pixels);
+						return Array.FindIndex(pixels, p => p.A > 0) / 48;
+					}
+				};
+				Assert.Equal(topRow((b, r) => Utils.DrawTextBordered(b, r, "3", font, Color.White, Color.Black, 0.5f)),
+					topRow((b, r) => Utils.DrawTextBordered(b, r, "3", font, Color.White, Color.Black, 0.5f, TextAlign.Center)));
 				battle.BattleEnd();
 			});
 			fixture.ReturnToMainMenu();

@@ -173,8 +173,8 @@ namespace PrineFen
             {
                 commandIconBGs[i] = Game.Content.Load<Texture2D>("Resources/HUD/BattleCommand/battle_command_" + commands[i]);
                 selectedCommandIconBGs[i] = Game.Content.Load<Texture2D>("Resources/HUD/BattleCommand/sel_battle_command_" + commands[i]);
-                commandIcons[i] = Game.Content.Load<Texture2D>("Resources/HUD/BattleCommand/sel_symbol_" + commands[i]);
-                selectedCommandIcons[i] = Game.Content.Load<Texture2D>("Resources/HUD/BattleCommand/symbol_" + commands[i]);
+                commandIcons[i] = Game.Content.Load<Texture2D>("Resources/HUD/BattleCommand/symbol_" + commands[i]);
+                selectedCommandIcons[i] = Game.Content.Load<Texture2D>("Resources/HUD/BattleCommand/sel_symbol_" + commands[i]);
                 commandText[i] = Game.Content.Load<Texture2D>("Resources/HUD/BattleCommand/str_" + commands[i]);
             }
 

@@ -297,11 +297,10 @@ namespace PrineFen
                                                 popupAnimation.Delay(m);
                                                 m += 500;
                                                 sequence.actionPerformer.AddPopupAnimation(popupAnimation);
-                                                // Drain damage is applied once per popup, not once
-                                                // per drain entry. A drain that makes more than one
-                                                // popup is applied that many times.
-                                                sequence.actionPerformer.ApplyDrainDamage(drainDamage);
                                             }
+                                            // Drain damage is applied once per drain entry, however
+                                            // many popups it makes.
+                                            sequence.actionPerformer.ApplyDrainDamage(drainDamage);
                                         }
                                         break;
                                     case EventTarget.ActionTargets:
@@ -322,8 +321,8 @@ namespace PrineFen
                                                 foreach (PopupAnimation popupAnimation in MakeDamageAnimations(drainDamage2, t))
                                                 {
                                                     t.AddPopupAnimation(popupAnimation);
-                                                    t.ApplyDrainDamage(drainDamage2);
                                                 }
+                                                t.ApplyDrainDamage(drainDamage2);
                                             }
                                         }
                                         break;

@@ -50,17 +50,13 @@ namespace PrineFen
 			Vector2 size = font.MeasureString(text);
 			float zoom = Math.Min(1f, destRect.Height / size.Y);
 			
-			// Vertical adjust
-			destRect.Y += (int)(0.5 * (destRect.Height - size.Y * zoom));
-			
 			// Horizontal adjust
 			if (textAlign == TextAlign.Center)
 				destRect.X += (int)(0.5 * (destRect.Width - size.X * zoom));
 			if (textAlign == TextAlign.Right)
 				destRect.X += (int)(destRect.Width - size.X * zoom);
 			
-			// The overload below centers vertically again. Both passes use the same zoom, so the
-			// second shift of the already-moved rectangle is zero.
+			// The overload below centers vertically.
 			DrawTextBordered(spriteBatch, destRect, text, font, textColor, borderColor, z);
 		}
 
