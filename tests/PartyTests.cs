@@ -127,6 +127,13 @@ namespace PrineFen.Tests
 			Press(shop, Keys.Enter, Keys.Enter);
 			Assert.Equal(50, party.gold);
 			Assert.Single(party.inventory.Weapons);
+			// A category with nothing for sale (the Swords, here) is shown, and nothing is bought.
+			WeaponData sword = game.db.weapons.First(w => w.category == WeaponCategory.Sword);
+			sword.noShop = true;
+			try { Press(shop, Keys.Right, Keys.Enter); }
+			finally { sword.noShop = false; }
+			Assert.Equal(SceneState.Active, shop.state);
+			Assert.Equal(50, party.gold);
 			fixture.ReturnToMainMenu();
 		}
 
@@ -152,6 +159,22 @@ namespace PrineFen.Tests
 			Assert.Contains(held, party.inventory.Weapons);
 			Assert.DoesNotContain(cestus, party.inventory.Weapons);
 			fixture.ReturnToMainMenu();
+
+			// Armour that grants a state (Silence): worn, on a copy, and on new units given gear.
+			ProtectionData armor = game.db.protections.First(p => p.type == EquipmentType.Armor);
+			fixture.Invoke(() =>
+			{
+				armor.autoStateChanges.Add(new StateChange { id = 1, fill = 4 });
+				try
+				{
+					monk.Equip(new Protection(armor, game), -1);
+					Assert.Contains(monk.battleStatus.GetActiveStates(), s => s.id == 1);
+					Assert.Contains(monk.Duplicate().battleStatus.GetActiveStates(), s => s.id == 1);
+					Assert.Contains(Enumerable.Range(0, 20).Select(i => new Character(game, 0, game.db.CharacterClassData(monk.characterClass.id), 5, 0, true, new HTRandom(i))),
+						c => c.battleStatus.GetActiveStates().Any(s => s.id == 1));
+				}
+				finally { armor.autoStateChanges.Clear(); }
+			});
 		}
 
 		[Fact]
@@ -231,6 +254,8 @@ namespace PrineFen.Tests
 			fixture.RunUntil(() => StartTests.AtMainMenu(game));
 			Assert.Equal(trained, cleric.GetStat(0));
 			Assert.Equal(up - GameValues.STAT_COSTS[0], cleric.up);
+			// Vitality grown as levels and training grow it.
+			cleric.vitalityPlus += 5;
 
 			SkillData heal = null, venom = null;
 			fixture.Invoke(() => { heal = game.db.SkillData(1); venom = game.db.SkillData(6); });
@@ -262,6 +287,7 @@ namespace PrineFen.Tests
 			fixture.RunUntil(() => (loaded = game.allParties.FirstOrDefault(p => p.id == party.id)) != null);
 			fixture.Invoke(() => game.allParties.Remove(loaded));
 			Assert.Equal(trained, loaded.characters[0].GetStat(0));
+			Assert.Equal(cleric.Vitality, loaded.characters[0].Vitality);
 			Assert.True(loaded.characters[1].HasSkill(heal));
 			Assert.Equal(0, loaded.characters[1].up);
 		}

@@ -778,11 +778,10 @@ namespace PrineFen
                 LearnExtraSkills(rng);
             }
 
-            AddAllAutoStates();
-
             // The battle status must exist before MaxHP and MaxMP are read, since they apply
-            // active states.
+            // active states, and before the auto states are added to it.
             battleStatus = new BattleStatus(game);
+            AddAllAutoStates();
             battleStatus.hp = MaxHP;
             battleStatus.mp = MaxMP;
 
@@ -818,6 +817,7 @@ namespace PrineFen
             accuracyPlus = data.accuracyPlus;
             dexterityPlus = data.dexterityPlus;
             speedPlus = data.speedPlus;
+            vitalityPlus = data.vitalityPlus;
 
             maxHpRankBonus = data.maxHpRankBonus;
             maxMpRankBonus = data.maxMpRankBonus;
@@ -859,9 +859,8 @@ namespace PrineFen
                 equipmentSlots.Add(temp);
             }
 
-            AddAllAutoStates();
-
             battleStatus = new BattleStatus(game);
+            AddAllAutoStates();
             battleStatus.hp = data.battleStatusSavedata.hp;
             battleStatus.mp = data.battleStatusSavedata.mp;
 
@@ -1890,6 +1889,7 @@ namespace PrineFen
                 // Auto states are refilled to 4 on every call, including existing ones.
                 state.fill = 4;
             }
+            battleStatus.RefreshActiveStates();
         }
 
         public List<int> AutoStatesIds()

@@ -19,7 +19,7 @@ namespace PrineFen {
         public int rank;
         public int level;
         public int exp, up;
-        public float hpPlus, mpPlus, strenghtPlus, magicPlus, resistPlus, accuracyPlus, dexterityPlus, speedPlus;
+        public float hpPlus, mpPlus, strenghtPlus, magicPlus, resistPlus, accuracyPlus, dexterityPlus, speedPlus, vitalityPlus;
         public float maxHpRankBonus, maxMpRankBonus, strengthRankBonus, intelligenceRankBonus, resistRankBonus, accuracyRankBonus, dexterityRankBonus, speedRankBonus, vitalityRankBonus;
         public List<EquipmentItemSavedata> equipmentItemSavedataList;
         public List<int> skills;
@@ -53,6 +53,7 @@ namespace PrineFen {
             this.accuracyPlus = character.accuracyPlus;
             this.dexterityPlus = character.dexterityPlus;
             this.speedPlus = character.speedPlus;
+            this.vitalityPlus = character.vitalityPlus;
             this.maxHpRankBonus = character.maxHpRankBonus;
             this.maxMpRankBonus = character.maxMpRankBonus;
             this.strengthRankBonus = character.strengthRankBonus;
@@ -98,6 +99,7 @@ namespace PrineFen {
             msg.Write(accuracyPlus);
             msg.Write(dexterityPlus);
             msg.Write(speedPlus);
+            msg.Write(vitalityPlus);
 
             msg.Write(equipmentItemSavedataList.Count);
             foreach (EquipmentItemSavedata equipment in equipmentItemSavedataList)
@@ -142,6 +144,7 @@ namespace PrineFen {
             accuracyPlus = inc.ReadFloat();
             dexterityPlus = inc.ReadFloat();
             speedPlus = inc.ReadFloat();
+            vitalityPlus = inc.ReadFloat();
 
             equipmentItemSavedataList = new List<EquipmentItemSavedata>();
             int equipmentItemSavedataNum = inc.ReadInt32();

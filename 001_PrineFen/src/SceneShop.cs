@@ -699,9 +699,8 @@ namespace PrineFen
             this.characterSelectWindow.Refresh();
             for (int i = 0; i < this.party.characters.Count; i++)
             {
-                // EquipmentData may be null when the category is empty. What CanEquip does with
-                // null is not shown here.
-                if (party.characters[i].CanEquip(this.shopEquipmentWindow.EquipmentData))
+                // EquipmentData is null when the category is empty, and then no one is greyed out.
+                if (this.shopEquipmentWindow.EquipmentData == null || party.characters[i].CanEquip(this.shopEquipmentWindow.EquipmentData))
                 {
                     this.characterSelectWindow.EnableItem(i);
                 }
@@ -717,12 +716,14 @@ namespace PrineFen
             switch (this.phase)
             {
                 case Phase.BuySelection:
+                    // An empty shop category has no item to compare, so it is shown as outside
+                    // buy mode.
+                    if (shopEquipmentWindow.EquipmentData == null)
+                        goto default;
                     // This reads the enum's numeric value as the equipment slot index. Values 0 to
                     // 4 are single slots, and 5 and above are accessories, which use slots 5 and
                     // 6.
                     int index = (int)shopEquipmentWindow.EquipmentData.type;
-                    // EquipmentData is dereferenced here without a null check, so an empty shop
-                    // category in buy mode reaches this with a null item.
                     if (index < 5)
                     {
                         this.equipmentWindow.Index = index;
