@@ -371,6 +371,10 @@ namespace PrineFen.Tests
 				scene.BattleEnd(true, false);
 				Assert.Equal(StageState.Completed, home.stages[1].state);
 				Assert.Equal(StageState.Active, home.stages[2].state);
+				// Won again once the next is cleared: the next stays cleared.
+				home.stages[2].state = StageState.Completed;
+				scene.BattleEnd(true, false);
+				Assert.Equal(StageState.Completed, home.stages[2].state);
 				// Back to the Location menu, then Tavern.
 				Press(scene, Keys.Back, Keys.Down, Keys.Down, Keys.Down, Keys.Down, Keys.Enter);
 			});

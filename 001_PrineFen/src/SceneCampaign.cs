@@ -1345,9 +1345,9 @@ namespace PrineFen
 					if ( success )
 					{
 						// Window Index 0 maps to stages[1], so the cleared stage is Index + 1 and
-						// the next one to unlock is Index + 2, if it exists.
+						// the next one to unlock is Index + 2, if it exists and is not cleared yet.
 						currentLocation.stages[ dungeonStageSelectionWindow.Index + 1 ].state = StageState.Completed;
-						if ( currentLocation.stages.Count > dungeonStageSelectionWindow.Index + 2 )
+						if ( currentLocation.stages.Count > dungeonStageSelectionWindow.Index + 2 && currentLocation.stages[ dungeonStageSelectionWindow.Index + 2 ].state != StageState.Completed )
 						{
 							currentLocation.stages[ dungeonStageSelectionWindow.Index + 2 ].state = StageState.Active;
 						}
