@@ -232,6 +232,22 @@ namespace PrineFen.Tests
 			return mapData;
 		}
 
+		// A page of online maps that arrives when no list is awaited (its wait was cancelled) is
+		// dropped: the editor stays on its menu.
+		[Fact]
+		public void AMapListThatArrivesOutsideItsWaitIsDropped()
+		{
+			SceneMapEditor editor = OpenEditor();
+			BelveVik.NetMessage page = new BelveVik.NetMessage(0, 0);
+			foreach (int value in new[] { (int)BelveVik.MessageType.DataUpdateReply2, 0, 1, 0 })
+				page.Write(value);
+			page.ResetPosition();
+			fixture.Invoke(() => game.session.inputQueue.Add(page));
+			Press(editor, Keys.None);
+			Assert.Equal("Command", Field(editor, "phase").ToString());
+			fixture.ReturnToMainMenu();
+		}
+
 		static object Field(object owner, string name)
 		{
 			return owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);

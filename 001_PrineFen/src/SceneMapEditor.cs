@@ -310,8 +310,10 @@ namespace PrineFen
                     // A page of online maps arrived. The list, page number and page count are
                     // replaced, avatars are requested, and a preview is rendered for each map
                     // before the list is shown, so the selection window finds previews already
-                    // stored.
+                    // stored. A reply that arrives after the wait was cancelled is dropped.
                     case MessageType.DataUpdateReply2:
+                        if (phase != Phase.OnlineMapRequest)
+                            break;
                         BelveVik.Protocol.ReadMapsDataUpdate2(onlineMaps, out onlineMapsPage,
                             out onlineMapsNumPages, message);
                         messageWindow.Hide();
@@ -351,6 +353,7 @@ namespace PrineFen
                                 Color.White);
                             spriteBatch.End();
                             Hartacon.graphicsDeviceManager.GraphicsDevice.SetRenderTarget(null);
+                            renderTarget.Dispose();
                             ((Hartacon)Game).db.AddMapPreview(mapData.id, renderFinal);
                         }
 
@@ -2143,6 +2146,7 @@ namespace PrineFen
                 Color.White);
             spriteBatch.End();
             Hartacon.graphicsDeviceManager.GraphicsDevice.SetRenderTarget(null);
+            renderTarget.Dispose();
             ((Hartacon)Game).db.AddMapPreview(currentMapId,
                 renderFinal);
 
