@@ -32,6 +32,11 @@ namespace PrineFen.Tests
 			return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public).GetValue(o);
 		}
 
+		static void SetField(object o, string name, object value)
+		{
+			o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(o, value);
+		}
+
 		static object Call(object o, string name, params object[] args)
 		{
 			return o.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(o, args);
@@ -90,6 +95,16 @@ namespace PrineFen.Tests
 			fixture.Invoke(() => ((WindowSelectable)Field(setup, "commandWindow")).Index = 4);
 			Press(Keys.Enter);
 			fixture.RunUntil(() => (battle = StartTests.TopScene(game) as SceneBattle) != null && Field(battle, "phase").ToString() == "Phase2_TurnBegin");
+			return battle;
+		}
+
+		/// <summary>
+		/// Two one-unit parties of Player 1 and 2 in a two-turn battle, run to the first command choice.
+		/// </summary>
+		SceneBattle StartPlayerBattle()
+		{
+			SceneBattle battle = StartBattle(OpenSetup(1, PartyControl.Player1, 0, 1), 2);
+			fixture.RunUntil(() => Field(battle, "subPhase").ToString() == "CommandSelection");
 			return battle;
 		}
 
@@ -200,9 +215,7 @@ namespace PrineFen.Tests
 		[Fact]
 		public void BattleRules()
 		{
-			SceneBattleSetupHost setup = OpenSetup(1, PartyControl.Player1, 0, 1);
-			SceneBattle battle = StartBattle(setup, 2);
-			fixture.RunUntil(() => Field(battle, "subPhase").ToString() == "CommandSelection");
+			SceneBattle battle = StartPlayerBattle();
 			fixture.Invoke(() =>
 			{
 				Character a = battle.alliances[0].parties[0].characters[0];
@@ -265,8 +278,8 @@ namespace PrineFen.Tests
 				// The AI's choice: it strikes an enemy it can fell (an attack, or a skill when a
 				// counterattack halves the attack's worth), and guards beside one it cannot hurt.
 				battle.activeBattler = a;
-				typeof(SceneBattle).GetField("initialActiveBattlerPosition", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(battle, ap);
-				typeof(SceneBattle).GetField("activeBattlerWalkPositions", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(battle, Call(battle, "GetActiveBattlerWalkPositions"));
+				SetField(battle, "initialActiveBattlerPosition", ap);
+				SetField(battle, "activeBattlerWalkPositions", Call(battle, "GetActiveBattlerWalkPositions"));
 				Call(battle, "SelectAIAction");
 				Assert.Contains(a.action.Type, new[] { BattleActionType.Attack, BattleActionType.Skill });
 				Assert.Equal(tp, a.action.areaCenter);
@@ -283,19 +296,18 @@ namespace PrineFen.Tests
 				// by each target alike.
 				List<Damage> drains = (List<Damage>)Field(battle, "drainDamages");
 				object sequences = Field(battle, "actionSequences");
-				typeof(SceneBattle).GetField("actionTargets", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(battle, new List<Character> { t });
-				typeof(SceneBattle).GetField("waitCount", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(battle, 400f);
+				SetField(battle, "actionTargets", new List<Character> { t });
+				SetField(battle, "waitCount", 400f);
 				int aHp = a.battleStatus.currentHpDamage, aMp = a.battleStatus.currentMpDamage, tHp = t.battleStatus.currentHpDamage, tMp = t.battleStatus.currentMpDamage;
 				foreach (EventTarget target in new[] { EventTarget.ActionPerformer, EventTarget.ActionTargets })
 				{
 					drains.Clear();
 					drains.Add(new Damage { HpDamage = -6, MpDamage = -4 });
 					EventData applyDrain = new EventData { type = EventType.ApplyDrain, target = target, condition = EventCondition.ActionPerformerInit, time = -1 };
-					typeof(SceneBattle).GetField("actionSequences", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(battle,
-						new List<Sequence> { new Sequence(a, new SequenceData { events = new List<EventData> { applyDrain } }) });
+					SetField(battle, "actionSequences", new List<Sequence> { new Sequence(a, new SequenceData { events = new List<EventData> { applyDrain } }) });
 					Call(battle, "UpdateActionSequences", new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(16)));
 				}
-				typeof(SceneBattle).GetField("actionSequences", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(battle, sequences);
+				SetField(battle, "actionSequences", sequences);
 				Assert.Equal((aHp - 6, aMp - 4), (a.battleStatus.currentHpDamage, a.battleStatus.currentMpDamage));
 				Assert.Equal((tHp - 6, tMp - 4), (t.battleStatus.currentHpDamage, t.battleStatus.currentMpDamage));
 				battle.BattleEnd();
@@ -310,9 +322,7 @@ namespace PrineFen.Tests
 		[Fact]
 		public void TheSkillDetailsShowTheRangeAndAreaOfARangeSkill()
 		{
-			SceneBattleSetupHost setup = OpenSetup(1, PartyControl.Player1, 0, 1);
-			SceneBattle battle = StartBattle(setup, 2);
-			fixture.RunUntil(() => Field(battle, "subPhase").ToString() == "CommandSelection");
+			SceneBattle battle = StartPlayerBattle();
 			fixture.Invoke(() =>
 			{
 				WindowSkillInfo info = (WindowSkillInfo)Field(battle, "skillInfoWindow");
@@ -340,9 +350,7 @@ namespace PrineFen.Tests
 		[Fact]
 		public void TheCommandPickerHighlightsTheChosenSymbolAndAlignedTextIsCentred()
 		{
-			SceneBattleSetupHost setup = OpenSetup(1, PartyControl.Player1, 0, 1);
-			SceneBattle battle = StartBattle(setup, 2);
-			fixture.RunUntil(() => Field(battle, "subPhase").ToString() == "CommandSelection");
+			SceneBattle battle = StartPlayerBattle();
 			fixture.Invoke(() =>
 			{
 				object selector = Field(battle, "characterCommandSelector");
